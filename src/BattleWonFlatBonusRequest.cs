@@ -1,0 +1,35 @@
+using UnityEngine;
+
+[CreateAssetMenu(
+    fileName = "BattleWonFlatBonusRequest",
+    menuName = "Visitor Requests/Battle Won Flat Bonus"
+)]
+public class BattleWonFlatBonusRequest : VisitorRequest
+{
+    public float bonusOnWin = 1f;
+
+    public override VisitorRequestResult Evaluate(VisitorRequestContext context)
+    {
+        // A null context counts as a loss.
+        if (context != null && context.playerWon)
+        {
+            return Success(
+                bonus: bonusOnWin,
+                endFatigueOverride: 0,
+                debugLines: new string[]
+                {
+                    $"Won battle: +{bonusOnWin:0.##}"
+                }
+            );
+        }
+
+        // A loss never zeroes the reward, unlike BackRowBonusRequest by default.
+        return Failure(
+            zeroReward: false,
+            debugLines: new string[]
+            {
+                "Did not win battle"
+            }
+        );
+    }
+}
