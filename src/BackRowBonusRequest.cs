@@ -20,8 +20,8 @@ public class BackRowBonusRequest : VisitorRequest
         {
             return Success(
                 bonus: successBonus,
-                endFatigueOverride: 0,
-                debugLines: new string[]
+                cultistPoints: 0,
+                lines: new string[]
                 {
                     $"Back row: +{successBonus:0.##}"
                 }
@@ -30,8 +30,8 @@ public class BackRowBonusRequest : VisitorRequest
 
         // By default a failure zeroes the reward; clear zeroRewardOnFailure to keep it.
         return Failure(
-            zeroReward: zeroRewardOnFailure,
-            debugLines: new string[]
+            zeroOutReward: zeroRewardOnFailure,
+            lines: new string[]
             {
                 "Not seated in back row"
             }

@@ -15,8 +15,8 @@ public class BattleWonFlatBonusRequest : VisitorRequest
         {
             return Success(
                 bonus: bonusOnWin,
-                endFatigueOverride: 0,
-                debugLines: new string[]
+                cultistPoints: 0,
+                lines: new string[]
                 {
                     $"Won battle: +{bonusOnWin:0.##}"
                 }
@@ -25,8 +25,8 @@ public class BattleWonFlatBonusRequest : VisitorRequest
 
         // A loss never zeroes the reward, unlike BackRowBonusRequest by default.
         return Failure(
-            zeroReward: false,
-            debugLines: new string[]
+            zeroOutReward: false,
+            lines: new string[]
             {
                 "Did not win battle"
             }

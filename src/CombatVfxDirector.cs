@@ -116,14 +116,14 @@ public class CombatVfxDirector : MonoBehaviour
             accentLightGroup.ReturnToBase(2.2f, 2.2f);
 
         if (summonCircleGlow != null)
-            summonCircleGlow.RestoreSavedDefault(pulseNow: true);
+            summonCircleGlow.RestoreSavedDefault(restoreIdle: true);
 
         if (extraCombatGlows != null)
         {
             for (int i = 0; i < extraCombatGlows.Length; i++)
             {
                 if (extraCombatGlows[i] != null)
-                    extraCombatGlows[i].RestoreSavedDefault(pulseNow: true);
+                    extraCombatGlows[i].RestoreSavedDefault(restoreIdle: true);
             }
         }
     }

@@ -10,7 +10,13 @@ public enum CultistBattleBuffType
     RookDropItem,
     PointsOnVingetteStart,
     PointsOnEssenceAbsorbStart,
-    HalfDamageReduction
+    HalfDamageReduction,
+    BonusMana,
+    BonusMaxHealth,
+    SpellDamageFlat,
+    SpellDamageMultiplier,
+    DaggerDamageFlat,
+    DaggerDamageMultiplier
 }
 
 [Serializable]

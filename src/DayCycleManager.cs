@@ -112,18 +112,19 @@ public class DayCycleManager : MonoBehaviour
 
         if (activeStateMachine != null)
         {
-            // The summary flow starts only from onFinished, once the reward state reports it is
-            // done. StartCoroutine there runs on this component, so it must still be active at
+            // The summary flow starts only from opened, once the reward state reports it is
+            // ready. StartCoroutine there runs on this component, so it must still be active at
             // that moment.
             PlayerRewardState rewardState = new PlayerRewardState(
                 activeStateMachine,
                 rewardCamera,
                 rewardSpawn,
                 0.6f,
-                onFinished: () =>
+                opened: () =>
                 {
                     StartCoroutine(RewardAndSummaryRoutine(playerWon, dayResult));
-                });
+                },
+                closed: null);
 
             // Pushing keeps the previous player state on the stack. ResetToMoveState in the
             // transition discards it again.

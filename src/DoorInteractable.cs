@@ -129,8 +129,8 @@ public class DoorInteractable : MonoBehaviour, IInteractable
                 doorController.interactionCameraPoint,
                 doorController,
                 cameraTransitionDuration,
-                onOpenUI: onOpenActions,
-                onReturnCamera: onReturnActions
+                opened: onOpenActions,
+                closed: onReturnActions
             )
         );
     }

@@ -51,8 +51,8 @@ public class PlayerStateMachine : MonoBehaviour
             stateStack.Push(CurrentState);
         }
 
-        // The suspended state gets Exit now and Enter again when popped, so states must handle
-        // re-entry.
+        // The suspended state gets Exit now and Enter again when popped (Resume instead when its
+        // UseResumeInsteadOfEnterOnPop is true), so states must handle re-entry.
         CurrentState?.Exit();
         CurrentState = newState;
         CurrentState?.Enter();
@@ -76,7 +76,10 @@ public class PlayerStateMachine : MonoBehaviour
         }
 
         Debug.Log("PopState to: " + (CurrentState?.GetType().Name ?? "NULL"));
-        CurrentState?.Enter();
+        if (CurrentState != null && CurrentState.UseResumeInsteadOfEnterOnPop)
+            CurrentState.Resume();
+        else
+            CurrentState?.Enter();
     }
 
     public void ResetToMoveState()

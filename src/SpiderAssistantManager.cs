@@ -244,15 +244,11 @@ public class SpiderAssistantManager : MonoBehaviour
 
         playerState.PushState(new PlayerDialogueState(
             playerState,
-            artifact: null,
-            startDelay: 0f,
-            dialogueNode: node,
-            dialogueParticipant: participant,
-            canReplay: false,
-            returnToObservationAfterDialogue: false,
-            requiredWatchSeconds: 0f,
-            publicNoticeGraceSeconds: 0f,
-            isAssistantDialogue: true
+            cameraPoint: null,
+            duration: 0f,
+            startNode: node,
+            participant: participant,
+            returnCameraToFollowOnExit: false
         ));
 
         return true;

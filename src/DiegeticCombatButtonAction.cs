@@ -1,0 +1,8 @@
+/// <summary>
+/// Combat action a DiegeticCombatButton runs on click.
+/// </summary>
+public enum DiegeticCombatButtonAction
+{
+    EndTurn,
+    Dagger
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Recipe asset referenced by RecipePage.
+/// </summary>
+public class RecipeData : ScriptableObject
+{
+}
