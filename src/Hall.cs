@@ -1,0 +1,210 @@
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+
+/// <summary>
+/// The start: builds the hall the way the scene holds it — the objects with their components and
+/// serialized fields, and the content assets — then brings them to life together, as a scene load
+/// does (every object is in place before the first Awake).
+/// </summary>
+public static class Hall
+{
+    private static readonly List<GameObject> roots = new List<GameObject>();
+
+    [RuntimeInitializeOnLoadMethod]
+    public static void Build()
+    {
+        roots.Clear();
+
+        BuildAudio();
+        Transform head = BuildPlayer();
+        BuildCamera(head);
+        BuildHud();
+        BuildPauseMenu();
+        BuildRecipeBook();
+        BuildWorldItems();
+
+        foreach (GameObject root in roots)
+            root.SetActive(true);
+        Debug.Log("[Hall] Built");
+    }
+
+    // ---------------- audio ----------------
+
+    private static SoundCue footstepCue;
+    private static SoundCue uiClickCue;
+
+    private static void BuildAudio()
+    {
+        footstepCue = Cue("Footstep", 0.1f, AudioBusType.SFX);
+        uiClickCue = Cue("UI Click", 0.1f, AudioBusType.UI);
+
+        GameObject go = Root("AudioManager");
+        AudioMixer mixer = new AudioMixer { name = "Main Mixer" };
+        AudioManager audio = go.AddComponent<AudioManager>();
+        SceneFile.Set(audio, "mixer", mixer);
+        foreach (string group in new[] { "master", "music", "sfx", "ui", "ambient" })
+            SceneFile.Set(audio, group + "Group", new AudioMixerGroup(mixer) { name = group });
+        SceneFile.Set(audio, "musicSourceA", Child(go.transform, "Music A").AddComponent<AudioSource>());
+        SceneFile.Set(audio, "musicSourceB", Child(go.transform, "Music B").AddComponent<AudioSource>());
+        SceneFile.Set(audio, "uiSource", Child(go.transform, "UI Source").AddComponent<AudioSource>());
+        SceneFile.Set(audio, "ambientSource", Child(go.transform, "Ambient Source").AddComponent<AudioSource>());
+
+        GameObject pooled = SceneFile.Prefab("Pooled Audio Source");
+        SceneFile.Set(audio, "pooledSourcePrefab", pooled.AddComponent<PooledAudioSource>());
+    }
+
+    // ---------------- player and camera ----------------
+
+    private static Transform BuildPlayer()
+    {
+        GameObject player = Root("Player");
+        player.tag = "Player";
+        CharacterController cc = player.AddComponent<CharacterController>();
+        cc.center = new Vector3(0f, 1f, 0f);
+        cc.height = 2f;
+        cc.radius = 0.35f;
+        player.AddComponent<PlayerInputReader>();
+        player.AddComponent<PlayerStateMachine>();
+        PlayerMotor motor = player.AddComponent<PlayerMotor>();
+        SceneFile.Set(motor, "footstepCue", footstepCue);
+
+        Transform head = Child(player.transform, "Head").transform;
+        head.localPosition = new Vector3(0f, 1.6f, 0f);
+        return head;
+    }
+
+    private static void BuildCamera(Transform head)
+    {
+        GameObject go = Root("Main Camera");
+        go.tag = "MainCamera";
+        go.transform.position = head.position;
+        go.AddComponent<Camera>();
+        CameraController controller = go.AddComponent<CameraController>();
+        SceneFile.Set(controller, "followTarget", head);
+    }
+
+    // ---------------- HUD ----------------
+
+    private static void BuildHud()
+    {
+        GameObject canvas = Canvas("HUD");
+        CenterPromptUI prompt = canvas.AddComponent<CenterPromptUI>();
+        SceneFile.Set(prompt, "defaultDot", Text(canvas.transform, "Dot", "•").gameObject);
+        SceneFile.Set(prompt, "interactPrompt", Text(canvas.transform, "Interact Prompt", "[E] Interact").gameObject);
+        SceneFile.Set(prompt, "dragPrompt", Text(canvas.transform, "Drag Prompt", "[LMB] Drag").gameObject);
+    }
+
+    private static void BuildPauseMenu()
+    {
+        GameObject canvas = Canvas("Pause Menu");
+        PauseMenuController pause = canvas.AddComponent<PauseMenuController>();
+        SceneFile.Set(pause, "buttonClickCue", uiClickCue);
+
+        GameObject root = Child(canvas.transform, "Pause Menu Root", typeof(RectTransform));
+        SceneFile.Set(pause, "pauseMenuRoot", root);
+        Text(root.transform, "Title", "Paused");
+        SceneFile.Set(pause, "continueButton", Button(root.transform, "Continue Button", "Continue"));
+        SceneFile.Set(pause, "exitButton", Button(root.transform, "Exit Button", "Exit"));
+        foreach (string bus in new[] { "master", "music", "sfx", "ui", "ambient" })
+        {
+            SceneFile.Set(pause, bus + "Slider", Slider(root.transform, bus + " Volume"));
+            SceneFile.Set(pause, bus + "ValueText", Text(root.transform, bus + " Value", ""));
+        }
+
+        GameObject confirm = Child(canvas.transform, "Exit Confirm", typeof(RectTransform));
+        SceneFile.Set(pause, "exitConfirmRoot", confirm);
+        Text(confirm.transform, "Question", "Quit the game?");
+        SceneFile.Set(pause, "exitYesButton", Button(confirm.transform, "Exit Yes Button", "Yes"));
+        SceneFile.Set(pause, "exitNoButton", Button(confirm.transform, "Exit No Button", "No"));
+    }
+
+    // ---------------- hall objects ----------------
+
+    private static void BuildRecipeBook()
+    {
+        GameObject book = Root("Recipe Book");
+        book.transform.position = new Vector3(-2f, 1.5f, 0f);
+        book.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.4f, 0.6f);
+        InspectBookObject inspect = book.AddComponent<InspectBookObject>();
+        Transform point = Child(book.transform, "Book Camera Point").transform;
+        point.localPosition = new Vector3(0.6f, 0.4f, 0f);
+        point.rotation = Quaternion.LookRotation(book.transform.position - point.position, Vector3.up);
+        inspect.cameraPoint = point;
+    }
+
+    private static void BuildWorldItems()
+    {
+        GameObject table = Root("Side Table");
+        table.transform.position = new Vector3(2f, 0.75f, 0f);
+        table.AddComponent<BoxCollider>().size = new Vector3(1f, 1.5f, 1f);
+
+        ItemData skullData = ScriptableObject.CreateInstance<ItemData>();
+        skullData.name = skullData.id = "goat_skull";
+        skullData.displayName = "Goat Skull";
+
+        GameObject skull = Root("Goat Skull");
+        skull.transform.position = new Vector3(2f, 1.65f, 0f);
+        skull.transform.localScale = Vector3.one * 0.3f;
+        skull.AddComponent<BoxCollider>();
+        skull.AddComponent<Rigidbody>();
+        skull.AddComponent<DraggableObject>().itemData = skullData;
+    }
+
+    // ---------------- building blocks ----------------
+
+    /// <summary>A scene root, kept inactive until the whole hall is built.</summary>
+    private static GameObject Root(string name)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        roots.Add(go);
+        return go;
+    }
+
+    private static GameObject Child(Transform parent, string name, params System.Type[] components)
+    {
+        GameObject go = new GameObject(name, components);
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    private static GameObject Canvas(string name)
+    {
+        GameObject go = Root(name);
+        go.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+        return go;
+    }
+
+    private static TextMeshProUGUI Text(Transform parent, string name, string text)
+    {
+        TextMeshProUGUI label = Child(parent, name).AddComponent<TextMeshProUGUI>();
+        label.text = text;
+        return label;
+    }
+
+    private static Button Button(Transform parent, string name, string label)
+    {
+        GameObject go = Child(parent, name, typeof(RectTransform));
+        go.AddComponent<Image>();
+        Text(go.transform, "Label", label);
+        return go.AddComponent<Button>();
+    }
+
+    private static Slider Slider(Transform parent, string name)
+    {
+        return Child(parent, name, typeof(RectTransform)).AddComponent<Slider>();
+    }
+
+    /// <summary>A sound cue with one silent clip of the given length.</summary>
+    private static SoundCue Cue(string name, float seconds, AudioBusType bus)
+    {
+        SoundCue cue = ScriptableObject.CreateInstance<SoundCue>();
+        cue.name = name;
+        SceneFile.Set(cue, "clips", new[] { AudioClip.Create(name, Mathf.RoundToInt(44100 * seconds), 1, 44100, false) });
+        SceneFile.Set(cue, "bus", bus);
+        return cue;
+    }
+}
