@@ -10,9 +10,16 @@ namespace Game.Tests
         public void WalkingAndTurningMoveThePlayerAlongTheViewWithFootsteps()
         {
             Transform player = Find("Player").transform;
-            Play("key w 1");
+            Play("down w");
+            bool footstep = false;
+            for (int frame = 0; frame < 60; frame++)
+            {
+                PlayerLoop.Step();
+                footstep |= Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None).Any(s => s.isPlaying && s.clip.name == "Footstep");
+            }
+            Play("up w");
+            Assert.True(footstep);
             Assert.InRange(player.position.z, 4f, 5f);
-            Assert.Contains(Object.FindObjectsByType<AudioSource>(FindObjectsInactive.Include, FindObjectsSortMode.None), s => s.clip != null && s.clip.name == "Footstep");
 
             Play("look 900 0", "key w 0.5");
             Assert.InRange(player.position.x, 2f, 2.5f);
