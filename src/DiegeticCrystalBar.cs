@@ -41,6 +41,7 @@ public class DiegeticCrystalBar : MonoBehaviour
 
     private readonly List<DiegeticCrystalUnit> units = new List<DiegeticCrystalUnit>();
 
+    private Coroutine fillRoutine;
     private int currentFilled;
     private int currentMax;
 
@@ -90,6 +91,9 @@ public class DiegeticCrystalBar : MonoBehaviour
             units[i].MoveTo(targetWorldPos, targetRot, instant, mult, delay);
         }
 
+        if (fillRoutine != null)
+            StopCoroutine(fillRoutine);
+
         if (instant)
         {
             for (int i = 0; i < units.Count; i++)
@@ -101,11 +105,11 @@ public class DiegeticCrystalBar : MonoBehaviour
             // touches indices 4, 3, 2; going from 2 to 5 touches 2, 3, 4.
             if (filled < previousFilled)
             {
-                StartCoroutine(AnimateFillRange(previousFilled - 1, filled, false, -1));
+                fillRoutine = StartCoroutine(AnimateFillRange(previousFilled - 1, filled, false, -1));
             }
             else if (filled > previousFilled)
             {
-                StartCoroutine(AnimateFillRange(previousFilled, filled - 1, true, +1));
+                fillRoutine = StartCoroutine(AnimateFillRange(previousFilled, filled - 1, true, +1));
             }
 
             int sharedEnd = Mathf.Min(previousFilled, filled);
@@ -115,7 +119,8 @@ public class DiegeticCrystalBar : MonoBehaviour
                     units[i].SetFilledImmediate(true);
             }
 
-            for (int i = filled; i < units.Count; i++)
+            // The drained range is left to the cascade above.
+            for (int i = Mathf.Max(filled, previousFilled); i < units.Count; i++)
             {
                 if (i >= 0 && i < units.Count && units[i] != null)
                     units[i].SetFilledImmediate(false);

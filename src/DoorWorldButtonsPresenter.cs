@@ -126,7 +126,7 @@ public class DoorWorldButtonsPresenter : MonoBehaviour
             candleButton.SetInteractable(hasVisitor);
 
         if (toggleChainButton != null)
-            toggleChainButton.SetInteractable(s == DoorController.State.ClosedIdle);
+            toggleChainButton.SetInteractable(s == DoorController.State.Closed);
 
         // Merchants and card vendors can never be opened to through this button.
         if (openButton != null)
@@ -136,7 +136,7 @@ public class DoorWorldButtonsPresenter : MonoBehaviour
             rejectButton.SetInteractable(hasVisitor);
 
         if (trapButton != null)
-            trapButton.SetInteractable(s == DoorController.State.ClosedIdle && hasVisitor);
+            trapButton.SetInteractable(s == DoorController.State.Closed && hasVisitor);
 
         if (daggerButton != null)
             daggerButton.SetInteractable(s == DoorController.State.Ajar && hasVisitor);

@@ -42,6 +42,11 @@ public class LightGroupController : MonoBehaviour
     private Coroutine pulseRoutine;
     private Coroutine overloadRoutine;
 
+    // Targets a pulse returns to. Overlapping pulses keep the ones saved by the first.
+    private bool pulseHolding;
+    private float pulseReturnMultiplier;
+    private Color pulseReturnTint;
+
     private void Awake()
     {
         // Assumes the lights array is assigned.
@@ -151,6 +156,7 @@ public class LightGroupController : MonoBehaviour
         {
             StopCoroutine(pulseRoutine);
             pulseRoutine = null;
+            pulseHolding = false;
         }
 
         if (overloadRoutine != null)
@@ -191,8 +197,12 @@ public class LightGroupController : MonoBehaviour
     /// </summary>
     private IEnumerator PulseRoutine(Color? tint, float peakMultiplier, float holdTime, float returnSpeed)
     {
-        float previousMultiplier = targetMultiplier;
-        Color previousTint = targetTint;
+        if (!pulseHolding)
+        {
+            pulseHolding = true;
+            pulseReturnMultiplier = targetMultiplier;
+            pulseReturnTint = targetTint;
+        }
 
         targetMultiplier = Mathf.Max(0f, peakMultiplier);
         if (tint.HasValue)
@@ -207,9 +217,10 @@ public class LightGroupController : MonoBehaviour
         intensityBlendSpeed = Mathf.Max(0.01f, returnSpeed);
         colorBlendSpeed = Mathf.Max(0.01f, returnSpeed);
 
-        targetMultiplier = previousMultiplier;
-        targetTint = previousTint;
+        targetMultiplier = pulseReturnMultiplier;
+        targetTint = pulseReturnTint;
 
+        pulseHolding = false;
         pulseRoutine = null;
     }
 

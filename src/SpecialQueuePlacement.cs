@@ -3,5 +3,7 @@
 /// </summary>
 public enum SpecialQueuePlacement
 {
-    AfterRegularVisitors
+    AfterRegularVisitors,
+    /// <summary>At VisitorData.specialQueueIndex in the day's queue, 0 being the very first.</summary>
+    AbsoluteIndex
 }

@@ -63,7 +63,6 @@ namespace Game.Tests
 
         [Theory]
         [InlineData(2, 4, true, 4, 2)]
-        [InlineData(5, 3, true, 3, 3)]
         [InlineData(-1, 3, true, 3, 0)]
         [InlineData(2, 5, false, 2, 2)]
         public void InstantState_ShowsMaxCrystalsWithTheFirstOnesFilled(int filled, int max, bool keepEmptyVisible, int shown, int shownFilled)
@@ -100,16 +99,17 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(1, 4, new[] { 1, 2, 3 })]
-        [InlineData(5, 2, new[] { 4, 3, 2 })]
-        public void AnimatedChange_PulsesEachChangedCrystalInTurn(int from, int to, int[] pulseOrder)
+        [InlineData(1, 5, 4, new[] { 1, 2, 3 })]
+        [InlineData(5, 5, 2, new[] { 4, 3, 2 })]
+        [InlineData(5, 3, 4, new[] { 3 })]
+        public void AnimatedChange_PulsesEachChangedCrystalInTurn(int from, int fromMax, int to, int[] pulseOrder)
         {
             var bar = StartBar();
-            bar.SetState(from, 5, instant: true);
-            var units = Units();
-            var firstPulseFrame = new int?[units.Length];
+            bar.SetState(from, fromMax, instant: true);
 
             bar.SetState(to, 5, instant: false);
+            var units = Units();
+            var firstPulseFrame = new int?[units.Length];
             for (int frame = 0; frame < 30; frame++)
             {
                 PlayerLoop.Step();

@@ -95,7 +95,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ReturnToBase_CancelsARunningFlash()
+        public void ReturnToBase_CancelsARunningFlashAndTheTargetItSaved()
         {
             var group = StartGroup();
             group.SetMultiplierImmediate(0.3f);
@@ -103,6 +103,7 @@ namespace Game.Tests
             group.Flash(peakMultiplier: 2f, holdTime: 0.5f);
             PlayerLoop.Step();
             group.ReturnToBase();
+            group.Flash(peakMultiplier: 1.5f, holdTime: 0.1f);
             PlayerLoop.Run(3f);
 
             AssertLamp(2f, Color.white);

@@ -1,0 +1,343 @@
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+
+/// <summary>
+/// The door panel (a world-space canvas) and the target of the door's world buttons. It shows who
+/// is at the door and what the last action found, lights the candle, checks blood with the dagger,
+/// springs the trap, and seats the visitor let in through the seat buttons.
+/// </summary>
+public class DoorUI : MonoBehaviour
+{
+    [Header("References")]
+    [SerializeField] private DoorController door;
+    [SerializeField] private DoorDaggerInspectVisual daggerVisual;
+    [SerializeField] private TrapController trapController;
+
+    [Header("Texts")]
+    public TextMeshProUGUI visitorNameText;
+    public TextMeshProUGUI statusText;
+
+    [Header("Candle")]
+    public GameObject candleLight;
+
+    [Header("Seating")]
+    [Tooltip("Shown while a visitor let in waits for a seat.")]
+    public GameObject seatPanel;
+    [Tooltip("Filled from the children when empty.")]
+    public List<DoorSeatButtonUI> seatButtons = new List<DoorSeatButtonUI>();
+
+    private DoorController _subscribedDoor;
+    private bool _candleLit;
+
+    /// <summary>Called on every door interaction; it is safe to call again with the same door.</summary>
+    public void Initialize(DoorController controller)
+    {
+        door = controller;
+        Subscribe(controller);
+
+        if (daggerVisual == null)
+            daggerVisual = FindFirstObjectByType<DoorDaggerInspectVisual>();
+
+        if (trapController == null)
+            trapController = FindFirstObjectByType<TrapController>();
+
+        if (seatButtons.Count == 0)
+            seatButtons.AddRange(GetComponentsInChildren<DoorSeatButtonUI>(true));
+
+        foreach (DoorSeatButtonUI seatButton in seatButtons)
+        {
+            if (seatButton != null)
+                seatButton.Initialize(this);
+        }
+
+        if (candleLight != null)
+            candleLight.SetActive(_candleLit);
+    }
+
+    private void Subscribe(DoorController controller)
+    {
+        if (_subscribedDoor == controller)
+            return;
+
+        Unsubscribe();
+        _subscribedDoor = controller;
+
+        if (controller != null)
+        {
+            controller.OnStateChanged += HandleStateChanged;
+            controller.OnDoorOpened += HandleVisitorEvent;
+            controller.OnDoorClosed += Refresh;
+            controller.OnVisitorPeeked += HandleVisitorEvent;
+        }
+    }
+
+    private void Unsubscribe()
+    {
+        if (_subscribedDoor == null)
+            return;
+
+        _subscribedDoor.OnStateChanged -= HandleStateChanged;
+        _subscribedDoor.OnDoorOpened -= HandleVisitorEvent;
+        _subscribedDoor.OnDoorClosed -= Refresh;
+        _subscribedDoor.OnVisitorPeeked -= HandleVisitorEvent;
+        _subscribedDoor = null;
+    }
+
+    private void OnDestroy()
+    {
+        Unsubscribe();
+    }
+
+    private void HandleStateChanged(DoorController.State state)
+    {
+        Refresh();
+    }
+
+    private void HandleVisitorEvent(VisitorData data)
+    {
+        Refresh();
+    }
+
+    /// <summary>Redraws the visitor line and every seat button.</summary>
+    public void Refresh()
+    {
+        if (visitorNameText != null)
+            visitorNameText.text = DescribeVisitor();
+
+        foreach (DoorSeatButtonUI seatButton in seatButtons)
+        {
+            if (seatButton != null)
+                seatButton.RefreshVisual();
+        }
+    }
+
+    /// <summary>
+    /// Shows the seat choice at once when a visitor let in is still waiting for a seat, and hides it
+    /// otherwise.
+    /// </summary>
+    public void ForceShowPending()
+    {
+        VisitorActor waiting = door != null ? door.CurrentVisitorActor : null;
+
+        if (seatPanel != null)
+            seatPanel.SetActive(waiting != null);
+
+        if (waiting != null)
+            SetStatus("Choose a seat for " + DisplayName(waiting.data) + ".");
+    }
+
+    /// <summary>
+    /// Behind the closed door the visitor is only a knock; once the door opens their (current) name
+    /// shows.
+    /// </summary>
+    private string DescribeVisitor()
+    {
+        if (door == null)
+            return "";
+
+        if (door.CurrentVisitorActor != null)
+            return DisplayName(door.CurrentVisitorActor.data);
+
+        VisitorData data = door.GetCurrentVisitorData();
+        if (data == null)
+            return "No one at the door";
+
+        if (door.CurrentState == DoorController.State.Closed)
+            return "Someone is knocking";
+
+        VisitorData shown = VisitorProgressManager.Instance != null ? VisitorProgressManager.Instance.GetEffectiveData(data) : data;
+        return DisplayName(shown);
+    }
+
+    private static string DisplayName(VisitorData data)
+    {
+        if (data == null)
+            return "the visitor";
+
+        return !string.IsNullOrWhiteSpace(data.displayName) ? data.displayName : data.name;
+    }
+
+    private void SetStatus(string text)
+    {
+        if (statusText != null)
+            statusText.text = text;
+    }
+
+    private bool HasVisitor()
+    {
+        return door != null && (door.GetCurrentVisitorData() != null || door.CurrentVisitorActor != null);
+    }
+
+    public void World_OnPeek()
+    {
+        if (door == null)
+            return;
+
+        door.TogglePeek();
+        Refresh();
+    }
+
+    /// <summary>Lights the candle by the door, or puts it out.</summary>
+    public void World_OnCandle()
+    {
+        if (!HasVisitor())
+            return;
+
+        _candleLit = !_candleLit;
+
+        if (candleLight != null)
+            candleLight.SetActive(_candleLit);
+
+        Debug.Log("[DoorUI] Candle " + (_candleLit ? "lit" : "put out"));
+    }
+
+    public void World_OnToggleChain()
+    {
+        if (door == null)
+            return;
+
+        if (door.ToggleChain())
+            SetStatus(door.IsChainLocked ? "The chain is on." : "The chain is off.");
+    }
+
+    /// <summary>
+    /// The visitor is let in and waits for a seat. A fixer does not come in: opening to them opens
+    /// their offers instead.
+    /// </summary>
+    public void World_OnOpen()
+    {
+        if (door == null)
+            return;
+
+        VisitorData data = door.GetCurrentVisitorData();
+        if (data != null && data.isFixerMerchant)
+        {
+            if (door.IsChainLocked)
+            {
+                SetStatus("Take the chain off first.");
+                return;
+            }
+
+            door.OpenShopForCurrentMerchant();
+            return;
+        }
+
+        if (!door.LetInCurrentVisitor())
+        {
+            if (data != null && door.IsChainLocked)
+                SetStatus("Take the chain off first.");
+            return;
+        }
+
+        Refresh();
+        ForceShowPending();
+    }
+
+    public void World_OnReject()
+    {
+        if (door == null)
+            return;
+
+        if (door.DismissCurrentVisitor("was sent away"))
+        {
+            SetStatus("The visitor was sent away.");
+            ForceShowPending();
+        }
+    }
+
+    /// <summary>
+    /// Springs the trap on the visitor outside the closed door. The lever (TrapController) takes the
+    /// capture when there is one; without it the TrapManager does.
+    /// </summary>
+    public void World_OnTrap()
+    {
+        if (door == null)
+            return;
+
+        if (!door.CanActivateTrapForCurrentVisitor())
+        {
+            Debug.Log("[DoorUI] The trap cannot take this visitor.");
+            SetStatus("The trap cannot take this visitor.");
+            return;
+        }
+
+        VisitorData visitor = door.GetCurrentVisitorData();
+        bool captured = trapController != null
+            ? trapController.ActivateForVisitor(visitor)
+            : TrapManager.Instance.TryCaptureVisitor(visitor);
+
+        if (!captured)
+            return;
+
+        door.DismissCurrentVisitor("was taken by the trap");
+        SetStatus(DisplayName(visitor) + " was taken by the trap.");
+    }
+
+    /// <summary>While peeking, the dagger draws the visitor's blood and shows its colour.</summary>
+    public void World_OnDagger()
+    {
+        if (door == null || door.CurrentState != DoorController.State.Ajar)
+            return;
+
+        VisitorData visitor = door.GetCurrentVisitorData();
+        if (visitor == null)
+            return;
+
+        if (daggerVisual != null)
+            daggerVisual.Play(visitor.bloodType);
+
+        Debug.Log("[DoorUI] Dagger check: " + DisplayName(visitor) + " bleeds " + visitor.bloodType);
+        SetStatus("Blood: " + visitor.bloodType);
+    }
+
+    /// <summary>Pulling the main handle opens the door, by the same rules as the Open button.</summary>
+    public void World_OnMainDoorHandle()
+    {
+        World_OnOpen();
+    }
+
+    /// <summary>
+    /// Seats the visitor let in on the slot's seat; the door then lets go of them and closes.
+    /// </summary>
+    public bool TrySeatCurrentVisitorIntoSlot(SeatSlot slot)
+    {
+        if (!CanUseSeatSlot(slot))
+        {
+            Debug.Log("[DoorUI] That seat cannot be used now.");
+            return false;
+        }
+
+        VisitorActor actor = door.CurrentVisitorActor;
+        int slotIndex = SeatingManager.Instance.SlotToIndex(slot);
+
+        if (!SeatingManager.Instance.SeatVisitor(actor, slotIndex))
+        {
+            Debug.LogWarning("[DoorUI] SeatingManager refused slot " + slotIndex + ".");
+            Refresh();
+            return false;
+        }
+
+        Debug.Log("[DoorUI] Seated " + DisplayName(actor.data) + " in slot " + slotIndex);
+        door.CompleteSeating();
+        SetStatus(DisplayName(actor.data) + " takes a seat.");
+        Refresh();
+        ForceShowPending();
+        return true;
+    }
+
+    /// <summary>
+    /// A slot can take the visitor when someone let in waits for a seat and the slot has a free seat
+    /// the SeatingManager knows.
+    /// </summary>
+    public bool CanUseSeatSlot(SeatSlot slot)
+    {
+        if (slot == null || slot.placedSeat == null || slot.placedSeat.IsOccupied)
+            return false;
+
+        if (door == null || door.CurrentVisitorActor == null)
+            return false;
+
+        return SeatingManager.Instance != null && SeatingManager.Instance.SlotToIndex(slot) >= 0;
+    }
+}

@@ -1,0 +1,115 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class DoorControllerTests : WorldTest
+    {
+        private static VisitorData Visitor(string id, System.Action<VisitorData> setup = null)
+        {
+            var visitor = ScriptableObject.CreateInstance<VisitorData>();
+            visitor.name = visitor.visitorId = visitor.displayName = id;
+            setup?.Invoke(visitor);
+            return visitor;
+        }
+
+        /// <summary>A door with its visuals; visitors get a blank body from the fallback actor prefab.</summary>
+        internal static DoorController Door()
+        {
+            var visuals = Spawn<DoorVisualController>("Door visuals");
+            return Spawn<DoorController>("Door", ("doorVisuals", visuals), ("fallbackActorPrefab", SceneFile.Prefab("Visitor body")));
+        }
+
+        [Theory]
+        [InlineData("ready", true)]
+        [InlineData("no visitor", false)]
+        [InlineData("door ajar", false)]
+        [InlineData("trap locked", false)]
+        [InlineData("merchant", false)]
+        [InlineData("flyer", false)]
+        public void TrapCanFire_OnlyForAnAcceptableVisitorOutsideTheClosedDoor(string situation, bool expected)
+        {
+            Spawn<TrapManager>("Trap", ("trapUpgradeTier", situation == "trap locked" ? 0 : 1));
+            var door = Door();
+            if (situation != "no visitor")
+                door.ReceiveVisitor(Visitor("V", v => { v.isMerchant = situation == "merchant"; v.canFly = situation == "flyer"; }));
+            if (situation == "door ajar")
+                door.TogglePeek();
+
+            Assert.Equal(expected, door.CanActivateTrapForCurrentVisitor());
+        }
+
+        [Theory]
+        [InlineData("chain on")]
+        [InlineData("merchant")]
+        [InlineData("card vendor")]
+        [InlineData("fixer")]
+        public void LetIn_IsRefusedWithTheChainOnAndForTraders(string situation)
+        {
+            var door = Door();
+            var visitor = Visitor("V", v => { v.isMerchant = situation == "merchant"; v.isCardVendor = situation == "card vendor"; v.isFixerMerchant = situation == "fixer"; });
+            door.ReceiveVisitor(visitor);
+            if (situation != "chain on")
+                door.ToggleChain();
+
+            Assert.False(door.LetInCurrentVisitor());
+            Assert.Equal(DoorController.State.Closed, door.CurrentState);
+            Assert.Same(visitor, door.GetCurrentVisitorData());
+            Assert.Null(door.CurrentVisitorActor);
+        }
+
+        [Fact]
+        public void LetIn_OpensFully_AndTheDoorHoldsTheVisitorAsAnAcceptedActor()
+        {
+            var door = Door();
+            var visitor = Visitor("V");
+            var opened = new List<VisitorData>();
+            door.OnDoorOpened += opened.Add;
+            door.ReceiveVisitor(visitor);
+            door.ToggleChain();
+
+            Assert.True(door.LetInCurrentVisitor());
+
+            Assert.Equal(DoorController.State.FullyOpen, door.CurrentState);
+            Assert.Null(door.GetCurrentVisitorData());
+            Assert.Equal(VisitorActor.ActorState.Accepted, door.CurrentVisitorActor.state);
+            Assert.Same(visitor, door.CurrentVisitorActor.BaseData);
+            Assert.Equal(new[] { visitor }, opened);
+        }
+
+        [Fact]
+        public void Chain_TogglesOnlyWhileTheDoorIsClosed()
+        {
+            var door = Door();
+            door.ReceiveVisitor(Visitor("V"));
+
+            Assert.True(door.ToggleChain());
+            door.TogglePeek();
+
+            Assert.Equal(DoorController.State.Ajar, door.CurrentState);
+            Assert.False(door.ToggleChain());
+            Assert.False(door.IsChainLocked);
+        }
+
+        [Fact]
+        public void SendingAway_ClosesTheDoor_FreesIt_AndEndsTheVisit()
+        {
+            var door = Door();
+            int closed = 0;
+            door.OnDoorClosed += () => closed++;
+            door.ReceiveVisitor(Visitor("V"));
+            door.ToggleChain();
+            door.LetInCurrentVisitor();
+            var actor = door.CurrentVisitorActor;
+
+            Assert.True(door.DismissCurrentVisitor("was sent away"));
+            PlayerLoop.Step();
+
+            Assert.Equal(1, closed);
+            Assert.True(door.IsFree);
+            Assert.Equal(DoorController.State.Closed, door.CurrentState);
+            Assert.True(actor == null);
+        }
+    }
+}
