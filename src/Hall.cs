@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// serialized fields, and the content assets — then brings them to life together, as a scene load
 /// does (every object is in place before the first Awake).
 /// </summary>
-public static class Hall
+public static partial class Hall
 {
     private static readonly List<GameObject> roots = new List<GameObject>();
 
@@ -25,11 +25,25 @@ public static class Hall
         BuildPauseMenu();
         BuildRecipeBook();
         BuildWorldItems();
+        BuildVisitorsAndDoor();
+        BuildSeatsAndTrap();
+        BuildCombat();
+        BuildMerchants();
+        BuildDayEnd();
+        BuildRest();
 
         foreach (GameObject root in roots)
             root.SetActive(true);
         Debug.Log("[Hall] Built");
     }
+
+    // Each part of the game adds its objects in its own file (Hall.Door.cs, Hall.Seats.cs, ...).
+    static partial void BuildVisitorsAndDoor();
+    static partial void BuildSeatsAndTrap();
+    static partial void BuildCombat();
+    static partial void BuildMerchants();
+    static partial void BuildDayEnd();
+    static partial void BuildRest();
 
     // ---------------- audio ----------------
 
