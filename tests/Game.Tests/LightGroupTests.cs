@@ -71,14 +71,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FlashWithoutHold_NeverShowsThePeak()
+        public void FlashWithoutHold_NeverShowsThePeak_AndTheNextFlashSavesTheNewTarget()
         {
             var group = StartGroup();
 
             group.Flash(peakMultiplier: 3f, holdTime: 0f);
             PlayerLoop.Step();
-
             AssertLamp(2f, Color.white);
+
+            group.FadeToMultiplier(0.5f);
+            group.Flash(peakMultiplier: 3f, holdTime: 0f);
+            PlayerLoop.Run(3f);
+            AssertLamp(1f, Color.white);
         }
 
         [Fact]
