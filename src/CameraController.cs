@@ -28,6 +28,7 @@ public class CameraController : MonoBehaviour
     private Vector2 lookOffset;
 
     private Coroutine transitionRoutine;
+    private bool transitioning;
 
     private float shakeTimeLeft;
     private float shakeDuration;
@@ -35,7 +36,7 @@ public class CameraController : MonoBehaviour
     private float shakeRotAmplitude;
 
     /// <summary>True while a move to a point or back to follow is running.</summary>
-    public bool IsTransitioning => transitionRoutine != null;
+    public bool IsTransitioning => transitioning;
 
     private void Awake()
     {
@@ -58,7 +59,7 @@ public class CameraController : MonoBehaviour
         Vector2 look = PlayerInputReader.Instance != null ? PlayerInputReader.Instance.LookValue : Vector2.zero;
 
         // Free look only while roaming: following the head, with the cursor locked and time running.
-        if (following && transitionRoutine == null)
+        if (following && !transitioning)
         {
             if (Cursor.lockState == CursorLockMode.Locked && Time.timeScale > 0f)
             {
@@ -70,7 +71,7 @@ public class CameraController : MonoBehaviour
                 basePosition = followTarget.position;
             baseRotation = Quaternion.Euler(pitch, yaw, 0f);
         }
-        else if (lookAround && transitionRoutine == null)
+        else if (lookAround && !transitioning)
         {
             lookOffset.x = Mathf.Clamp(lookOffset.x + look.x * lookMultiplier, -lookLimitDegrees, lookLimitDegrees);
             lookOffset.y = Mathf.Clamp(lookOffset.y + look.y * lookMultiplier, -lookLimitDegrees, lookLimitDegrees);
@@ -192,6 +193,7 @@ public class CameraController : MonoBehaviour
     private void StartTransition(Transform target, float duration, bool followAtEnd)
     {
         StopTransition();
+        transitioning = true;
         transitionRoutine = StartCoroutine(TransitionRoutine(target, duration, followAtEnd));
     }
 
@@ -202,6 +204,7 @@ public class CameraController : MonoBehaviour
             StopCoroutine(transitionRoutine);
             transitionRoutine = null;
         }
+        transitioning = false;
     }
 
     private IEnumerator TransitionRoutine(Transform target, float duration, bool followAtEnd)
@@ -221,6 +224,7 @@ public class CameraController : MonoBehaviour
         basePosition = TargetPosition(target);
         baseRotation = TargetRotation(target, followAtEnd);
         following = followAtEnd;
+        transitioning = false;
         transitionRoutine = null;
     }
 
