@@ -244,6 +244,10 @@ public class DayCycleManager : MonoBehaviour
         }
 
         // 5) Только теперь увеличиваем день
+        // The end of the first day makes the spider's after-first-day line the next one it says.
+        if (currentDayIndex == 1)
+            SpiderAssistantManager.Instance?.NotifyFirstDayCompleted();
+
         currentDayIndex++;
 
         // 6) Запускаем новый день trap-систем ДО переноса игрока

@@ -1,6 +1,6 @@
 // Stand-in for the Unity player: runs the game's start ([RuntimeInitializeOnLoadMethod]), the frame loop (frames of
-// 1/60 s), keyboard and mouse (fed through InputFeed), the UI event system (clicks on uGUI buttons, slider drags) and a
-// text "screen" of what is shown. Commands are typed on standard input, one a line (or read from a file through <).
+// 1/60 s), keyboard and mouse (fed through InputFeed), the UI event system (clicks on uGUI buttons, slider drags,
+// dropdown choices) and a text "screen" of what is shown. Commands are typed on standard input, one a line (or read from a file through <).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -96,6 +96,8 @@ public static class UnityPlayer
                 return ClickButton(rest);
             case "slider":
                 return SetSlider(args);
+            case "dropdown":
+                return ChooseOption(args);
             case "screen":
                 return ScreenText();
             case "quit":
@@ -147,6 +149,19 @@ public static class UnityPlayer
         return "";
     }
 
+    static string ChooseOption(string[] args)
+    {
+        if (args.Length < 2) return "usage: dropdown <name> <option>";
+        string name = string.Join(" ", args.Take(args.Length - 1));
+        var dropdown = Object.FindObjectsByType<TMP_Dropdown>(FindObjectsSortMode.None).FirstOrDefault(d => Visible(d) && Same(d.gameObject.name, name));
+        if (dropdown == null) return "no such dropdown: " + name;
+        int index = dropdown.options.FindIndex(o => Same(o.text, args[args.Length - 1]));
+        if (index < 0) return "no such option: " + args[args.Length - 1];
+        dropdown.value = index;
+        PlayerLoop.Step();
+        return "";
+    }
+
     static bool Same(string a, string b) => a != null && string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase);
 
     /// <summary>Shown: active in the hierarchy, enabled, and no enabled CanvasGroup on it or above it has alpha 0.</summary>
@@ -194,6 +209,8 @@ public static class UnityPlayer
             if (Visible(b)) sb.AppendLine("button " + b.gameObject.name + " \"" + Label(b) + "\"" + (b.IsInteractable() ? "" : " (not interactable)"));
         foreach (var s in Object.FindObjectsByType<Slider>(FindObjectsSortMode.None))
             if (Visible(s)) sb.AppendLine("slider " + s.gameObject.name + " = " + s.value.ToString("0.00", Inv));
+        foreach (var d in Object.FindObjectsByType<TMP_Dropdown>(FindObjectsSortMode.None))
+            if (Visible(d)) sb.AppendLine("dropdown " + d.gameObject.name + " = " + (d.value >= 0 && d.value < d.options.Count ? d.options[d.value].text : "(none)"));
         return sb.ToString().TrimEnd('\n', '\r');
     }
 }
