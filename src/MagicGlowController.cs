@@ -344,6 +344,9 @@ public class MagicGlowController : MonoBehaviour
         currentColor = overrideColor;
         currentIntensity = overrideIntensity;
         ApplyEmission(currentColor, currentIntensity);
+        // The hold writes nothing itself, so Update's smoothing must aim at the override too.
+        targetColor = overrideColor;
+        targetIntensity = overrideIntensity;
 
         if (holdDuration > 0f)
         {
