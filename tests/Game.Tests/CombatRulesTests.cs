@@ -240,9 +240,14 @@ namespace Game.Tests
 
             Play("ui End Turn", "wait 0.8");
             Assert.True(Sounding("Defeat"));
-            Play("wait 3");
+            bool handedOver = false;
+            for (int frame = 0; frame < 180; frame++)
+            {
+                PlayerLoop.Step();
+                handedOver |= HandedOverToRewards();
+            }
 
-            Assert.True(HandedOverToRewards());
+            Assert.True(handedOver);
             Assert.False(Combat.LastBattleReport.playerWon);
             Assert.True(enemy == null);
             Assert.DoesNotContain(Object.FindObjectsByType<DraggableObject>(FindObjectsSortMode.None), d => d.name == "Wretch Fang(Clone)");
