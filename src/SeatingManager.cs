@@ -152,6 +152,10 @@ public class SeatingManager : MonoBehaviour
             actor.actorRigidbody.angularVelocity = Vector3.zero;
         }
 
+        // The door showed the actor as a visual only; seated, its body can be looked at and talked to.
+        if (actor.actorCollider != null)
+            actor.actorCollider.enabled = true;
+
         actor.state = VisitorActor.ActorState.Seated;
 
         string visitorId = actor.data.visitorId;
