@@ -88,7 +88,6 @@ namespace UnityEngine
                 {
                     if (c.gameObject.IsAsset) continue;
                     if (!includeInactive && !c.gameObject.activeInHierarchy) continue;
-                    if (!includeInactive && c is Behaviour b && !b.enabled) { }
                     yield return c;
                 }
                 else if (o is GameObject g)

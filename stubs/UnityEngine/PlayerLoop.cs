@@ -140,7 +140,6 @@ namespace UnityEngine
                     if (other.m_Done) continue;
                     other.m_Waiters.Add(this);
                 }
-                if (y is CustomYieldInstruction c && !c.keepWaiting) { }
                 return;
             }
             // Finished: whoever waits on this coroutine goes on at once.
