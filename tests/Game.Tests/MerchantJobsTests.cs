@@ -247,8 +247,9 @@ namespace Game.Tests
             Play("ui Card Slot");
             Assert.Equal(4, The<SpellPedestal>().maxSlots);
 
+            int tier = TrapManager.Instance.TrapUpgradeTier;
             Play("ui Trap Upgrade");
-            Assert.Equal(1, TrapManager.Instance.TrapUpgradeTier);
+            Assert.Equal(tier + 1, TrapManager.Instance.TrapUpgradeTier);
             Assert.True(TrapManager.Instance.IsTrapUnlocked());
 
             string bought = Play("ui More Visitors", "screen");
