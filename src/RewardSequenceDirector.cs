@@ -86,7 +86,7 @@ public class RewardSequenceDirector : MonoBehaviour
 
         if (dayResult != null)
         {
-            dayResult.totalCoinsEarned = visitorResults != null ? visitorResults.Sum(v => v.coins) : 0;
+            dayResult.totalCoinsEarned = (visitorResults != null ? visitorResults.Sum(v => v.coins) : 0) + dayResult.trapDelta;
             dayResult.profitAfterRent = dayResult.totalCoinsEarned - dayResult.rentToPay;
         }
 
