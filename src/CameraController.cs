@@ -56,12 +56,14 @@ public class CameraController : MonoBehaviour
 
     private void LateUpdate()
     {
-        Vector2 look = PlayerInputReader.Instance != null ? PlayerInputReader.Instance.LookValue : Vector2.zero;
+        PlayerInputReader input = PlayerInputReader.Instance;
+        Vector2 look = input != null ? input.LookValue : Vector2.zero;
 
-        // Free look only while roaming: following the head, with the cursor locked and time running.
+        // Free look only while roaming: following the head, in the move state, with time running.
         if (following && !transitioning)
         {
-            if (Cursor.lockState == CursorLockMode.Locked && Time.timeScale > 0f)
+            PlayerStateMachine player = input != null ? input.GetComponent<PlayerStateMachine>() : null;
+            if (player != null && player.CurrentState is PlayerMoveState && Time.timeScale > 0f)
             {
                 yaw += look.x * lookSensitivity;
                 pitch = Mathf.Clamp(pitch - look.y * lookSensitivity, minPitch, maxPitch);

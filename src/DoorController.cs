@@ -41,6 +41,8 @@ public class DoorController : MonoBehaviour
     private VisitorData _visitor;
     private bool _chainLocked = true;
     private bool _grilleInspection;
+    private CursorLockMode _tradeCursorLock;
+    private bool _tradeCursorVisible;
 
     public State CurrentState => _state;
     public bool IsChainLocked => _chainLocked;
@@ -382,6 +384,12 @@ public class DoorController : MonoBehaviour
             return;
         }
 
+        // A trade panel needs the pointer: it is freed while the panel is open and given back on close.
+        _tradeCursorLock = Cursor.lockState;
+        _tradeCursorVisible = Cursor.visible;
+        Cursor.lockState = CursorLockMode.None;
+        Cursor.visible = true;
+
         Debug.Log("[DoorController] Trading with " + data.displayName);
     }
 
@@ -389,6 +397,8 @@ public class DoorController : MonoBehaviour
     private void HandleTradePanelClosed()
     {
         Debug.Log("[DoorController] Trade panel closed.");
+        Cursor.lockState = _tradeCursorLock;
+        Cursor.visible = _tradeCursorVisible;
         OnStateChanged?.Invoke(_state);
     }
 }

@@ -91,6 +91,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "\"Black Candle\"", "\"Silver Candelabrum\"", "\"Saint's Finger\"" }, Wares(open).Take(3));
             Assert.Equal(new[] { "text Price: 20", "text Price: 150", "text Price: 60", "text Price: unlock 30", "text Price: unlock 45" }, Lines(open, "text Price:"));
             Assert.Equal(2, Wares(open).Count(w => w.EndsWith("(not interactable)")));
+            Assert.Contains("cursor: None visible=True", open);
 
             string bought = Play("ui Black Candle", "wait 0.5", "screen");
             Assert.Equal(80, Gold);
@@ -117,6 +118,7 @@ namespace Game.Tests
             string closed = Play("ui Finish", "wait 0.2", "screen");
             Assert.DoesNotContain("Buy Button", closed);
             Assert.True(Logged("[DoorController] Trade panel closed."));
+            Assert.Contains("cursor: Locked visible=False", closed);
             Assert.Equal("The Peddler", The<DoorController>().GetCurrentVisitorData().displayName);
         }
 
