@@ -85,7 +85,7 @@ public class CameraController : MonoBehaviour
         if (shakeTimeLeft > 0f)
         {
             shakeTimeLeft -= Time.deltaTime;
-            float fade = Mathf.Clamp01(shakeTimeLeft / Mathf.Max(0.0001f, shakeDuration));
+            float fade = Mathf.Clamp01(shakeTimeLeft / shakeDuration);
             position += Random.insideUnitSphere * shakePosAmplitude * fade;
             rotation *= Quaternion.Euler(Random.insideUnitSphere * shakeRotAmplitude * fade);
         }

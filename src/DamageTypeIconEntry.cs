@@ -1,13 +1,8 @@
-using UnityEngine;
-
 /// <summary>
-/// Serializable so it can be edited in the inspector; pairs a damage type with its vulnerability
-/// and resistance sprites.
+/// A damage type with its vulnerability and resistance sprites, for CombatUI: the same entry as a
+/// recipe's.
 /// </summary>
 [System.Serializable]
-public class DamageTypeIconEntry
+public class DamageTypeIconEntry : RecipeDamageTypeIconEntry
 {
-    public DamageType damageType;
-    public Sprite vulnerabilityIcon;
-    public Sprite resistanceIcon;
 }

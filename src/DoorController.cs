@@ -25,7 +25,7 @@ public class DoorController : MonoBehaviour
     [Tooltip("Actor used for a visitor whose data has no actor prefab.")]
     public GameObject fallbackActorPrefab;
 
-    [Header("Trade panels (found in the scene when empty)")]
+    [Header("Trade panels")]
     public ShopUIController shopUI;
     public CardVendorUIController cardVendorUI;
     public FixerMerchantUIController fixerUI;
@@ -53,12 +53,6 @@ public class DoorController : MonoBehaviour
     /// <summary>No one at the door and no one let in waiting for a seat.</summary>
     public bool IsFree => _visitor == null && CurrentVisitorActor == null;
 
-    private void Awake()
-    {
-        if (doorVisuals == null)
-            doorVisuals = GetComponentInChildren<DoorVisualController>(true);
-    }
-
     /// <summary>
     /// The base data of the visitor behind the door, or null when no one waits outside (also after
     /// the visitor was let in: CurrentVisitorActor holds it then).
@@ -69,20 +63,11 @@ public class DoorController : MonoBehaviour
     }
 
     /// <summary>
-    /// A new visitor knocks. The door is reset for them: closed, chain on, no grille view. Refused
-    /// while the door is still busy with someone.
+    /// A new visitor knocks at the free (so closed) door. The door is reset for them: chain on, no
+    /// grille view.
     /// </summary>
     public void ReceiveVisitor(VisitorData visitor)
     {
-        if (visitor == null)
-            return;
-
-        if (!IsFree)
-        {
-            Debug.LogWarning("[DoorController] Door is busy, " + visitor.displayName + " cannot come yet.");
-            return;
-        }
-
         _visitor = visitor;
         _chainLocked = true;
         _grilleInspection = false;
@@ -93,11 +78,8 @@ public class DoorController : MonoBehaviour
             doorVisuals.SetChainLocked(true);
         }
 
-        if (_state != State.Closed)
-            ApplyState(State.Closed);
-        else
-            OnStateChanged?.Invoke(_state);
-
+        // Every visit ends by closing the door, so it is already Closed here.
+        OnStateChanged?.Invoke(_state);
         Debug.Log("[DoorController] Visitor at the door: " + visitor.displayName);
     }
 
@@ -105,10 +87,10 @@ public class DoorController : MonoBehaviour
     /// Closed opens a crack on the chain (or wider when it is off) and shows the visitor; Ajar closes
     /// again. Needs a visitor outside.
     /// </summary>
-    public bool TogglePeek()
+    public void TogglePeek()
     {
-        if (_visitor == null || _state == State.FullyOpen)
-            return false;
+        if (_visitor == null)
+            return;
 
         if (_state == State.Closed)
         {
@@ -120,8 +102,6 @@ public class DoorController : MonoBehaviour
         {
             ApplyState(State.Closed);
         }
-
-        return true;
     }
 
     /// <summary>The chain is put on or taken off only while the door is closed.</summary>
@@ -142,8 +122,8 @@ public class DoorController : MonoBehaviour
 
     /// <summary>
     /// Opens the door fully and lets the visitor in: the door's actor is promoted and handed over to
-    /// the door as CurrentVisitorActor, Accepted, until it is seated. Refused with the chain on, when
-    /// already open, for traders, and when no actor can be built.
+    /// the door as CurrentVisitorActor, Accepted, until it is seated. Refused with the chain on, for
+    /// traders, and when no actor can be built.
     /// </summary>
     public bool LetInCurrentVisitor()
     {
@@ -155,9 +135,6 @@ public class DoorController : MonoBehaviour
             Debug.Log("[DoorController] The chain is on; the door cannot open fully.");
             return false;
         }
-
-        if (_state == State.FullyOpen)
-            return false;
 
         if (_visitor.isMerchant || _visitor.isCardVendor || _visitor.isFixerMerchant)
         {
@@ -191,9 +168,6 @@ public class DoorController : MonoBehaviour
     /// </summary>
     public void CompleteSeating()
     {
-        if (CurrentVisitorActor == null)
-            return;
-
         CurrentVisitorActor = null;
         EndVisit(true);
     }
@@ -209,7 +183,7 @@ public class DoorController : MonoBehaviour
 
         VisitorData leaving = _visitor != null ? _visitor : CurrentVisitorActor.BaseData;
         RemoveVisitorObjects();
-        Debug.Log("[DoorController] " + (leaving != null ? leaving.displayName : "Visitor") + " " + reason + ".");
+        Debug.Log("[DoorController] " + leaving.displayName + " " + reason + ".");
         EndVisit(true);
         return true;
     }
@@ -340,44 +314,11 @@ public class DoorController : MonoBehaviour
         }
 
         if (data.isMerchant)
-        {
-            if (shopUI == null)
-                shopUI = FindFirstObjectByType<ShopUIController>(FindObjectsInactive.Include);
-
-            if (shopUI == null)
-            {
-                Debug.LogWarning("[DoorController] No ShopUIController in the scene.");
-                return;
-            }
-
             shopUI.OpenForMerchant(data, HandleTradePanelClosed);
-        }
         else if (data.isCardVendor)
-        {
-            if (cardVendorUI == null)
-                cardVendorUI = FindFirstObjectByType<CardVendorUIController>(FindObjectsInactive.Include);
-
-            if (cardVendorUI == null)
-            {
-                Debug.LogWarning("[DoorController] No CardVendorUIController in the scene.");
-                return;
-            }
-
             cardVendorUI.ShowForVendor(data, HandleTradePanelClosed);
-        }
         else if (data.isFixerMerchant)
-        {
-            if (fixerUI == null)
-                fixerUI = FindFirstObjectByType<FixerMerchantUIController>(FindObjectsInactive.Include);
-
-            if (fixerUI == null)
-            {
-                Debug.LogWarning("[DoorController] No FixerMerchantUIController in the scene.");
-                return;
-            }
-
             fixerUI.OpenForFixer(data, HandleTradePanelClosed);
-        }
         else
         {
             Debug.Log("[DoorController] " + data.displayName + " has nothing to sell.");

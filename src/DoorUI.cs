@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 
@@ -10,7 +9,6 @@ using UnityEngine;
 public class DoorUI : MonoBehaviour
 {
     [Header("References")]
-    [SerializeField] private DoorController door;
     [SerializeField] private DoorDaggerInspectVisual daggerVisual;
     [SerializeField] private TrapController trapController;
 
@@ -24,64 +22,44 @@ public class DoorUI : MonoBehaviour
     [Header("Seating")]
     [Tooltip("Shown while a visitor let in waits for a seat.")]
     public GameObject seatPanel;
-    [Tooltip("Filled from the children when empty.")]
-    public List<DoorSeatButtonUI> seatButtons = new List<DoorSeatButtonUI>();
 
-    private DoorController _subscribedDoor;
+    private DoorController door;
+    private DoorSeatButtonUI[] seatButtons;
     private bool _candleLit;
 
     /// <summary>Called on every door interaction; it is safe to call again with the same door.</summary>
     public void Initialize(DoorController controller)
     {
-        door = controller;
-        Subscribe(controller);
+        if (door != controller)
+        {
+            Unsubscribe();
+            door = controller;
+            door.OnStateChanged += HandleStateChanged;
+            door.OnDoorOpened += HandleVisitorEvent;
+            door.OnDoorClosed += Refresh;
+            door.OnVisitorPeeked += HandleVisitorEvent;
+        }
 
         if (daggerVisual == null)
             daggerVisual = FindFirstObjectByType<DoorDaggerInspectVisual>();
 
-        if (trapController == null)
-            trapController = FindFirstObjectByType<TrapController>();
-
-        if (seatButtons.Count == 0)
-            seatButtons.AddRange(GetComponentsInChildren<DoorSeatButtonUI>(true));
-
+        seatButtons = GetComponentsInChildren<DoorSeatButtonUI>(true);
         foreach (DoorSeatButtonUI seatButton in seatButtons)
-        {
-            if (seatButton != null)
-                seatButton.Initialize(this);
-        }
+            seatButton.Initialize(this);
 
         if (candleLight != null)
             candleLight.SetActive(_candleLit);
     }
 
-    private void Subscribe(DoorController controller)
-    {
-        if (_subscribedDoor == controller)
-            return;
-
-        Unsubscribe();
-        _subscribedDoor = controller;
-
-        if (controller != null)
-        {
-            controller.OnStateChanged += HandleStateChanged;
-            controller.OnDoorOpened += HandleVisitorEvent;
-            controller.OnDoorClosed += Refresh;
-            controller.OnVisitorPeeked += HandleVisitorEvent;
-        }
-    }
-
     private void Unsubscribe()
     {
-        if (_subscribedDoor == null)
+        if (door == null)
             return;
 
-        _subscribedDoor.OnStateChanged -= HandleStateChanged;
-        _subscribedDoor.OnDoorOpened -= HandleVisitorEvent;
-        _subscribedDoor.OnDoorClosed -= Refresh;
-        _subscribedDoor.OnVisitorPeeked -= HandleVisitorEvent;
-        _subscribedDoor = null;
+        door.OnStateChanged -= HandleStateChanged;
+        door.OnDoorOpened -= HandleVisitorEvent;
+        door.OnDoorClosed -= Refresh;
+        door.OnVisitorPeeked -= HandleVisitorEvent;
     }
 
     private void OnDestroy()
@@ -106,10 +84,7 @@ public class DoorUI : MonoBehaviour
             visitorNameText.text = DescribeVisitor();
 
         foreach (DoorSeatButtonUI seatButton in seatButtons)
-        {
-            if (seatButton != null)
-                seatButton.RefreshVisual();
-        }
+            seatButton.RefreshVisual();
     }
 
     /// <summary>
@@ -118,13 +93,13 @@ public class DoorUI : MonoBehaviour
     /// </summary>
     public void ForceShowPending()
     {
-        VisitorActor waiting = door != null ? door.CurrentVisitorActor : null;
+        VisitorActor waiting = door.CurrentVisitorActor;
 
         if (seatPanel != null)
             seatPanel.SetActive(waiting != null);
 
         if (waiting != null)
-            SetStatus("Choose a seat for " + DisplayName(waiting.data) + ".");
+            SetStatus("Choose a seat for " + waiting.data.displayName + ".");
     }
 
     /// <summary>
@@ -133,11 +108,8 @@ public class DoorUI : MonoBehaviour
     /// </summary>
     private string DescribeVisitor()
     {
-        if (door == null)
-            return "";
-
         if (door.CurrentVisitorActor != null)
-            return DisplayName(door.CurrentVisitorActor.data);
+            return door.CurrentVisitorActor.data.displayName;
 
         VisitorData data = door.GetCurrentVisitorData();
         if (data == null)
@@ -147,15 +119,7 @@ public class DoorUI : MonoBehaviour
             return "Someone is knocking";
 
         VisitorData shown = VisitorProgressManager.Instance != null ? VisitorProgressManager.Instance.GetEffectiveData(data) : data;
-        return DisplayName(shown);
-    }
-
-    private static string DisplayName(VisitorData data)
-    {
-        if (data == null)
-            return "the visitor";
-
-        return !string.IsNullOrWhiteSpace(data.displayName) ? data.displayName : data.name;
+        return shown.displayName;
     }
 
     private void SetStatus(string text)
@@ -164,16 +128,8 @@ public class DoorUI : MonoBehaviour
             statusText.text = text;
     }
 
-    private bool HasVisitor()
-    {
-        return door != null && (door.GetCurrentVisitorData() != null || door.CurrentVisitorActor != null);
-    }
-
     public void World_OnPeek()
     {
-        if (door == null)
-            return;
-
         door.TogglePeek();
         Refresh();
     }
@@ -181,7 +137,7 @@ public class DoorUI : MonoBehaviour
     /// <summary>Lights the candle by the door, or puts it out.</summary>
     public void World_OnCandle()
     {
-        if (!HasVisitor())
+        if (door.IsFree)
             return;
 
         _candleLit = !_candleLit;
@@ -194,9 +150,6 @@ public class DoorUI : MonoBehaviour
 
     public void World_OnToggleChain()
     {
-        if (door == null)
-            return;
-
         if (door.ToggleChain())
             SetStatus(door.IsChainLocked ? "The chain is on." : "The chain is off.");
     }
@@ -207,18 +160,9 @@ public class DoorUI : MonoBehaviour
     /// </summary>
     public void World_OnOpen()
     {
-        if (door == null)
-            return;
-
         VisitorData data = door.GetCurrentVisitorData();
-        if (data != null && data.isFixerMerchant)
+        if (data != null && data.isFixerMerchant && !door.IsChainLocked)
         {
-            if (door.IsChainLocked)
-            {
-                SetStatus("Take the chain off first.");
-                return;
-            }
-
             door.OpenShopForCurrentMerchant();
             return;
         }
@@ -236,9 +180,6 @@ public class DoorUI : MonoBehaviour
 
     public void World_OnReject()
     {
-        if (door == null)
-            return;
-
         if (door.DismissCurrentVisitor("was sent away"))
         {
             SetStatus("The visitor was sent away.");
@@ -246,15 +187,9 @@ public class DoorUI : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Springs the trap on the visitor outside the closed door. The lever (TrapController) takes the
-    /// capture when there is one; without it the TrapManager does.
-    /// </summary>
+    /// <summary>Springs the trap (through its lever) on the visitor outside the closed door.</summary>
     public void World_OnTrap()
     {
-        if (door == null)
-            return;
-
         if (!door.CanActivateTrapForCurrentVisitor())
         {
             Debug.Log("[DoorUI] The trap cannot take this visitor.");
@@ -263,21 +198,15 @@ public class DoorUI : MonoBehaviour
         }
 
         VisitorData visitor = door.GetCurrentVisitorData();
-        bool captured = trapController != null
-            ? trapController.ActivateForVisitor(visitor)
-            : TrapManager.Instance.TryCaptureVisitor(visitor);
-
-        if (!captured)
-            return;
-
+        trapController.ActivateForVisitor(visitor);
         door.DismissCurrentVisitor("was taken by the trap");
-        SetStatus(DisplayName(visitor) + " was taken by the trap.");
+        SetStatus(visitor.displayName + " was taken by the trap.");
     }
 
     /// <summary>While peeking, the dagger draws the visitor's blood and shows its colour.</summary>
     public void World_OnDagger()
     {
-        if (door == null || door.CurrentState != DoorController.State.Ajar)
+        if (door.CurrentState != DoorController.State.Ajar)
             return;
 
         VisitorData visitor = door.GetCurrentVisitorData();
@@ -287,7 +216,7 @@ public class DoorUI : MonoBehaviour
         if (daggerVisual != null)
             daggerVisual.Play(visitor.bloodType);
 
-        Debug.Log("[DoorUI] Dagger check: " + DisplayName(visitor) + " bleeds " + visitor.bloodType);
+        Debug.Log("[DoorUI] Dagger check: " + visitor.displayName + " bleeds " + visitor.bloodType);
         SetStatus("Blood: " + visitor.bloodType);
     }
 
@@ -310,17 +239,10 @@ public class DoorUI : MonoBehaviour
 
         VisitorActor actor = door.CurrentVisitorActor;
         int slotIndex = SeatingManager.Instance.SlotToIndex(slot);
-
-        if (!SeatingManager.Instance.SeatVisitor(actor, slotIndex))
-        {
-            Debug.LogWarning("[DoorUI] SeatingManager refused slot " + slotIndex + ".");
-            Refresh();
-            return false;
-        }
-
-        Debug.Log("[DoorUI] Seated " + DisplayName(actor.data) + " in slot " + slotIndex);
+        SeatingManager.Instance.SeatVisitor(actor, slotIndex);
+        Debug.Log("[DoorUI] Seated " + actor.data.displayName + " in slot " + slotIndex);
         door.CompleteSeating();
-        SetStatus(DisplayName(actor.data) + " takes a seat.");
+        SetStatus(actor.data.displayName + " takes a seat.");
         Refresh();
         ForceShowPending();
         return true;
@@ -332,12 +254,9 @@ public class DoorUI : MonoBehaviour
     /// </summary>
     public bool CanUseSeatSlot(SeatSlot slot)
     {
-        if (slot == null || slot.placedSeat == null || slot.placedSeat.IsOccupied)
+        if (slot.placedSeat == null || slot.placedSeat.IsOccupied || door.CurrentVisitorActor == null)
             return false;
 
-        if (door == null || door.CurrentVisitorActor == null)
-            return false;
-
-        return SeatingManager.Instance != null && SeatingManager.Instance.SlotToIndex(slot) >= 0;
+        return SeatingManager.Instance.SlotToIndex(slot) >= 0;
     }
 }

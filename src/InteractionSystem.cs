@@ -6,25 +6,23 @@ using UnityEngine;
 /// </summary>
 public static class InteractionSystem
 {
-    public const float InteractDistance = 3f;
+    private const float InteractDistance = 3f;
 
-    public static bool TryInteract(Transform playerTransform)
+    public static void TryInteract(Transform playerTransform)
     {
-        PlayerStateMachine player = playerTransform != null ? playerTransform.GetComponent<PlayerStateMachine>() : null;
         Camera cam = Camera.main;
-        if (player == null || cam == null)
-            return false;
+        if (cam == null)
+            return;
 
         Ray ray = new Ray(cam.transform.position, cam.transform.forward);
         if (!Physics.Raycast(ray, out RaycastHit hit, InteractDistance, ~0, QueryTriggerInteraction.Ignore))
-            return false;
+            return;
 
         IInteractable interactable = hit.collider.GetComponentInParent<IInteractable>();
         if (interactable == null)
-            return false;
+            return;
 
         Debug.Log("[InteractionSystem] Interact: " + hit.collider.name);
-        interactable.Interact(player);
-        return true;
+        interactable.Interact(playerTransform.GetComponent<PlayerStateMachine>());
     }
 }

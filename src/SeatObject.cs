@@ -13,22 +13,20 @@ public class SeatObject : MonoBehaviour
     [Tooltip("Where a seated visitor is placed. When empty, the seat itself.")]
     public Transform sitPoint;
 
-    public bool IsOccupied { get; private set; }
-
     /// <summary>
     /// The seated visitor's id; null while the seat is free.
     /// </summary>
     public string occupantId { get; private set; }
 
+    public bool IsOccupied => occupantId != null;
+
     public void Occupy(string visitorId)
     {
-        IsOccupied = true;
         occupantId = visitorId;
     }
 
     public void Vacate()
     {
-        IsOccupied = false;
         occupantId = null;
     }
 }

@@ -52,9 +52,6 @@ public class SeatingManager : MonoBehaviour
     /// </summary>
     public int SlotToIndex(SeatSlot slot)
     {
-        if (slot == null)
-            return -1;
-
         return slots.IndexOf(slot);
     }
 
@@ -76,7 +73,7 @@ public class SeatingManager : MonoBehaviour
     /// </summary>
     public int CountOccupiedNeighbors(SeatSlot slot)
     {
-        if (slot == null || slot.neighborSlots == null)
+        if (slot == null)
             return 0;
 
         int count = 0;
@@ -99,58 +96,17 @@ public class SeatingManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Seats the actor on the seat of slot slotIndex: it is parented to the seat's sit point, set
-    /// Seated, and the slot's assignment and seat record its visitor id. Returns false and changes
-    /// nothing when the actor is missing or already seated, or the slot does not exist, has no seat
-    /// or is occupied.
+    /// Seats the actor on the free seat of slot slotIndex (DoorUI.CanUseSeatSlot has checked it): it
+    /// is parented to the seat's sit point, set Seated, and the slot's assignment and seat record its
+    /// visitor id. Its body stays kinematic, as the door made it.
     /// </summary>
-    public bool SeatVisitor(VisitorActor actor, int slotIndex)
+    public void SeatVisitor(VisitorActor actor, int slotIndex)
     {
-        if (actor == null || actor.data == null)
-        {
-            Debug.LogWarning("[SeatingManager] No visitor to seat.");
-            return false;
-        }
-
-        if (actor.state == VisitorActor.ActorState.Seated)
-        {
-            Debug.LogWarning($"[SeatingManager] {actor.data.visitorId} is already seated.");
-            return false;
-        }
-
-        SeatSlot slot = GetSlotByIndex(slotIndex);
-        SeatAssignment assignment = GetAssignment(slotIndex);
-        if (slot == null || assignment == null)
-        {
-            Debug.Log($"[SeatingManager] Slot {slotIndex} does not exist.");
-            return false;
-        }
-
-        SeatObject seat = slot.placedSeat;
-        if (seat == null)
-        {
-            Debug.Log($"[SeatingManager] Slot {slotIndex} has no seat.");
-            return false;
-        }
-
-        if (assignment.occupied || seat.IsOccupied)
-        {
-            Debug.Log($"[SeatingManager] Slot {slotIndex} is occupied.");
-            return false;
-        }
-
+        SeatObject seat = slots[slotIndex].placedSeat;
         Transform sitPoint = seat.sitPoint != null ? seat.sitPoint : seat.transform;
         actor.transform.SetParent(sitPoint, false);
         actor.transform.localPosition = Vector3.zero;
         actor.transform.localRotation = Quaternion.identity;
-
-        // A kinematic body stays on the seat instead of falling off it.
-        if (actor.actorRigidbody != null)
-        {
-            actor.actorRigidbody.isKinematic = true;
-            actor.actorRigidbody.linearVelocity = Vector3.zero;
-            actor.actorRigidbody.angularVelocity = Vector3.zero;
-        }
 
         // The door showed the actor as a visual only; seated, its body can be looked at and talked to.
         if (actor.actorCollider != null)
@@ -159,13 +115,12 @@ public class SeatingManager : MonoBehaviour
         actor.state = VisitorActor.ActorState.Seated;
 
         string visitorId = actor.data.visitorId;
-        assignment.occupied = true;
-        assignment.occupantId = visitorId;
+        assignments[slotIndex].occupied = true;
+        assignments[slotIndex].occupantId = visitorId;
         seat.Occupy(visitorId);
         seatedActors[slotIndex] = actor;
 
         Debug.Log($"[SeatingManager] Seated {visitorId} on slot {slotIndex} ({seat.name}).");
-        return true;
     }
 
     /// <summary>

@@ -32,6 +32,5 @@ public class VisitorActor : MonoBehaviour
     {
         BaseData = visitorData;
         data = VisitorProgressManager.Instance != null ? VisitorProgressManager.Instance.GetEffectiveData(visitorData) : visitorData;
-        state = ActorState.AtDoor;
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -58,7 +59,7 @@ public class VisitorManager : MonoBehaviour
             door = FindFirstObjectByType<DoorController>();
 
         if (door != null)
-            door.OnDoorClosed += HandleDoorClosed;
+            door.OnDoorClosed += ScheduleNextArrival;
         else
             Debug.LogWarning("[VisitorManager] No DoorController in the scene; visitors cannot arrive.");
 
@@ -73,7 +74,7 @@ public class VisitorManager : MonoBehaviour
     private void OnDestroy()
     {
         if (door != null)
-            door.OnDoorClosed -= HandleDoorClosed;
+            door.OnDoorClosed -= ScheduleNextArrival;
 
         if (Instance == this)
             Instance = null;
@@ -120,19 +121,8 @@ public class VisitorManager : MonoBehaviour
             ScheduleNextArrival();
     }
 
-    private void HandleDoorClosed()
-    {
-        ScheduleNextArrival();
-    }
-
     private void ScheduleNextArrival()
     {
-        if (arrivalDelay <= 0f)
-        {
-            TryCallNextVisitor();
-            return;
-        }
-
         if (arrivalRoutine == null)
             arrivalRoutine = StartCoroutine(ArrivalRoutine());
     }
@@ -145,17 +135,16 @@ public class VisitorManager : MonoBehaviour
     }
 
     /// <summary>Eligible when arrivals are not blocked, the door is free and someone is still queued.</summary>
-    private bool TryCallNextVisitor()
+    private void TryCallNextVisitor()
     {
         if (arrivalsBlocked || door == null || !door.IsFree || queue.Count == 0)
-            return false;
+            return;
 
         VisitorData next = queue[0];
         queue.RemoveAt(0);
 
         Debug.Log($"[VisitorManager] Calling {next.displayName} to the door ({queue.Count} left today).");
         door.ReceiveVisitor(next);
-        return true;
     }
 
     /// <summary>
@@ -167,33 +156,27 @@ public class VisitorManager : MonoBehaviour
     {
         List<VisitorData> specials = new List<VisitorData>();
 
-        if (day.fixedVisitors != null)
+        foreach (VisitorData visitor in day.fixedVisitors)
         {
-            foreach (VisitorData visitor in day.fixedVisitors)
-            {
-                if (!CanSchedule(visitor, specials))
-                    continue;
+            if (!CanSchedule(visitor, specials))
+                continue;
 
-                if (visitor.IsSpecialScheduledVisitor())
-                    specials.Add(visitor);
-                else
-                    queue.Add(visitor);
-            }
+            if (visitor.IsSpecialScheduledVisitor())
+                specials.Add(visitor);
+            else
+                queue.Add(visitor);
         }
 
         List<VisitorData> candidates = new List<VisitorData>();
-        if (day.randomPool != null)
+        foreach (VisitorData visitor in day.randomPool)
         {
-            foreach (VisitorData visitor in day.randomPool)
-            {
-                if (!CanSchedule(visitor, specials) || candidates.Contains(visitor))
-                    continue;
+            if (!CanSchedule(visitor, specials) || candidates.Contains(visitor))
+                continue;
 
-                if (visitor.IsSpecialScheduledVisitor())
-                    specials.Add(visitor);
-                else
-                    candidates.Add(visitor);
-            }
+            if (visitor.IsSpecialScheduledVisitor())
+                specials.Add(visitor);
+            else
+                candidates.Add(visitor);
         }
 
         int capacity = DayVisitorCapacityManager.Instance != null
@@ -217,15 +200,9 @@ public class VisitorManager : MonoBehaviour
         }
 
         // Ascending index order, so each index is the visitor's place in the final queue.
-        List<VisitorData> indexed = specials.FindAll(s => s.specialQueuePlacement == SpecialQueuePlacement.AbsoluteIndex);
-        List<VisitorData> sorted = new List<VisitorData>();
-        foreach (VisitorData special in indexed)
-        {
-            int at = sorted.FindIndex(s => s.specialQueueIndex > special.specialQueueIndex);
-            sorted.Insert(at < 0 ? sorted.Count : at, special);
-        }
-
-        foreach (VisitorData special in sorted)
+        foreach (VisitorData special in specials
+                     .Where(s => s.specialQueuePlacement == SpecialQueuePlacement.AbsoluteIndex)
+                     .OrderBy(s => s.specialQueueIndex))
             queue.Insert(Mathf.Clamp(special.specialQueueIndex, 0, queue.Count), special);
     }
 

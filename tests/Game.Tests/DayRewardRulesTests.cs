@@ -61,7 +61,7 @@ namespace Game.Tests
             data.requests = requests.ToList();
             VisitorActor actor = new GameObject(id).AddComponent<VisitorActor>();
             actor.Initialize(data);
-            Assert.True(seating.SeatVisitor(actor, slots.FindIndex(s => s.slotId == slotId)));
+            seating.SeatVisitor(actor, slots.FindIndex(s => s.slotId == slotId));
             return actor;
         }
 

@@ -33,17 +33,31 @@ namespace Game.Tests
         [InlineData("no seat", false)]
         [InlineData("occupied", false)]
         [InlineData("not in the hall", false)]
-        public void SeatSlot_IsUsableOnlyForAFreeSeatOfTheHall_WhileSomeoneWaits(string situation, bool expected)
+        public void SeatSlot_IsUsableOnlyForAFreeSeatOfTheHall_WhileSomeoneWaits_AndARefusedOneChangesNothing(string situation, bool expected)
         {
             var slot = Slot("S", withSeat: situation != "no seat");
-            Spawn<SeatingManager>("Seating", ("slots", situation == "not in the hall" ? new List<SeatSlot>() : new List<SeatSlot> { slot }));
+            var seating = Spawn<SeatingManager>("Seating", ("slots", situation == "not in the hall" ? new List<SeatSlot>() : new List<SeatSlot> { slot }));
             var (ui, door) = PanelWithVisitor();
             if (situation != "no one let in")
                 Assert.True(door.LetInCurrentVisitor());
             if (situation == "occupied")
                 slot.placedSeat.Occupy("someone");
+            var actor = door.CurrentVisitorActor;
+            var parent = actor != null ? actor.transform.parent : null;
 
             Assert.Equal(expected, ui.CanUseSeatSlot(slot));
+            Assert.Equal(expected, ui.TrySeatCurrentVisitorIntoSlot(slot));
+
+            if (expected)
+                return;
+            if (actor != null)
+            {
+                Assert.Same(actor, door.CurrentVisitorActor);
+                Assert.Equal(VisitorActor.ActorState.Accepted, actor.state);
+                Assert.Same(parent, actor.transform.parent);
+            }
+            Assert.Equal(situation == "occupied" ? "someone" : null, slot.placedSeat?.occupantId);
+            Assert.All(seating.assignments, a => Assert.False(a.occupied));
         }
 
         [Fact]
@@ -70,6 +84,7 @@ namespace Game.Tests
         {
             var trap = Spawn<TrapManager>("Trap", ("trapUpgradeTier", 1));
             var (ui, door) = PanelWithVisitor();
+            SceneFile.Set(ui, "trapController", Spawn<TrapController>("Trap lever"));
             var visitor = door.GetCurrentVisitorData();
 
             ui.World_OnTrap();

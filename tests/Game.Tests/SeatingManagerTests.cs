@@ -40,27 +40,6 @@ namespace Game.Tests
             return actor;
         }
 
-        [Theory]
-        [InlineData(-1)]
-        [InlineData(3)]
-        [InlineData(1)]
-        [InlineData(0)]
-        public void SeatVisitor_RefusesAMissingSlotOrSeatOrAnOccupiedSeat_ChangingNothing(int slotIndex)
-        {
-            // Slot 0 is taken, slot 1 has no seat, slot 2 is free, 3 and -1 do not exist.
-            var seating = StartHall((true, true), (true, false), (false, true));
-            Assert.True(seating.SeatVisitor(Visitor("first"), 0));
-            var late = Visitor("late");
-
-            Assert.False(seating.SeatVisitor(late, slotIndex));
-
-            Assert.Equal(VisitorActor.ActorState.AtDoor, late.state);
-            Assert.Null(late.transform.parent);
-            Assert.Equal(new[] { "first", null, null }, seating.assignments.Select(a => a.occupied ? a.occupantId : null));
-            Assert.False(slots[2].placedSeat.IsOccupied);
-            Assert.Equal("first", slots[0].placedSeat.occupantId);
-        }
-
         [Fact]
         public void SeatVisitor_SitsTheActorOnTheSeatAndRecordsTheIdItActsWith()
         {
@@ -70,7 +49,7 @@ namespace Game.Tests
             visitor.data = ScriptableObject.CreateInstance<VisitorData>();
             visitor.data.visitorId = "miller_cultist";
 
-            Assert.True(seating.SeatVisitor(visitor, 1));
+            seating.SeatVisitor(visitor, 1);
 
             SeatObject seat = slots[1].placedSeat;
             Assert.Equal(VisitorActor.ActorState.Seated, visitor.state);
@@ -95,7 +74,7 @@ namespace Game.Tests
             // Slot 0 lists 1 and 2, and a slot of another hall that the manager does not hold.
             slots[0].neighborSlots = new[] { slots[1], slots[2], MakeSlot("Foreign", true, true) };
             foreach (int index in occupiedSlots)
-                Assert.True(seating.SeatVisitor(Visitor("v" + index), index));
+                seating.SeatVisitor(Visitor("v" + index), index);
 
             Assert.Equal(expected, seating.CountOccupiedNeighbors(slots[0]));
             Assert.Equal(0, seating.CountOccupiedNeighbors(null));
@@ -133,7 +112,8 @@ namespace Game.Tests
             Assert.True(second == null);
             Assert.All(seating.assignments, a => Assert.False(a.occupied));
             Assert.All(slots, s => Assert.False(s.placedSeat.IsOccupied));
-            Assert.True(seating.SeatVisitor(Visitor("next day"), 0));
+            seating.SeatVisitor(Visitor("next day"), 0);
+            Assert.Equal("next day", seating.GetOccupantIdAt(0));
         }
     }
 }

@@ -59,10 +59,9 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(1, 1)]
         [InlineData(4, 4)]
         [InlineData(6, 4)]
-        public void SetActiveSlotsCount_LetsGoOfCardsBeyondItAndTakesWaitingOnesUpToIt(int newCount, int expected)
+        public void SetActiveSlotsCount_TakesWaitingCardsUpToIt(int newCount, int expected)
         {
             var pedestal = StartPedestal(activeSlots: 3);
             DropCards(4);

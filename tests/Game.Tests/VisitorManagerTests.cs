@@ -23,7 +23,7 @@ namespace Game.Tests
             Spawn<DayVisitorCapacityManager>("Visitor capacity", ("baseRegularVisitorsPerDay", capacity));
             var manager = Spawn<VisitorManager>("Visitor manager",
                 ("daySchedule", days.ToList()), ("door", door), ("arrivalDelay", 0f), ("blockInitialArrivals", blockInitialArrivals));
-            PlayerLoop.Step();
+            PlayerLoop.Run(0.1f);
             return manager;
         }
 
@@ -31,10 +31,12 @@ namespace Game.Tests
         private static List<string> Arrivals(DoorController door)
         {
             var ids = new List<string>();
+            PlayerLoop.Step();
             for (int guard = 0; guard < 50 && door.GetCurrentVisitorData() != null; guard++)
             {
                 ids.Add(door.GetCurrentVisitorData().visitorId);
                 door.DismissCurrentVisitor("left");
+                PlayerLoop.Step();
             }
             return ids;
         }
@@ -90,6 +92,7 @@ namespace Game.Tests
             Assert.Null(door.GetCurrentVisitorData());
 
             manager.ReleaseInitialArrivalBlock(autoCallNext);
+            PlayerLoop.Step();
 
             Assert.Equal(expectedAtDoor, door.GetCurrentVisitorData()?.visitorId);
         }
