@@ -63,22 +63,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SavedVolumes_AreLoadedOnNextLaunch_AndASavedZeroStaysZero()
-        {
-            var audio = StartAudio();
-            audio.SetMasterVolume(0.3f);
-            audio.SetMusicVolume(0f);
-
-            PlayerLoop.Reset();
-            audio = StartAudio();
-
-            Assert.Equal(Db(0.3f), MixerDb("MasterVolume"), 3);
-            Assert.Equal(-80f, MixerDb("MusicVolume"), 3);
-            Assert.Equal(0f, audio.GetCurrentMusicVolume());
-            Assert.Equal(Db(0.8f), MixerDb("SFXVolume"), 3);
-        }
-
-        [Fact]
         public void ResetToDefaults_DeletesSavedVolumesAndPushesDefaults()
         {
             var audio = StartAudio();

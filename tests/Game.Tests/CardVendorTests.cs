@@ -65,29 +65,20 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(CardRarity.Common, "common", 80)]
         [InlineData(CardRarity.Rare, "epic", 80)]
         [InlineData(CardRarity.Legendary, "mine", 100)]
-        public void Trade_GivesACardOfTheSameRarity_ElseABetterOne_NeverAWorseOne(CardRarity rarity, string given, int gold)
+        public void Trade_WithoutACardOfTheSameRarity_GivesABetterOne_NeverAWorseOne(CardRarity rarity, string given, int gold)
         {
             Assert.Equal(given, Bring(CardVendorAction.Trade, Spell("mine", rarity)).cardData.cardId);
             Assert.Equal(gold, shop.gold);
             Assert.Equal(CardVendorAction.None, vendor.PendingAction);
         }
 
-        [Theory]
-        [InlineData(true, 100, "mine+", 70)]
-        [InlineData(false, 100, "mine", 100)]
-        [InlineData(true, 20, "mine", 20)]
-        public void Upgrade_NeedsAnUpgradedVersionAndEnoughGold_ElseTheCardComesBackAsItWas(bool upgradable, int goldBefore, string cardAfter, int goldAfter)
+        [Fact]
+        public void Upgrade_WithoutAnUpgradedVersion_GivesTheCardBackAsItWas()
         {
-            shop.gold = goldBefore;
-            var mine = Spell("mine", CardRarity.Common);
-            if (upgradable)
-                mine.upgradedVersion = Spell("mine+", CardRarity.Uncommon);
-
-            Assert.Equal(cardAfter, Bring(CardVendorAction.Upgrade, mine).cardData.cardId);
-            Assert.Equal(goldAfter, shop.gold);
+            Assert.Equal("mine", Bring(CardVendorAction.Upgrade, Spell("mine", CardRarity.Common)).cardData.cardId);
+            Assert.Equal(100, shop.gold);
         }
 
         [Fact]

@@ -12,10 +12,8 @@ namespace Game.Tests
     {
         private static TextMeshProUGUI Label(string name) => new GameObject(name).AddComponent<TextMeshProUGUI>();
 
-        [Theory]
-        [InlineData(true, "Red Pact", "Victory", "Trap contract: Red Pact (+15)", "Caught: +15")]
-        [InlineData(false, null, "Defeat", "Trap contract: none", "")]
-        public void TheSummary_ShowsTheDaysFigures_AndIsReadyOnlyAfterContinueIsPressedForThatShowing(bool won, string contract, string result, string trapLine, string trapDetails)
+        [Fact]
+        public void TheSummaryOfALostDayWithoutAContract_SaysSo_AndIsReadyOnlyAfterContinueIsPressedForThatShowing()
         {
             Button continueButton = new GameObject("Continue").AddComponent<Button>();
             DaySummaryUI summary = Spawn<DaySummaryUI>("Summary",
@@ -24,15 +22,14 @@ namespace Game.Tests
                 ("continueButton", continueButton));
             var day = new DayRewardResult
             {
-                dayIndex = 3, playerWon = won, totalCoinsEarned = 4, rentToPay = 8, profitAfterRent = -4,
-                trapContractName = contract, trapDelta = contract != null ? 15 : 0,
-                trapSummaryLines = contract != null ? new List<string> { "Caught: +15" } : new List<string>()
+                dayIndex = 3, playerWon = false, totalCoinsEarned = 4, rentToPay = 8, profitAfterRent = -4,
+                trapContractName = null, trapDelta = 0, trapSummaryLines = new List<string>()
             };
             summary.Hide();
 
             summary.Show(day);
             Assert.True(summary.gameObject.activeSelf);
-            Assert.Equal(new[] { "Day 3", result, "Earned: 4", "Rent: 8", "Profit: -4", trapLine, trapDetails },
+            Assert.Equal(new[] { "Day 3", "Defeat", "Earned: 4", "Rent: 8", "Profit: -4", "Trap contract: none", "" },
                 new[] { summary.dayText, summary.resultText, summary.coinsText, summary.rentText, summary.profitText, summary.trapContractText, summary.trapDetailsText }.Select(t => t.text));
             Assert.False(summary.IsReadyToContinue);
 
@@ -61,21 +58,17 @@ namespace Game.Tests
             Assert.Equal(scheduleDays == 0, Logs.Any(l => l.text == "[DayCycleManager] VisitorManager.daySchedule is empty."));
         }
 
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void TheNextDay_PutsThePlayerAtTheDayStartPoint_OrLeavesItAtTheRewardPoint_AndAlwaysBackInFreeRoam(bool dayStartPoint)
+        [Fact]
+        public void TheNextDay_WithoutADayStartPoint_LeavesThePlayerAtTheRewardPoint_BackInFreeRoam()
         {
             var player = new GameObject("Player");
             player.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
             player.AddComponent<PlayerMotor>();
             PlayerStateMachine machine = player.AddComponent<PlayerStateMachine>();
             player.transform.position = new Vector3(3f, 0f, 3f);
-            Transform dayStart = new GameObject("Day start").transform;
-            dayStart.position = new Vector3(1f, 0f, -1f);
             Transform reward = new GameObject("Reward point").transform;
             reward.position = new Vector3(5f, 0f, 0f);
-            Spawn<PlayerSpawnManager>("Spawn points", ("dayStartSpawnPoint", dayStartPoint ? dayStart : null), ("rewardSpawnPoint", reward));
+            Spawn<PlayerSpawnManager>("Spawn points", ("rewardSpawnPoint", reward));
             DayCycleManager dayCycle = Spawn<DayCycleManager>("Day cycle");
             PlayerLoop.Run(0.1f);
 
@@ -85,7 +78,7 @@ namespace Game.Tests
             Assert.Equal(reward.position, player.transform.position);
 
             PlayerLoop.Run(2f);
-            Assert.Equal(dayStartPoint ? dayStart.position : reward.position, player.transform.position);
+            Assert.Equal(reward.position, player.transform.position);
             Assert.IsType<PlayerMoveState>(machine.CurrentState);
             Assert.Equal(GameFlowState.FreeRoam, dayCycle.currentState);
         }

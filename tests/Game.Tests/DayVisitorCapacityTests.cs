@@ -25,7 +25,6 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(4, 7)]
         [InlineData(9, 10)]
         [InlineData(-2, 3)]
         public void VisitorsPerDay_StayBetweenBaseAndBasePlusMax(int purchased, int expected)

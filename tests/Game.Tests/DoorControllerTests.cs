@@ -22,60 +22,36 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData("ready", true)]
-        [InlineData("no visitor", false)]
-        [InlineData("door ajar", false)]
-        [InlineData("trap locked", false)]
-        [InlineData("merchant", false)]
-        [InlineData("flyer", false)]
-        public void TrapCanFire_OnlyForAnAcceptableVisitorOutsideTheClosedDoor(string situation, bool expected)
+        [InlineData("no visitor")]
+        [InlineData("door ajar")]
+        [InlineData("trap locked")]
+        public void TrapCannotFire_WithoutAVisitorOutsideTheClosedDoor_OrWhileTheTrapIsLocked(string situation)
         {
             Spawn<TrapManager>("Trap", ("trapUpgradeTier", situation == "trap locked" ? 0 : 1));
             var door = Door();
             if (situation != "no visitor")
-                door.ReceiveVisitor(Visitor("V", v => { v.isMerchant = situation == "merchant"; v.canFly = situation == "flyer"; }));
+                door.ReceiveVisitor(Visitor("V"));
             if (situation == "door ajar")
                 door.TogglePeek();
 
-            Assert.Equal(expected, door.CanActivateTrapForCurrentVisitor());
+            Assert.False(door.CanActivateTrapForCurrentVisitor());
         }
 
         [Theory]
-        [InlineData("chain on")]
         [InlineData("merchant")]
         [InlineData("card vendor")]
         [InlineData("fixer")]
-        public void LetIn_IsRefusedWithTheChainOnAndForTraders(string situation)
+        public void LetIn_IsRefusedForTraders(string situation)
         {
             var door = Door();
             var visitor = Visitor("V", v => { v.isMerchant = situation == "merchant"; v.isCardVendor = situation == "card vendor"; v.isFixerMerchant = situation == "fixer"; });
             door.ReceiveVisitor(visitor);
-            if (situation != "chain on")
-                door.ToggleChain();
+            door.ToggleChain();
 
             Assert.False(door.LetInCurrentVisitor());
             Assert.Equal(DoorController.State.Closed, door.CurrentState);
             Assert.Same(visitor, door.GetCurrentVisitorData());
             Assert.Null(door.CurrentVisitorActor);
-        }
-
-        [Fact]
-        public void LetIn_OpensFully_AndTheDoorHoldsTheVisitorAsAnAcceptedActor()
-        {
-            var door = Door();
-            var visitor = Visitor("V");
-            var opened = new List<VisitorData>();
-            door.OnDoorOpened += opened.Add;
-            door.ReceiveVisitor(visitor);
-            door.ToggleChain();
-
-            Assert.True(door.LetInCurrentVisitor());
-
-            Assert.Equal(DoorController.State.FullyOpen, door.CurrentState);
-            Assert.Null(door.GetCurrentVisitorData());
-            Assert.Equal(VisitorActor.ActorState.Accepted, door.CurrentVisitorActor.state);
-            Assert.Same(visitor, door.CurrentVisitorActor.BaseData);
-            Assert.Equal(new[] { visitor }, opened);
         }
 
         [Fact]

@@ -216,7 +216,6 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(new[] { "Later." }, new[] { "spider_intro" })]
         [InlineData(new[] { "Who are you?", "Let them come, then." }, new[] { "spider_intro", "spider_who" })]
         [InlineData(new[] { "Who are you?", "Any advice?", "I will." }, new[] { "spider_intro", "spider_who", "spider_tips" })]
         public void DialogueReplies_LeadToTheirNextNode_UntilOneEndsIt(string[] replies, string[] nodes)

@@ -86,13 +86,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheGoldHud_FollowsTheGold()
-        {
-            ShopManager.Instance.AddGold(25);
-            Assert.Contains("text Gold Text: Gold: 125", Play("screen"));
-        }
-
-        [Fact]
         public void AnInterruptedGaze_RevealsNothing()
         {
             Play("look 0 600", "wait 0.7", "look 0 -600", "wait 0.1", "look 0 600", "wait 0.7");

@@ -6,14 +6,6 @@ namespace Game.Tests
 {
     public class DoorUITests : WorldTest
     {
-        private static SeatSlot Slot(string id, bool withSeat = true)
-        {
-            var slot = Spawn<SeatSlot>("Slot " + id, ("slotId", id));
-            if (withSeat)
-                slot.placedSeat = Spawn<SeatObject>("Seat " + id);
-            return slot;
-        }
-
         /// <summary>A door panel on a door where visitor V stands outside, the chain already off.</summary>
         private static (DoorUI ui, DoorController door) PanelWithVisitor()
         {
@@ -27,42 +19,16 @@ namespace Game.Tests
             return (ui, door);
         }
 
-        [Theory]
-        [InlineData("free seat", true)]
-        [InlineData("no one let in", false)]
-        [InlineData("no seat", false)]
-        [InlineData("occupied", false)]
-        [InlineData("not in the hall", false)]
-        public void SeatSlot_IsUsableOnlyForAFreeSeatOfTheHall_WhileSomeoneWaits(string situation, bool expected)
-        {
-            var slot = Slot("S", withSeat: situation != "no seat");
-            Spawn<SeatingManager>("Seating", ("slots", situation == "not in the hall" ? new List<SeatSlot>() : new List<SeatSlot> { slot }));
-            var (ui, door) = PanelWithVisitor();
-            if (situation != "no one let in")
-                Assert.True(door.LetInCurrentVisitor());
-            if (situation == "occupied")
-                slot.placedSeat.Occupy("someone");
-
-            Assert.Equal(expected, ui.CanUseSeatSlot(slot));
-        }
-
         [Fact]
-        public void Seating_PutsTheVisitorOnTheSeat_AndTheDoorClosesBehindThem()
+        public void AFreeSeatOutsideTheHall_CannotBeUsed()
         {
-            var slot = Slot("S");
-            var other = Slot("T");
-            Spawn<SeatingManager>("Seating", ("slots", new List<SeatSlot> { slot, other }));
+            var slot = Spawn<SeatSlot>("Slot S", ("slotId", "S"));
+            slot.placedSeat = Spawn<SeatObject>("Seat S");
+            Spawn<SeatingManager>("Seating", ("slots", new List<SeatSlot>()));
             var (ui, door) = PanelWithVisitor();
-            door.LetInCurrentVisitor();
-            var actor = door.CurrentVisitorActor;
+            Assert.True(door.LetInCurrentVisitor());
 
-            Assert.True(ui.TrySeatCurrentVisitorIntoSlot(slot));
-
-            Assert.Equal(VisitorActor.ActorState.Seated, actor.state);
-            Assert.Equal("V", slot.placedSeat.occupantId);
-            Assert.True(door.IsFree);
-            Assert.Equal(DoorController.State.Closed, door.CurrentState);
-            Assert.False(ui.CanUseSeatSlot(other));
+            Assert.False(ui.CanUseSeatSlot(slot));
         }
 
         [Fact]

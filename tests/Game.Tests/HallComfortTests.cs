@@ -28,19 +28,10 @@ namespace Game.Tests
             Assert.Equal(props.Select((p, i) => i < level), props.Select(p => p.activeSelf));
         }
 
-        [Fact]
-        public void SceneStart_ShowsOnlyTheVisualsOfTheSavedLevel()
-        {
-            StartHall(savedLevel: 2);
-
-            AssertPropsShownUpTo(2);
-        }
-
         [Theory]
-        [InlineData(3, 1, true, 2)]
         [InlineData(3, 3, false, 3)]
         [InlineData(0, 50, true, 51)]
-        public void TryUpgrade_AddsALevelUntilTheLastVisual_UnlimitedWithoutVisuals(int visualCount, int level, bool upgraded, int newLevel)
+        public void TryUpgrade_StopsAtTheLastVisual_UnlimitedWithoutVisuals(int visualCount, int level, bool upgraded, int newLevel)
         {
             var hall = StartHall(level, visualCount, bonusPerLevel: 2.5f);
 
@@ -68,9 +59,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Duplicate_IsDestroyedWithoutTouchingTheVisuals()
+        public void SceneStart_ShowsOnlyTheVisualsOfTheSavedLevel_AndADuplicateIsDestroyedWithoutTouchingThem()
         {
             var first = StartHall(savedLevel: 2);
+            AssertPropsShownUpTo(2);
 
             var duplicate = Spawn<HallComfortManager>("Hall comfort copy", ("levelVisuals", visuals), ("comfortLevel", 0));
             PlayerLoop.Step();

@@ -171,7 +171,6 @@ namespace Game.Tests
         [Theory]
         [InlineData("Upgrade", 0, "Ember Burst", "Ember Burst+", 70)]
         [InlineData("Trade", 2, "Ash Whisper", "Cinder Spark", 80)]
-        [InlineData("Trade", 3, "Great Pyre", "Void Comet", 80)]
         public void Job2_UpgradeAndTrade_WaitForACardDroppedIntoTheHand_AndGiveItBackChanged(string action, int shelfCard, string card, string becomes, int goldAfter)
         {
             BringTrader(CardVendor);

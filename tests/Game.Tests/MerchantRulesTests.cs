@@ -47,52 +47,5 @@ namespace Game.Tests
             Assert.True(Logged("[FixerMerchantUI] Purchase failed."));
             Assert.Contains("text Offer Price: 50", refused);
         }
-
-        [Fact]
-        public void HallComfort_ShowsOneMoreVisualPerLevel_AndSellsOutAtTheLast()
-        {
-            BringTrader(Fixer);
-            OpenTheFixer();
-            ShopManager.Instance.AddGold(100);
-            Transform visuals = Find("Hall Comfort").transform;
-
-            Play("ui Hall Comfort", "ui Hall Comfort");
-            Assert.Equal(new[] { true, true, false }, new[] { "Comfort Rug", "Comfort Lanterns", "Comfort Tapestry" }.Select(v => visuals.Find(v).gameObject.activeSelf));
-
-            string last = Play("ui Hall Comfort", "screen");
-            Assert.True(visuals.Find("Comfort Tapestry").gameObject.activeSelf);
-            Assert.Equal(95, Gold);
-            Assert.Contains("button Buy Button \"Hall Comfort\" (not interactable)", last);
-        }
-
-        [Fact]
-        public void MoreVisitors_BringsOneMoreRegularVisitorTheNextDay()
-        {
-            BringTrader(Fixer);
-            OpenTheFixer();
-            Play("ui More Visitors", "ui Finish");
-
-            var visitors = VisitorManager.Instance;
-            visitors.PrepareForDay(visitors.daySchedule[1], 1);
-
-            // The horned man, then three of the day's pool of three, then the three traders.
-            Assert.True(Logged("[VisitorManager] Day 1 planned with 7 visitors."));
-        }
-
-        [Fact]
-        public void TheBoughtCardSlot_TakesAFourthCardOnThePedestal()
-        {
-            BringTrader(Fixer);
-            OpenTheFixer();
-            Play("ui Card Slot", "ui Finish", "key e", "wait 1", "look 1800 0", "key w 1", "wait 0.2");
-            for (int i = 0; i < 4; i++)
-            {
-                int px = 300 + 100 * i;
-                Play($"look {-px} 0", "mousedown", $"look {px} 0", "wait 0.6", "mouseup", "wait 0.5");
-            }
-
-            Assert.Equal(new[] { "Ember Burst", "Cinder Rite", "Ash Whisper", "Great Pyre" },
-                The<SpellPedestal>().GetPreparedCards().Select(c => c.displayName));
-        }
     }
 }

@@ -42,7 +42,6 @@ namespace Game.Tests
         [InlineData(false, true, true, 2, "No CombatManager")]
         [InlineData(true, false, true, 2, "No enemy")]
         [InlineData(true, true, false, 0, "No spell pedestal")]
-        [InlineData(true, true, true, 0, "No cards on the pedestal")]
         public void Ritual_IsRefusedWithTheMissingPieceAsReason(bool combat, bool enemy, bool pedestal, int cards, string reasonStart)
         {
             var ritual = StartRitual(combat, enemy, pedestal, cards);

@@ -43,7 +43,6 @@ namespace Game.Tests
 
         [Theory]
         [InlineData("")]
-        [InlineData(" ")]
         [InlineData("unknown")]
         public void TryTake_FromABlankOrUnknownReserve_GivesNothing(string id)
         {

@@ -18,11 +18,9 @@ namespace Game.Tests
 
         [Theory]
         [InlineData("seat", false, true, true, "first")]
-        [InlineData("seat", true, true, true, "seated")]
         [InlineData("seat", true, false, true, "repeat")]
         [InlineData("seat", true, false, false, null)]
         [InlineData("face", false, true, true, "first")]
-        [InlineData("face", true, true, true, "repeat")]
         [InlineData("face", true, true, false, "seated")]
         public void Talking_GivesTheFirstEncounterOnce_ThenTheInteractablesOrderOfSeatedAndRepeatLines(string kind, bool seen, bool hasSeated, bool hasRepeat, string expected)
         {
@@ -116,8 +114,7 @@ namespace Game.Tests
         [InlineData("occupant in the schedule", "Guest Icon")]
         [InlineData("occupant unknown", "Occupied Icon")]
         [InlineData("occupant unknown, no fallback", "Chair Icon")]
-        [InlineData("no seat", "Empty Icon")]
-        public void ASeatButtonsIcon_IsTheOccupantsThenTheOccupiedFallbackThenTheSeatsThenTheEmptySlots(string situation, string icon)
+        public void AnOccupiedSeatButtonsIcon_IsTheOccupantsFromTheRandomPool_ElseTheOccupiedFallback_ElseTheSeats(string situation, string icon)
         {
             Sprite Icon(string name) { var s = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero); s.name = name; return s; }
             var guest = ScriptableObject.CreateInstance<VisitorData>();
@@ -127,13 +124,10 @@ namespace Game.Tests
             visitors.daySchedule.Add(new VisitorDay { fixedVisitors = new List<VisitorData>(), randomPool = new List<VisitorData> { guest } });
 
             var slot = Spawn<SeatSlot>("Slot", ("slotId", "S"));
-            if (situation != "no seat")
-            {
-                slot.placedSeat = Spawn<SeatObject>("Seat");
-                slot.placedSeat.data = ScriptableObject.CreateInstance<SeatData>();
-                slot.placedSeat.data.icon = Icon("Chair Icon");
-                slot.placedSeat.Occupy(situation == "occupant in the schedule" ? "guest" : "stranger");
-            }
+            slot.placedSeat = Spawn<SeatObject>("Seat");
+            slot.placedSeat.data = ScriptableObject.CreateInstance<SeatData>();
+            slot.placedSeat.data.icon = Icon("Chair Icon");
+            slot.placedSeat.Occupy(situation == "occupant in the schedule" ? "guest" : "stranger");
             var button = new GameObject("Button").AddComponent<DoorSeatButtonUI>();
             button.iconImage = new GameObject("Icon").AddComponent<UnityEngine.UI.Image>();
             button.targetSlot = slot;

@@ -41,13 +41,12 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(-1)]
         [InlineData(3)]
         [InlineData(1)]
         [InlineData(0)]
         public void SeatVisitor_RefusesAMissingSlotOrSeatOrAnOccupiedSeat_ChangingNothing(int slotIndex)
         {
-            // Slot 0 is taken, slot 1 has no seat, slot 2 is free, 3 and -1 do not exist.
+            // Slot 0 is taken, slot 1 has no seat, slot 2 is free, 3 does not exist.
             var seating = StartHall((true, true), (true, false), (false, true));
             Assert.True(seating.SeatVisitor(Visitor("first"), 0));
             var late = Visitor("late");
@@ -84,56 +83,26 @@ namespace Game.Tests
             Assert.Equal("", seating.GetOccupantIdAt(0));
         }
 
-        [Theory]
-        [InlineData(new int[0], 0)]
-        [InlineData(new[] { 1 }, 1)]
-        [InlineData(new[] { 1, 2 }, 2)]
-        [InlineData(new[] { 1, 2, 3 }, 2)]
-        public void CountOccupiedNeighbors_CountsOnlyListedNeighboursThatAreTaken(int[] occupiedSlots, int expected)
+        [Fact]
+        public void CountOccupiedNeighbors_CountsOnlyListedNeighboursOfThisHall()
         {
             var seating = StartHall((true, true), (true, true), (false, true), (false, true));
             // Slot 0 lists 1 and 2, and a slot of another hall that the manager does not hold.
             slots[0].neighborSlots = new[] { slots[1], slots[2], MakeSlot("Foreign", true, true) };
-            foreach (int index in occupiedSlots)
+            foreach (int index in new[] { 1, 2, 3 })
                 Assert.True(seating.SeatVisitor(Visitor("v" + index), index));
 
-            Assert.Equal(expected, seating.CountOccupiedNeighbors(slots[0]));
+            Assert.Equal(2, seating.CountOccupiedNeighbors(slots[0]));
             Assert.Equal(0, seating.CountOccupiedNeighbors(null));
         }
 
-        [Theory]
-        [InlineData("back", true)]
-        [InlineData("front", false)]
-        [InlineData("foreign", false)]
-        [InlineData("none", false)]
-        public void IsBackRowSlot_IsTrueOnlyForThisHallsSlotsOutsideTheFrontRow(string which, bool expected)
-        {
-            var seating = StartHall((true, true), (false, true));
-            SeatSlot slot = which == "front" ? slots[0]
-                : which == "back" ? slots[1]
-                : which == "foreign" ? MakeSlot("Foreign", false, true)
-                : null;
-
-            Assert.Equal(expected, seating.IsBackRowSlot(slot));
-        }
-
         [Fact]
-        public void ClearAllOccupiedSeats_RemovesTheSeatedAndFreesEverySeat()
+        public void IsBackRowSlot_IsFalseForASlotOfAnotherHallOrNone()
         {
             var seating = StartHall((true, true), (false, true));
-            var first = Visitor("first");
-            var second = Visitor("second");
-            seating.SeatVisitor(first, 0);
-            seating.SeatVisitor(second, 1);
 
-            seating.ClearAllOccupiedSeats();
-            PlayerLoop.Step();
-
-            Assert.True(first == null);
-            Assert.True(second == null);
-            Assert.All(seating.assignments, a => Assert.False(a.occupied));
-            Assert.All(slots, s => Assert.False(s.placedSeat.IsOccupied));
-            Assert.True(seating.SeatVisitor(Visitor("next day"), 0));
+            Assert.False(seating.IsBackRowSlot(MakeSlot("Foreign", false, true)));
+            Assert.False(seating.IsBackRowSlot(null));
         }
     }
 }

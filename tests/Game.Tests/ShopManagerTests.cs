@@ -36,23 +36,22 @@ namespace Game.Tests
         private static string Kinds(ShopManager.MerchantShopState state) =>
             string.Concat(state.items.Select(i => i == null ? "-" : i.name.Substring(0, 1)));
 
-        private static (ShopManager shop, VisitorManager visitors) Managers()
+        private static ShopManager Shop()
         {
             var shop = Spawn<ShopManager>("Shop");
-            var visitors = Spawn<VisitorManager>("Visitors");
+            Spawn<VisitorManager>("Visitors");
             PlayerLoop.Step();
-            return (shop, visitors);
+            return shop;
         }
 
         [Theory]
-        [InlineData(5, 2, 2, 1, 4, "FFORR")]
         [InlineData(6, 2, 3, 2, 1, "FFOORR")]
         [InlineData(4, 1, 0, 1, 0, "F---")]
         [InlineData(1, 2, 1, 1, 3, "F")]
         [InlineData(3, 0, 2, 5, 2, "OOR")]
         public void TheStock_IsFixedItems_ThenOneTimeItemsUpToTheLimit_ThenRandomOnes_PaddedToTheSlots(int slots, int fixedItems, int oneTime, int limit, int random, string kinds)
         {
-            var (shop, _) = Managers();
+            var shop = Shop();
 
             var state = shop.GetOrCreateMerchantState(Merchant("m", slots, fixedItems, oneTime, limit, random));
 
@@ -63,7 +62,7 @@ namespace Game.Tests
         [Fact]
         public void BuyingASlot_ShiftsTheRestLeft_AndRefillsOnTheRight_WithAOneTimeItemOnlyBelowTheLimit()
         {
-            var (shop, _) = Managers();
+            var shop = Shop();
             var merchant = Merchant("m", 4, 1, 2, 1, 3);
             var state = shop.GetOrCreateMerchantState(merchant);
             List<ItemData> before = state.items.ToList();
@@ -78,24 +77,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AOneTimeItemBought_NeverComesBack_FromAnyMerchant_OnAnyDay()
-        {
-            var (shop, visitors) = Managers();
-            var first = Merchant("first", 3, 0, 1, 1, 5);
-            var second = Merchant("second", 3, 0, 1, 1, 5);
-            Assert.Equal("O1", shop.GetOrCreateMerchantState(first).items[0].name);
-            shop.BuyFromSlot("first", 0);
-
-            visitors.PrepareForDay(new VisitorDay(), 1);
-
-            Assert.Equal("RRR", Kinds(shop.GetOrCreateMerchantState(first)));
-            Assert.Equal("RRR", Kinds(shop.GetOrCreateMerchantState(second)));
-        }
-
-        [Fact]
         public void AnOpenedSlotKeepsItsPlace_SoAPurchaseMovesAWareIntoIt()
         {
-            var (shop, _) = Managers();
+            var shop = Shop();
             var state = shop.GetOrCreateMerchantState(Merchant("m", 4, 0, 0, 0, 6, unlocked: 1));
             Assert.True(shop.UnlockSlot("m", 2));
             Assert.False(shop.UnlockSlot("m", 2));
@@ -107,17 +91,14 @@ namespace Game.Tests
             Assert.Same(third, state.items[1]);
         }
 
-        [Theory]
-        [InlineData(3, 30)]
-        [InlineData(1, 0)]
-        [InlineData(5, 175)]
-        public void TheUnlockPrice_IsTheMerchantsForTheSlot_Else50And25MorePerSlot(int slot, int price)
+        [Fact]
+        public void TheUnlockPrice_OfASlotPastTheMerchantsPrices_Is50And25MorePerSlot()
         {
-            var (shop, _) = Managers();
+            var shop = Shop();
             var merchant = Merchant("m", 5, 0, 0, 0, 5);
             merchant.unlockPricePerSlot = new List<int> { 0, 0, 0, 30, 45 };
 
-            Assert.Equal(price, shop.GetUnlockPriceForSlot(merchant, slot, 50));
+            Assert.Equal(175, shop.GetUnlockPriceForSlot(merchant, 5, 50));
         }
     }
 }

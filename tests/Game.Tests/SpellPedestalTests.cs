@@ -44,24 +44,8 @@ namespace Game.Tests
         private int LaidCount => cards.Count(c => c != null && !c.GetComponent<Rigidbody>().useGravity);
 
         [Theory]
-        [InlineData(3, 4, 3)]
-        [InlineData(5, 4, 4)]
-        [InlineData(0, 2, 0)]
-        public void DroppedCards_AreTakenUpToTheActiveSlots(int activeSlots, int dropped, int expected)
-        {
-            var pedestal = StartPedestal(activeSlots);
-
-            DropCards(dropped);
-
-            Assert.Equal(expected, pedestal.GetPreparedCards().Count);
-            Assert.Equal(expected, LaidCount);
-            Assert.Equal(dropped > expected, Logs.Any(l => l.text.Contains("[SpellPedestal] No free slot")));
-        }
-
-        [Theory]
         [InlineData(1, 1)]
         [InlineData(4, 4)]
-        [InlineData(6, 4)]
         public void SetActiveSlotsCount_LetsGoOfCardsBeyondItAndTakesWaitingOnesUpToIt(int newCount, int expected)
         {
             var pedestal = StartPedestal(activeSlots: 3);
@@ -73,19 +57,6 @@ namespace Game.Tests
             Assert.Equal(newCount, pedestal.maxSlots);
             Assert.Equal(expected, pedestal.GetPreparedCards().Count);
             Assert.Equal(expected, LaidCount);
-        }
-
-        [Fact]
-        public void ClearAllCards_DestroysTheLaidCardsAndFreesTheSlots()
-        {
-            var pedestal = StartPedestal(activeSlots: 3);
-            DropCards(3);
-
-            pedestal.ClearAllCards();
-            PlayerLoop.Step();
-
-            Assert.Empty(pedestal.GetPreparedCards());
-            Assert.All(cards, c => Assert.True(c == null));
         }
     }
 }

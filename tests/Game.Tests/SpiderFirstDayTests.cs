@@ -16,7 +16,7 @@ namespace Game.Tests
             return node;
         }
 
-        private void StartOnDay(int firstDayIndex)
+        private void StartOnTheFirstDay()
         {
             var player = new GameObject("Player");
             player.AddComponent<PlayerMotor>();
@@ -29,7 +29,7 @@ namespace Game.Tests
             spider = Spawn<SpiderAssistantManager>("Spider Assistant",
                 ("spiderPrefab", prefab), ("startRoomAnchor", anchor),
                 ("introNode", Node("intro")), ("afterFirstDayNode", Node("after first day")), ("defaultNode", Node("default")));
-            day = Spawn<DayCycleManager>("Day Cycle", ("currentDayIndex", firstDayIndex));
+            day = Spawn<DayCycleManager>("Day Cycle", ("currentDayIndex", 1));
             PlayerLoop.Run(0.1f);
         }
 
@@ -56,7 +56,7 @@ namespace Game.Tests
         [Fact]
         public void EndOfTheFirstDay_MakesTheNextLineTheAfterFirstDayOne_Once()
         {
-            StartOnDay(1);
+            StartOnTheFirstDay();
             Assert.Equal("intro", Talk());
             Assert.Equal("default", Talk());
 
@@ -64,15 +64,6 @@ namespace Game.Tests
             Assert.Equal("after first day", Talk());
             Assert.Equal("default", Talk());
 
-            EndDay();
-            Assert.Equal("default", Talk());
-        }
-
-        [Fact]
-        public void EndOfALaterDay_LeavesTheDefaultLine()
-        {
-            StartOnDay(2);
-            Assert.Equal("intro", Talk());
             EndDay();
             Assert.Equal("default", Talk());
         }

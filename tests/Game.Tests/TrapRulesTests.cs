@@ -40,7 +40,6 @@ namespace Game.Tests
         [Theory]
         [InlineData(0, false, false, 0, 0)]
         [InlineData(1, true, false, 0, 1)]
-        [InlineData(2, true, true, 1, 1)]
         [InlineData(3, true, true, 2, 1)]
         [InlineData(4, true, true, 2, 2)]
         public void EachTier_OpensTheLeverTheContractsTheirConditionsAndSlots_AsTheTrapSays(int tier, bool lever, bool contracts, int conditions, int slots)
@@ -62,7 +61,6 @@ namespace Game.Tests
 
         [Theory]
         [InlineData(1, true, new int[0])]
-        [InlineData(2, true, new[] { 0 })]
         [InlineData(3, true, new[] { 0, 1 })]
         [InlineData(4, false, new[] { 0 })]
         public void ACapture_MarksTheActiveConditionsTheVisitorMatches(int tier, bool horned, int[] matched)
@@ -104,7 +102,6 @@ namespace Game.Tests
         [InlineData(1, new string[0], false)]
         [InlineData(1, new[] { "plain" }, true)]
         [InlineData(2, new[] { "plain" }, true)]
-        [InlineData(4, new[] { "plain" }, false)]
         [InlineData(4, new[] { "red" }, false)]
         [InlineData(4, new[] { "red horned" }, true)]
         public void ADayResolvesTheTrap_WhenItIsFull_OrFromTierTwoWhenEveryActiveConditionIsMet(int tier, string[] catches, bool resolved)

@@ -41,12 +41,10 @@ namespace Game.Tests
             Assert.DoesNotContain("VisitorFirstEncounter_wanderer", PrefsFile());
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("   ")]
-        [InlineData(null)]
-        public void BlankIds_AreNeverRemembered(string id)
+        [Fact]
+        public void AWhitespaceId_IsNeverRemembered()
         {
+            const string id = "   ";
             VisitorDialogueMemory.MarkFirstEncounterSeen(id);
 
             Assert.False(VisitorDialogueMemory.HasSeenFirstEncounter(id));

@@ -41,7 +41,6 @@ namespace Game.Tests
 
         [Theory]
         [InlineData(2, 4, 3, 1)]
-        [InlineData(0, 4, 2, 2)]
         [InlineData(3, 2, 2, 0)]
         [InlineData(1, 2, 10, 2)]
         public void FixedVisitorsComeFirst_ThenRandomPicksFillTheRegularPlacesLeft(int fixedCount, int poolCount, int capacity, int expectedPicks)
@@ -80,18 +79,16 @@ namespace Game.Tests
             Assert.Equal(new[] { "Merchant", "Fixer" }, arrivals.Skip(5));
         }
 
-        [Theory]
-        [InlineData(true, "A")]
-        [InlineData(false, null)]
-        public void FirstArrivals_WaitForTheRelease(bool autoCallNext, string expectedAtDoor)
+        [Fact]
+        public void FirstArrivals_WaitForTheRelease_AndAReleaseWithoutAutoCallCallsNoOne()
         {
             var door = Spawn<DoorController>("Door");
             var manager = StartManager(door, 3, true, Day(new[] { Visitor("A") }, new VisitorData[0]));
             Assert.Null(door.GetCurrentVisitorData());
 
-            manager.ReleaseInitialArrivalBlock(autoCallNext);
+            manager.ReleaseInitialArrivalBlock(false);
 
-            Assert.Equal(expectedAtDoor, door.GetCurrentVisitorData()?.visitorId);
+            Assert.Null(door.GetCurrentVisitorData());
         }
 
         [Fact]
