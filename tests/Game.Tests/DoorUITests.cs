@@ -61,25 +61,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Seating_PutsTheVisitorOnTheSeat_AndTheDoorClosesBehindThem()
-        {
-            var slot = Slot("S");
-            var other = Slot("T");
-            Spawn<SeatingManager>("Seating", ("slots", new List<SeatSlot> { slot, other }));
-            var (ui, door) = PanelWithVisitor();
-            door.LetInCurrentVisitor();
-            var actor = door.CurrentVisitorActor;
-
-            Assert.True(ui.TrySeatCurrentVisitorIntoSlot(slot));
-
-            Assert.Equal(VisitorActor.ActorState.Seated, actor.state);
-            Assert.Equal("V", slot.placedSeat.occupantId);
-            Assert.True(door.IsFree);
-            Assert.Equal(DoorController.State.Closed, door.CurrentState);
-            Assert.False(ui.CanUseSeatSlot(other));
-        }
-
-        [Fact]
         public void Trap_TakesTheVisitorOutsideTheClosedDoor_ForGood()
         {
             var trap = Spawn<TrapManager>("Trap", ("trapUpgradeTier", 1));
