@@ -12,15 +12,13 @@ using UnityEngine.UI;
 public static partial class Hall
 {
     /// <summary>The pedestal whose laid cards are the deck (the fixer's card slot upgrades act on it).</summary>
-    internal static SpellPedestal spellPedestal;
+    private static SpellPedestal spellPedestal;
     /// <summary>A world spell card as carried around the hall (the card vendor's cards are made from it).</summary>
-    internal static CardItem cardItemPrefab;
+    private static CardItem cardItemPrefab;
     /// <summary>The spell card assets of the starting cards.</summary>
-    internal static readonly List<SpellCardData> spellCards = new List<SpellCardData>();
+    private static readonly List<SpellCardData> spellCards = new List<SpellCardData>();
     /// <summary>The enemy the ritual summons.</summary>
-    internal static GameObject enemyPrefab;
-    /// <summary>Where the player stands while fighting.</summary>
-    internal static Transform playerCombatPoint;
+    private static GameObject enemyPrefab;
 
     /// <summary>The scene crystal reserve lends the player's health bar its crystals under this id.</summary>
     private const string PlayerHpReserveId = "player_hp";
@@ -57,7 +55,7 @@ public static partial class Hall
 
         GameObject canvas = Canvas("Screen Fader");
         canvas.GetComponent<Canvas>().sortingOrder = 100;
-        GameObject panel = Child(canvas.transform, "Fade Panel", typeof(RectTransform));
+        GameObject panel = Panel(canvas.transform, "Fade Panel");
         panel.AddComponent<Image>().color = Color.black;
         canvas.AddComponent<ScreenFader>().canvasGroup = panel.AddComponent<CanvasGroup>();
     }
@@ -72,62 +70,34 @@ public static partial class Hall
     {
         Transform arena = Root("Combat Arena").transform;
 
-        playerCombatPoint = CombatPoint(arena, "Player Combat Point", new Vector3(0f, 0f, -12f), Vector3.forward);
-        CombatPoint(arena, "Enemy Spawn Point", new Vector3(0f, 0f, -8f), Vector3.back);
-        CombatLookPoint(arena, "Battle Camera Point", new Vector3(0f, 1.75f, -12.4f), new Vector3(0f, 1f, -8f));
-        CombatLookPoint(arena, "Loot Reveal Camera Point", new Vector3(1.5f, 2.2f, -10.5f), new Vector3(0f, 0.3f, -8f));
-        CombatLookPoint(arena, "Loot Reveal Close Camera Point", new Vector3(0.6f, 1.2f, -9.2f), new Vector3(0f, 0.2f, -8f));
+        Point(arena, "Player Combat Point", new Vector3(0f, 0f, -12f), Vector3.forward);
+        Point(arena, "Enemy Spawn Point", new Vector3(0f, 0f, -8f), Vector3.back);
+        LookPoint(arena, "Battle Camera Point", new Vector3(0f, 1.75f, -12.4f), new Vector3(0f, 1f, -8f));
+        LookPoint(arena, "Loot Reveal Camera Point", new Vector3(1.5f, 2.2f, -10.5f), new Vector3(0f, 0.3f, -8f));
+        LookPoint(arena, "Loot Reveal Close Camera Point", new Vector3(0.6f, 1.2f, -9.2f), new Vector3(0f, 0.2f, -8f));
 
-        CombatLookPoint(arena, "Intro Shot 1 From", new Vector3(3.5f, 2.6f, -4.5f), new Vector3(0f, 1f, -8f));
-        CombatLookPoint(arena, "Intro Shot 1 To", new Vector3(2f, 2f, -6f), new Vector3(0f, 1f, -8f));
-        CombatLookPoint(arena, "Intro Shot 2 From", new Vector3(-3f, 1.2f, -5f), new Vector3(0f, 1f, -8f));
-        CombatLookPoint(arena, "Intro Shot 2 To", new Vector3(-1.6f, 1.5f, -6.2f), new Vector3(0f, 1f, -8f));
+        LookPoint(arena, "Intro Shot 1 From", new Vector3(3.5f, 2.6f, -4.5f), new Vector3(0f, 1f, -8f));
+        LookPoint(arena, "Intro Shot 1 To", new Vector3(2f, 2f, -6f), new Vector3(0f, 1f, -8f));
+        LookPoint(arena, "Intro Shot 2 From", new Vector3(-3f, 1.2f, -5f), new Vector3(0f, 1f, -8f));
+        LookPoint(arena, "Intro Shot 2 To", new Vector3(-1.6f, 1.5f, -6.2f), new Vector3(0f, 1f, -8f));
 
-        GameObject circle = Child(arena, "Summon Circle");
-        circle.transform.position = new Vector3(0f, 0.01f, -8f);
-        circle.transform.localScale = new Vector3(2.4f, 0.02f, 2.4f);
-        circle.AddComponent<MeshRenderer>().sharedMaterial = placeholderMaterial;
+        Shape(arena, "Summon Circle", new Vector3(0f, 0.01f, -8f), new Vector3(2.4f, 0.02f, 2.4f));
         return arena;
     }
 
-    private static Transform CombatPoint(Transform parent, string name, Vector3 position, Vector3 forward)
+    /// <summary>A point of the arena (which stands at the origin) looking at a place.</summary>
+    private static Transform LookPoint(Transform arena, string name, Vector3 position, Vector3 lookAt)
     {
-        Transform point = Child(parent, name).transform;
-        point.position = position;
-        point.rotation = Quaternion.LookRotation(forward, Vector3.up);
-        return point;
+        return Point(arena, name, position, lookAt - position);
     }
 
-    private static Transform CombatLookPoint(Transform parent, string name, Vector3 position, Vector3 lookAt)
+    /// <summary>A blank placeholder shape for what the fight lights up or tints: an object with a renderer and no collider.</summary>
+    private static GameObject Shape(Transform parent, string name, Vector3 localPosition, Vector3 localScale)
     {
-        return CombatPoint(parent, name, position, lookAt - position);
-    }
-
-    private static Transform CombatFind(Transform root, string name)
-    {
-        foreach (Transform t in root.GetComponentsInChildren<Transform>(true))
-            if (t.name == name)
-                return t;
-        return null;
-    }
-
-    /// <summary>A blank placeholder shape: an object with a renderer and no collider.</summary>
-    private static GameObject CombatShape(Transform parent, string name, Vector3 localPosition, Vector3 localScale)
-    {
-        GameObject go = Child(parent, name);
-        go.transform.localPosition = localPosition;
+        GameObject go = Point(parent, name, localPosition).gameObject;
         go.transform.localScale = localScale;
         go.AddComponent<MeshRenderer>().sharedMaterial = placeholderMaterial;
         return go;
-    }
-
-    private static BoxCollider CombatBox(GameObject go, Vector3 center, Vector3 size, bool trigger = false)
-    {
-        BoxCollider box = go.AddComponent<BoxCollider>();
-        box.center = center;
-        box.size = size;
-        box.isTrigger = trigger;
-        return box;
     }
 
     // ---------------- the intro ----------------
@@ -136,9 +106,9 @@ public static partial class Hall
     private static CombatIntroNameBanner BuildIntroBanner()
     {
         GameObject canvas = Canvas("Combat Intro Banner");
-        GameObject bannerGo = Child(canvas.transform, "Name Banner", typeof(RectTransform));
+        GameObject bannerGo = Panel(canvas.transform, "Name Banner");
         CanvasGroup group = bannerGo.AddComponent<CanvasGroup>();
-        GameObject visual = Child(bannerGo.transform, "Banner Visual", typeof(RectTransform));
+        GameObject visual = Panel(bannerGo.transform, "Banner Visual");
         TextMeshProUGUI nameText = Text(visual.transform, "Enemy Name", "");
 
         CombatIntroNameBanner banner = bannerGo.AddComponent<CombatIntroNameBanner>();
@@ -150,9 +120,8 @@ public static partial class Hall
 
     private static CombatIntroDirector BuildIntroDirector(Transform arena, CombatIntroNameBanner banner)
     {
-        GameObject barrier = Child(arena, "Ritual Barrier");
-        barrier.transform.position = new Vector3(0f, 0f, -8f);
-        GameObject barrierVisual = CombatShape(barrier.transform, "Barrier Visual", new Vector3(0f, 1.2f, 0f), new Vector3(3f, 2.4f, 3f));
+        Transform barrier = Point(arena, "Ritual Barrier", new Vector3(0f, 0f, -8f));
+        GameObject barrierVisual = Shape(barrier, "Barrier Visual", new Vector3(0f, 1.2f, 0f), new Vector3(3f, 2.4f, 3f));
 
         CombatIntroDirector director = Root("Combat Intro Director").AddComponent<CombatIntroDirector>();
         SceneFile.Set(director, "shots", new List<CombatIntroShot>
@@ -160,25 +129,25 @@ public static partial class Hall
             new CombatIntroShot
             {
                 shotName = "Approach",
-                fromPoint = CombatFind(arena, "Intro Shot 1 From"),
-                toPoint = CombatFind(arena, "Intro Shot 1 To"),
-                lookAtPoint = CombatFind(arena, "Enemy Spawn Point"),
+                fromPoint = arena.Find("Intro Shot 1 From"),
+                toPoint = arena.Find("Intro Shot 1 To"),
+                lookAtPoint = arena.Find("Enemy Spawn Point"),
                 travelDuration = 1.2f,
                 holdDuration = 0.15f
             },
             new CombatIntroShot
             {
                 shotName = "Circle",
-                fromPoint = CombatFind(arena, "Intro Shot 2 From"),
-                toPoint = CombatFind(arena, "Intro Shot 2 To"),
-                lookAtPoint = CombatFind(arena, "Enemy Spawn Point"),
+                fromPoint = arena.Find("Intro Shot 2 From"),
+                toPoint = arena.Find("Intro Shot 2 To"),
+                lookAtPoint = arena.Find("Enemy Spawn Point"),
                 travelDuration = 1.2f,
                 holdDuration = 0.15f,
                 triggerBarrierDuringThisShot = true,
                 barrierTriggerNormalizedTime = 0.6f
             }
         });
-        SceneFile.Set(director, "barrierRoot", barrier);
+        SceneFile.Set(director, "barrierRoot", barrier.gameObject);
         SceneFile.Set(director, "barrierVisualRoot", barrierVisual.transform);
         SceneFile.Set(director, "barrierAppearCue", Cue("Barrier Appear", 0.5f, AudioBusType.SFX));
         SceneFile.Set(director, "nameBanner", banner);
@@ -193,8 +162,9 @@ public static partial class Hall
         LightGroupController arenaLights = LightGroup("Arena Lights", new Vector3(-2f, 3f, -8f), new Vector3(2f, 3f, -8f));
         LightGroupController accent = LightGroup("Accent Lights", new Vector3(0f, 2.5f, -10f));
 
-        MagicGlowController circleGlow = CombatFind(arena, "Summon Circle").gameObject.AddComponent<MagicGlowController>();
-        Light circleLight = Child(CombatFind(arena, "Summon Circle"), "Circle Light").AddComponent<Light>();
+        Transform circle = arena.Find("Summon Circle");
+        MagicGlowController circleGlow = circle.gameObject.AddComponent<MagicGlowController>();
+        Light circleLight = Child(circle, "Circle Light").AddComponent<Light>();
         SceneFile.Set(circleGlow, "linkedLights", new[] { circleLight });
         SceneFile.Set(circleGlow, "idleMode", MagicGlowController.GlowIdleMode.Solid);
 
@@ -226,12 +196,9 @@ public static partial class Hall
         var units = new List<LightGroupController.LightUnit>();
         for (int i = 0; i < positions.Length; i++)
         {
-            Transform pivot = Child(go.transform, "Lamp Pivot " + i).transform;
-            pivot.position = positions[i];
-            Light lamp = Child(pivot, "Lamp " + i).AddComponent<Light>();
-            lamp.transform.localPosition = new Vector3(0f, -0.4f, 0f);
+            Transform pivot = Point(go.transform, "Lamp Pivot " + i, positions[i]);
+            Light lamp = Point(pivot, "Lamp " + i, new Vector3(0f, -0.4f, 0f)).gameObject.AddComponent<Light>();
             lamp.intensity = 1.2f;
-            lamp.color = new Color(1f, 0.85f, 0.6f);
             units.Add(new LightGroupController.LightUnit { lightRef = lamp, shakeTransform = pivot });
         }
 
@@ -247,11 +214,11 @@ public static partial class Hall
         enemyPrefab = BuildEnemyPrefab();
 
         CombatManager combat = Root("Combat Manager").AddComponent<CombatManager>();
-        combat.enemySpawnPoint = CombatFind(arena, "Enemy Spawn Point");
-        combat.playerCombatPoint = playerCombatPoint;
-        combat.battleCameraPoint = CombatFind(arena, "Battle Camera Point");
-        combat.lootRevealCameraPoint = CombatFind(arena, "Loot Reveal Camera Point");
-        combat.lootRevealCloseCameraPoint = CombatFind(arena, "Loot Reveal Close Camera Point");
+        combat.enemySpawnPoint = arena.Find("Enemy Spawn Point");
+        combat.playerCombatPoint = arena.Find("Player Combat Point");
+        combat.battleCameraPoint = arena.Find("Battle Camera Point");
+        combat.lootRevealCameraPoint = arena.Find("Loot Reveal Camera Point");
+        combat.lootRevealCloseCameraPoint = arena.Find("Loot Reveal Close Camera Point");
         SceneFile.Set(combat, "battleMusicCue", Cue("Battle Music", 120f, AudioBusType.Music));
         SceneFile.Set(combat, "victoryCue", Cue("Victory", 2f, AudioBusType.SFX));
         SceneFile.Set(combat, "defeatCue", Cue("Defeat", 2f, AudioBusType.SFX));
@@ -263,19 +230,13 @@ public static partial class Hall
     /// <summary>The ritual's enemy: one action of each kind, weak to fire, resisting cold, dropping two fangs.</summary>
     private static GameObject BuildEnemyPrefab()
     {
-        StatusEffect brand = ScriptableObject.CreateInstance<StatusEffect>();
-        brand.name = "Searing Brand";
-        brand.displayName = "Searing Brand";
-        brand.type = StatusEffectType.Burn;
-        brand.magnitude = 1;
-        brand.duration = 2;
+        StatusEffect brand = Burn("Searing Brand", 1, 2);
 
         GameObject prefab = SceneFile.Prefab("Hollow Wretch");
-        GameObject idle = CombatShape(prefab.transform, "Idle Visual", new Vector3(0f, 0.8f, 0f), new Vector3(0.9f, 1.6f, 0.9f));
-        GameObject attack = CombatShape(prefab.transform, "Attack Visual", new Vector3(0f, 0.8f, 0.3f), new Vector3(0.9f, 1.6f, 0.9f));
-        GameObject hurt = CombatShape(prefab.transform, "Hurt Visual", new Vector3(0f, 0.7f, -0.2f), new Vector3(0.9f, 1.4f, 0.9f));
-        Transform dropPoint = Child(prefab.transform, "Drop Point").transform;
-        dropPoint.localPosition = new Vector3(0f, 0.3f, 0.8f);
+        GameObject idle = Shape(prefab.transform, "Idle Visual", new Vector3(0f, 0.8f, 0f), new Vector3(0.9f, 1.6f, 0.9f));
+        GameObject attack = Shape(prefab.transform, "Attack Visual", new Vector3(0f, 0.8f, 0.3f), new Vector3(0.9f, 1.6f, 0.9f));
+        GameObject hurt = Shape(prefab.transform, "Hurt Visual", new Vector3(0f, 0.7f, -0.2f), new Vector3(0.9f, 1.4f, 0.9f));
+        Transform dropPoint = Point(prefab.transform, "Drop Point", new Vector3(0f, 0.3f, 0.8f));
 
         EnemyUnit enemy = prefab.AddComponent<EnemyUnit>();
         enemy.enemyName = "Hollow Wretch";
@@ -297,14 +258,8 @@ public static partial class Hall
             new EnemyAction { name = "Grave Chord", description = "Strikes with bone, frost and rot.", actionType = EnemyActionType.TripleElementStrike, damage = 1, damageType = DamageType.Physical, secondDamageType = DamageType.Cold, thirdDamageType = DamageType.Necrotic }
         };
 
-        ItemData fangData = ScriptableObject.CreateInstance<ItemData>();
-        fangData.name = fangData.id = "wretch_fang";
-        fangData.displayName = "Wretch Fang";
         GameObject fang = SceneFile.Prefab("Wretch Fang");
-        fang.transform.localScale = new Vector3(0.1f, 0.05f, 0.2f);
-        fang.AddComponent<BoxCollider>();
-        fang.AddComponent<Rigidbody>();
-        fang.AddComponent<DraggableObject>().itemData = fangData;
+        Carriable(fang, new Vector3(0.1f, 0.05f, 0.2f));
         enemy.guaranteedDrops = new List<EnemyDropEntry> { new EnemyDropEntry { prefab = fang, count = 2 } };
         return prefab;
     }
@@ -314,7 +269,7 @@ public static partial class Hall
     private static void BuildLegacyCombatHud()
     {
         GameObject canvas = Canvas("Combat HUD");
-        GameObject root = Child(canvas.transform, "Combat UI", typeof(RectTransform));
+        GameObject root = Panel(canvas.transform, "Combat UI");
         // Saved inactive: the combat opens it and its end hides it again.
         root.SetActive(false);
 
@@ -330,30 +285,28 @@ public static partial class Hall
         ui.enemyHpBar = Slider(root.transform, "Enemy HP Bar");
         ui.enemyArmorText = Text(root.transform, "Enemy Armor Text", "");
 
-        GameObject weak = Child(root.transform, "Enemy Weaknesses", typeof(RectTransform));
+        GameObject weak = Panel(root.transform, "Enemy Weaknesses");
         ui.vulnerabilitiesGroup = weak.AddComponent<CanvasGroup>();
         ui.vulnerabilitiesIconsParent = weak.transform;
-        GameObject resist = Child(root.transform, "Enemy Resistances", typeof(RectTransform));
+        GameObject resist = Panel(root.transform, "Enemy Resistances");
         ui.resistancesGroup = resist.AddComponent<CanvasGroup>();
         ui.resistancesIconsParent = resist.transform;
-        ui.playerEffectsParent = Child(root.transform, "Player Effects", typeof(RectTransform)).transform;
-        ui.enemyEffectsParent = Child(root.transform, "Enemy Effects", typeof(RectTransform)).transform;
+        ui.playerEffectsParent = Panel(root.transform, "Player Effects").transform;
+        ui.enemyEffectsParent = Panel(root.transform, "Enemy Effects").transform;
 
-        GameObject traitIcon = SceneFile.Prefab("Trait Icon");
-        traitIcon.AddComponent<RectTransform>();
+        GameObject traitIcon = UiPrefab("Trait Icon");
         CombatTraitIconUI traitIconUI = traitIcon.AddComponent<CombatTraitIconUI>();
-        traitIconUI.iconImage = Child(traitIcon.transform, "Icon", typeof(RectTransform)).AddComponent<Image>();
+        traitIconUI.iconImage = Image(traitIcon.transform, "Icon");
         traitIconUI.fallbackText = Text(traitIcon.transform, "Trait Name", "");
         ui.traitIconPrefab = traitIconUI;
 
-        GameObject effectIcon = SceneFile.Prefab("Effect Icon");
-        effectIcon.AddComponent<RectTransform>();
+        GameObject effectIcon = UiPrefab("Effect Icon");
         CombatEffectIconUI effectIconUI = effectIcon.AddComponent<CombatEffectIconUI>();
-        effectIconUI.iconImage = Child(effectIcon.transform, "Icon", typeof(RectTransform)).AddComponent<Image>();
+        effectIconUI.iconImage = Image(effectIcon.transform, "Icon");
         effectIconUI.valueText = Text(effectIcon.transform, "Effect Value", "");
         ui.effectIconPrefab = effectIconUI;
 
-        GameObject banner = Child(root.transform, "Enemy Action Banner", typeof(RectTransform));
+        GameObject banner = Panel(root.transform, "Enemy Action Banner");
         ui.enemyActionBannerRoot = banner;
         ui.enemyActionBannerGroup = banner.AddComponent<CanvasGroup>();
         ui.enemyActionTitleText = Text(banner.transform, "Enemy Action Title", "");
@@ -368,16 +321,14 @@ public static partial class Hall
     private static void BuildWorldCombatDisplay()
     {
         GameObject tooltipCanvas = Canvas("Combat Tooltip");
-        GameObject panel = Child(tooltipCanvas.transform, "Tooltip Panel", typeof(RectTransform));
+        GameObject panel = Panel(tooltipCanvas.transform, "Tooltip Panel");
         WorldCombatTooltip tooltip = tooltipCanvas.AddComponent<WorldCombatTooltip>();
         SceneFile.Set(tooltip, "root", (RectTransform)panel.transform);
-        SceneFile.Set(tooltip, "canvas", tooltipCanvas.GetComponent<Canvas>());
         SceneFile.Set(tooltip, "titleText", Text(panel.transform, "Tooltip Title", ""));
         SceneFile.Set(tooltip, "descriptionText", Text(panel.transform, "Tooltip Description", ""));
 
         GameObject go = Root("Combat World UI");
-        Transform retreat = Child(go.transform, "Crystal Retreat Point").transform;
-        retreat.position = new Vector3(0f, -0.5f, -10f);
+        Transform retreat = Point(go.transform, "Crystal Retreat Point", new Vector3(0f, -0.5f, -10f));
 
         DiegeticCombatUIRoot ui = go.AddComponent<DiegeticCombatUIRoot>();
         ui.playerHealthBar = CrystalBar(go.transform, "Player Health Bar", "HP Crystal", new Vector3(-1.35f, 1.5f, -10.8f), 0.3f, retreat, PlayerHpReserveId);
@@ -391,9 +342,9 @@ public static partial class Hall
         ui.playerTraitsRow = TraitRow(go.transform, "Player Traits Row", new Vector3(-1.35f, 1.95f, -10.8f), token);
         ui.enemyTraitsRow = TraitRow(go.transform, "Enemy Traits Row", new Vector3(0f, 2.75f, -8f), token);
 
-        ui.endTurnButton = WorldButton(go.transform, "World End Turn", DiegeticCombatButtonAction.EndTurn, new Vector3(1.35f, 1.15f, -10.8f),
+        ui.endTurnButton = CombatButton(go.transform, "World End Turn", DiegeticCombatButtonAction.EndTurn, new Vector3(1.35f, 1.15f, -10.8f),
             "End Turn", "The enemy acts, burns tick, and your mana returns.");
-        ui.daggerButton = WorldButton(go.transform, "World Dagger", DiegeticCombatButtonAction.Dagger, new Vector3(1.35f, 0.85f, -10.8f),
+        ui.daggerButton = CombatButton(go.transform, "World Dagger", DiegeticCombatButtonAction.Dagger, new Vector3(1.35f, 0.85f, -10.8f),
             "Dagger", "Stab the enemy. Uses return each turn.");
         ui.tooltip = tooltip;
 
@@ -401,9 +352,7 @@ public static partial class Hall
         SceneFile.Set(presenter, "uiRoot", ui);
         SceneFile.Set(presenter, "verboseLogs", false);
 
-        WorldCombatUIRaycaster raycaster = Root("World Combat Raycaster").AddComponent<WorldCombatUIRaycaster>();
-        SceneFile.Set(raycaster, "cam", roots.Find(r => r.name == "Main Camera").GetComponent<Camera>());
-        SceneFile.Set(raycaster, "tooltip", tooltip);
+        SceneFile.Set(Root("World Combat Raycaster").AddComponent<WorldCombatUIRaycaster>(), "tooltip", tooltip);
     }
 
     /// <summary>A bar of crystals scaled down around its point; each bar has its own crystal prefab.</summary>
@@ -411,17 +360,11 @@ public static partial class Hall
     {
         GameObject crystal = SceneFile.Prefab(crystalName);
         crystal.transform.localScale = Vector3.one * 0.25f;
-        DiegeticCrystalUnit unit = crystal.AddComponent<DiegeticCrystalUnit>();
-        Transform visual = Child(crystal.transform, "Visual").transform;
-        SceneFile.Set(unit, "visualRoot", visual);
-        SceneFile.Set(unit, "filledVisual", CombatShape(visual, "Filled", Vector3.zero, Vector3.one));
-        SceneFile.Set(unit, "emptyVisual", CombatShape(visual, "Empty", Vector3.zero, Vector3.one * 0.8f));
 
-        GameObject go = Child(parent, name);
-        go.transform.position = position;
+        GameObject go = Point(parent, name, position).gameObject;
         go.transform.localScale = Vector3.one * scale;
         DiegeticCrystalBar bar = go.AddComponent<DiegeticCrystalBar>();
-        SceneFile.Set(bar, "unitPrefab", unit);
+        SceneFile.Set(bar, "unitPrefab", Crystal(crystal));
         SceneFile.Set(bar, "fallbackSpawnPoint", retreat);
         SceneFile.Set(bar, "retreatPoint", retreat);
         SceneFile.Set(bar, "sceneReserveId", reserveId);
@@ -431,8 +374,8 @@ public static partial class Hall
     private static DiegeticTraitTokenView BuildTraitTokenPrefab()
     {
         GameObject prefab = SceneFile.Prefab("Trait Token");
-        prefab.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.05f);
-        GameObject visual = CombatShape(prefab.transform, "Token Visual", Vector3.zero, new Vector3(0.18f, 0.18f, 0.04f));
+        Box(prefab, new Vector3(0.2f, 0.2f, 0.05f));
+        GameObject visual = Shape(prefab.transform, "Token Visual", Vector3.zero, new Vector3(0.18f, 0.18f, 0.04f));
         DiegeticTraitTokenView token = prefab.AddComponent<DiegeticTraitTokenView>();
         SceneFile.Set(token, "visualRoot", visual.transform);
         SceneFile.Set(token, "highlightRenderers", new Renderer[] { visual.GetComponent<MeshRenderer>() });
@@ -441,9 +384,7 @@ public static partial class Hall
 
     private static DiegeticTraitRow TraitRow(Transform parent, string name, Vector3 position, DiegeticTraitTokenView token)
     {
-        GameObject go = Child(parent, name);
-        go.transform.position = position;
-        go.transform.rotation = Quaternion.LookRotation(Vector3.forward, Vector3.up);
+        GameObject go = Point(parent, name, position).gameObject;
         DiegeticTraitRow row = go.AddComponent<DiegeticTraitRow>();
         SceneFile.Set(row, "spacing", 0.25f);
         SceneFile.Set(row, "fallbackTokenPrefab", token);
@@ -452,17 +393,14 @@ public static partial class Hall
     }
 
     /// <summary>A world button that rises from under the floor to its shown pose while the fight runs.</summary>
-    private static DiegeticCombatButton WorldButton(Transform parent, string name, DiegeticCombatButtonAction action, Vector3 shown, string title, string description)
+    private static DiegeticCombatButton CombatButton(Transform parent, string name, DiegeticCombatButtonAction action, Vector3 shown, string title, string description)
     {
-        Transform shownPose = Child(parent, name + " Shown Pose").transform;
-        shownPose.position = shown;
-        Transform hiddenPose = Child(parent, name + " Hidden Pose").transform;
-        hiddenPose.position = new Vector3(shown.x, -1f, shown.z);
+        Transform shownPose = Point(parent, name + " Shown Pose", shown);
+        Transform hiddenPose = Point(parent, name + " Hidden Pose", new Vector3(shown.x, -1f, shown.z));
 
-        GameObject go = Child(parent, name);
-        go.transform.position = hiddenPose.position;
-        BoxCollider click = CombatBox(go, Vector3.zero, new Vector3(0.4f, 0.22f, 0.08f));
-        GameObject visual = CombatShape(go.transform, "Button Visual", Vector3.zero, new Vector3(0.4f, 0.22f, 0.08f));
+        GameObject go = Point(parent, name, hiddenPose.localPosition).gameObject;
+        BoxCollider click = Box(go, new Vector3(0.4f, 0.22f, 0.08f));
+        GameObject visual = Shape(go.transform, "Button Visual", Vector3.zero, new Vector3(0.4f, 0.22f, 0.08f));
 
         DiegeticCombatButton button = go.AddComponent<DiegeticCombatButton>();
         SceneFile.Set(button, "actionType", action);
@@ -483,8 +421,8 @@ public static partial class Hall
     {
         GameObject prefab = SceneFile.Prefab("Combat Card");
         // The card's face is its local YZ plane; the view's facing fix turns it to the camera.
-        prefab.AddComponent<BoxCollider>().size = new Vector3(0.02f, 0.7f, 0.5f);
-        GameObject face = CombatShape(prefab.transform, "Card Face", Vector3.zero, new Vector3(0.02f, 0.7f, 0.5f));
+        Box(prefab, new Vector3(0.02f, 0.7f, 0.5f));
+        GameObject face = Shape(prefab.transform, "Card Face", Vector3.zero, new Vector3(0.02f, 0.7f, 0.5f));
         Child(prefab.transform, "Sprite").AddComponent<SpriteRenderer>();
         foreach (string node in new[] { "Title", "Description", "Mana", "Uses" })
             Child(prefab.transform, node).AddComponent<TextMeshPro>();
@@ -495,13 +433,11 @@ public static partial class Hall
         hand.transform.position = new Vector3(0f, 1.05f, 1.1f);
         CombatHandView handView = hand.AddComponent<CombatHandView>();
         handView.player = roots.Find(r => r.name == "Player").transform;
-        handView.targetCamera = roots.Find(r => r.name == "Main Camera").GetComponent<Camera>();
         handView.cardViewPrefab = view;
 
         GameObject dagger = Root("Ritual Dagger");
         dagger.transform.position = new Vector3(-1.35f, 0.85f, -10.8f);
-        CombatBox(dagger, Vector3.zero, new Vector3(0.4f, 0.06f, 0.1f));
-        CombatShape(dagger.transform, "Dagger Visual", Vector3.zero, new Vector3(0.4f, 0.06f, 0.1f));
+        Box(dagger, new Vector3(0.4f, 0.06f, 0.1f));
         dagger.AddComponent<CombatDaggerView>();
     }
 
@@ -515,10 +451,8 @@ public static partial class Hall
     {
         GameObject pedestalGo = Root("Spell Pedestal");
         pedestalGo.transform.position = new Vector3(0f, 0f, -2f);
-        GameObject body = Child(pedestalGo.transform, "Pedestal Body");
-        CombatBox(body, new Vector3(0f, 0.5f, 0f), new Vector3(0.6f, 1f, 0.6f));
-        CombatShape(body.transform, "Pedestal Visual", new Vector3(0f, 0.5f, 0f), new Vector3(0.6f, 1f, 0.6f));
-        CombatBox(pedestalGo, new Vector3(0f, 1.35f, 0.15f), new Vector3(1.2f, 0.7f, 1.3f), trigger: true);
+        Box(Child(pedestalGo.transform, "Pedestal Body"), new Vector3(0.6f, 1f, 0.6f), new Vector3(0f, 0.5f, 0f));
+        Box(pedestalGo, new Vector3(1.2f, 0.7f, 1.3f), new Vector3(0f, 1.35f, 0.15f), trigger: true);
         spellPedestal = pedestalGo.AddComponent<SpellPedestal>();
         spellPedestal.maxSlots = 3;
         SceneFile.Set(spellPedestal, "firstSlotLocalPosition", new Vector3(-0.3f, 1.22f, 0f));
@@ -526,19 +460,10 @@ public static partial class Hall
 
         GameObject shelf = Root("Card Shelf");
         shelf.transform.position = new Vector3(1.35f, 0f, -1.35f);
-        CombatBox(shelf, new Vector3(0f, 0.7f, 0f), new Vector3(1f, 1.4f, 1f));
-        CombatShape(shelf.transform, "Shelf Visual", new Vector3(0f, 0.7f, 0f), new Vector3(1f, 1.4f, 1f));
+        Box(shelf, new Vector3(1f, 1.4f, 1f), new Vector3(0f, 0.7f, 0f));
 
-        StatusEffect burn = ScriptableObject.CreateInstance<StatusEffect>();
-        burn.name = burn.displayName = "Burn";
-        burn.type = StatusEffectType.Burn;
-        burn.magnitude = 1;
-        burn.duration = 1;
-        StatusEffect searingBurn = ScriptableObject.CreateInstance<StatusEffect>();
-        searingBurn.name = searingBurn.displayName = "Searing Burn";
-        searingBurn.type = StatusEffectType.Burn;
-        searingBurn.magnitude = 2;
-        searingBurn.duration = 1;
+        StatusEffect burn = Burn("Burn", 1, 1);
+        StatusEffect searingBurn = Burn("Searing Burn", 2, 1);
 
         spellCards.Add(SpellCard("ember_burst", "Ember Burst", "Spend all your mana: the enemy burns a turn for each.", 1, 2, CardRarity.Common, false, BurnEffect(burn)));
         spellCards.Add(SpellCard("cinder_rite", "Cinder Rite", "A loud rite: spend all your mana on a searing burn.", 2, 1, CardRarity.Uncommon, true, BurnEffect(searingBurn)));
@@ -555,6 +480,16 @@ public static partial class Hall
             card.name = "Card " + spellCards[i].displayName;
             card.cardData = spellCards[i];
         }
+    }
+
+    private static StatusEffect Burn(string name, int magnitude, int duration)
+    {
+        StatusEffect burn = ScriptableObject.CreateInstance<StatusEffect>();
+        burn.name = burn.displayName = name;
+        burn.type = StatusEffectType.Burn;
+        burn.magnitude = magnitude;
+        burn.duration = duration;
+        return burn;
     }
 
     private static CardEffectData BurnEffect(StatusEffect burn)
@@ -584,10 +519,7 @@ public static partial class Hall
     private static CardItem BuildCardItemPrefab()
     {
         GameObject prefab = SceneFile.Prefab("Spell Card");
-        prefab.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.4f, 0.02f);
-        prefab.AddComponent<Rigidbody>();
-        prefab.AddComponent<DraggableObject>();
-        CombatShape(prefab.transform, "Card Visual", Vector3.zero, new Vector3(0.3f, 0.4f, 0.02f));
+        Carriable(prefab, new Vector3(0.3f, 0.4f, 0.02f));
         CardItem card = prefab.AddComponent<CardItem>();
         card.titleText = Child(prefab.transform, "Card Title").AddComponent<TextMeshPro>();
         card.manaText = Child(prefab.transform, "Card Mana").AddComponent<TextMeshPro>();
@@ -602,16 +534,14 @@ public static partial class Hall
     {
         GameObject stand = Root("Ritual Stand");
         stand.transform.position = new Vector3(-1.2f, 0f, -1.2f);
-        CombatBox(stand, new Vector3(0f, 0.9f, 0f), new Vector3(0.5f, 1.8f, 0.5f));
-        CombatShape(stand.transform, "Stand Visual", new Vector3(0f, 0.9f, 0f), new Vector3(0.5f, 1.8f, 0.5f));
+        Box(stand, new Vector3(0.5f, 1.8f, 0.5f), new Vector3(0f, 0.9f, 0f));
         RitualStand ritualStand = stand.AddComponent<RitualStand>();
 
         GameObject canvas = Canvas("Ritual Progress");
-        GameObject bar = Child(canvas.transform, "Ritual Progress Bar", typeof(RectTransform));
+        GameObject bar = Panel(canvas.transform, "Ritual Progress Bar");
         ritualStand.progressCanvasGroup = bar.AddComponent<CanvasGroup>();
         Text(bar.transform, "Ritual Progress Label", "Hold [E] to begin the ritual");
-        Image fill = Child(bar.transform, "Ritual Progress Fill", typeof(RectTransform)).AddComponent<Image>();
-        ritualStand.progressFillImage = fill;
+        ritualStand.progressFillImage = Image(bar.transform, "Ritual Progress Fill");
 
         RitualManager ritual = Root("Ritual Manager").AddComponent<RitualManager>();
         SceneFile.Set(ritual, "pedestal", spellPedestal);

@@ -1,9 +1,8 @@
-using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// Issue H: the end of the day. The spawn points (the day starts at the start, facing +z), the
+/// The end of the day. The spawn points (the day starts at the start, facing +z), the
 /// reward corner right of the start (the player stands at (7,0,0) and looks +x: the visitors'
 /// silhouettes walk across at x 10 from z -2 to z 2, the coin box stands at (8.5,0,1)), the reward
 /// panel and the day summary with Continue, the day's money (DayRewardBuilder, rent), what the
@@ -11,28 +10,16 @@ using UnityEngine;
 /// </summary>
 public static partial class Hall
 {
-    // What the other parts of the hall hook into.
-    internal static PlayerSpawnManager spawnPoints;
-    internal static RewardSequenceDirector rewardDirector;
-    internal static DayRewardBuilder dayRewardBuilder;
-    internal static RewardSummaryUI rewardSummary;
-    internal static DaySummaryUI daySummary;
-    internal static Transform coinBox;
-
     /// <summary>The rent the hall pays at the end of each day.</summary>
     private const int DailyRent = 8;
 
     static partial void BuildDayEnd()
     {
         BuildSpawnPoints();
-        BuildRewardScene();
+        dayCycle.rewardSequenceDirector = BuildRewardScene();
         BuildRewardSummaryPanel();
-        BuildDaySummaryPanel();
-
-        dayRewardBuilder = Root("DayRewardBuilder").AddComponent<DayRewardBuilder>();
-        dayRewardBuilder.baseRentToPay = DailyRent;
-        dayCycle.rewardSequenceDirector = rewardDirector;
-        dayCycle.daySummaryUI = daySummary;
+        dayCycle.daySummaryUI = BuildDaySummaryPanel();
+        Root("DayRewardBuilder").AddComponent<DayRewardBuilder>().baseRentToPay = DailyRent;
 
         BuildVisitorRequests();
         BuildCultistForm();
@@ -43,10 +30,9 @@ public static partial class Hall
     private static void BuildSpawnPoints()
     {
         GameObject go = Root("PlayerSpawnManager");
-        spawnPoints = go.AddComponent<PlayerSpawnManager>();
+        PlayerSpawnManager spawnPoints = go.AddComponent<PlayerSpawnManager>();
         spawnPoints.dayStartSpawnPoint = Point(go.transform, "Day Start Spawn Point", Vector3.zero);
-        spawnPoints.rewardSpawnPoint = Point(go.transform, "Reward Spawn Point", new Vector3(7f, 0f, 0f));
-        spawnPoints.rewardSpawnPoint.rotation = Quaternion.LookRotation(Vector3.right, Vector3.up);
+        spawnPoints.rewardSpawnPoint = Point(go.transform, "Reward Spawn Point", new Vector3(7f, 0f, 0f), Vector3.right);
     }
 
     // ---------------- the reward corner ----------------
@@ -55,14 +41,11 @@ public static partial class Hall
     /// The camera looks +x from the reward point at head height; silhouettes walk across its view and
     /// coins drop from above into the box on its left.
     /// </summary>
-    private static void BuildRewardScene()
+    private static RewardSequenceDirector BuildRewardScene()
     {
         GameObject go = Root("Reward Sequence Director");
-        rewardDirector = go.AddComponent<RewardSequenceDirector>();
-
-        Transform cameraPoint = Point(go.transform, "Reward Camera Point", new Vector3(7f, 1.6f, 0f));
-        cameraPoint.rotation = Quaternion.LookRotation(new Vector3(3f, -0.5f, 0f), Vector3.up);
-        rewardDirector.rewardCameraPoint = cameraPoint;
+        RewardSequenceDirector rewardDirector = go.AddComponent<RewardSequenceDirector>();
+        rewardDirector.rewardCameraPoint = Point(go.transform, "Reward Camera Point", new Vector3(7f, 1.6f, 0f), new Vector3(3f, -0.5f, 0f));
 
         rewardDirector.silhouettePathStart = Point(go.transform, "Silhouette Path Start", new Vector3(10f, 0f, -2f));
         rewardDirector.silhouettePathEnd = Point(go.transform, "Silhouette Path End", new Vector3(10f, 0f, 2f));
@@ -72,15 +55,12 @@ public static partial class Hall
 
         GameObject box = Root("Coin Box");
         box.transform.position = new Vector3(8.5f, 0f, 1f);
-        BoxCollider bottom = box.AddComponent<BoxCollider>();
-        bottom.center = new Vector3(0f, 0.05f, 0f);
-        bottom.size = new Vector3(0.6f, 0.1f, 0.6f);
-        coinBox = box.transform;
+        Box(box, new Vector3(0.6f, 0.1f, 0.6f), new Vector3(0f, 0.05f, 0f));
         rewardDirector.coinBoxPoint = Point(box.transform, "Coin Box Point", new Vector3(0f, 0.1f, 0f));
         rewardDirector.coinSpawnPoint = Point(box.transform, "Coin Spawn Point", new Vector3(0f, 2.2f, 0f));
 
         GameObject coin = SceneFile.Prefab("Coin");
-        coin.AddComponent<BoxCollider>().size = new Vector3(0.08f, 0.02f, 0.08f);
+        Box(coin, new Vector3(0.08f, 0.02f, 0.08f));
         coin.AddComponent<Rigidbody>();
         rewardDirector.coinPrefab = coin;
 
@@ -88,6 +68,7 @@ public static partial class Hall
         speech.AddComponent<RewardFloatingTextBillboard>();
         Child(speech.transform, "Reward Speech Text").AddComponent<TextMeshPro>();
         rewardDirector.floatingTextPrefab = speech;
+        return rewardDirector;
     }
 
     // ---------------- the panels ----------------
@@ -95,8 +76,8 @@ public static partial class Hall
     private static void BuildRewardSummaryPanel()
     {
         GameObject canvas = Canvas("Reward Summary");
-        rewardSummary = canvas.AddComponent<RewardSummaryUI>();
-        GameObject panel = Child(canvas.transform, "Reward Summary Panel", typeof(RectTransform));
+        RewardSummaryUI rewardSummary = canvas.AddComponent<RewardSummaryUI>();
+        GameObject panel = Panel(canvas.transform, "Reward Summary Panel");
         rewardSummary.rootPanel = panel;
         rewardSummary.visitorNameText = Text(panel.transform, "Reward Visitor Name", "");
         rewardSummary.speechText = Text(panel.transform, "Reward Speech Line", "");
@@ -106,11 +87,11 @@ public static partial class Hall
     }
 
     /// <summary>The summary panel is saved hidden; the day's end shows it.</summary>
-    private static void BuildDaySummaryPanel()
+    private static DaySummaryUI BuildDaySummaryPanel()
     {
         GameObject canvas = Canvas("Day Summary");
-        GameObject panel = Child(canvas.transform, "Day Summary Panel", typeof(RectTransform));
-        daySummary = panel.AddComponent<DaySummaryUI>();
+        GameObject panel = Panel(canvas.transform, "Day Summary Panel");
+        DaySummaryUI daySummary = panel.AddComponent<DaySummaryUI>();
         daySummary.dayText = Text(panel.transform, "Summary Day", "");
         daySummary.resultText = Text(panel.transform, "Summary Result", "");
         daySummary.coinsText = Text(panel.transform, "Summary Earned", "");
@@ -120,6 +101,7 @@ public static partial class Hall
         daySummary.trapDetailsText = Text(panel.transform, "Summary Trap Details", "");
         daySummary.continueButton = Button(panel.transform, "Day Continue Button", "Continue");
         panel.SetActive(false);
+        return daySummary;
     }
 
     // ---------------- what the visitors ask for ----------------
@@ -214,12 +196,9 @@ public static partial class Hall
         vera.cultistSilhouettePrefab = SceneFile.Prefab("Sister Vera Silhouette");
         GameObject actor = SceneFile.Prefab("Sister Vera");
         actor.AddComponent<VisitorActor>();
-        BoxCollider body = actor.AddComponent<BoxCollider>();
-        body.center = new Vector3(0f, 0.9f, 0f);
-        body.size = new Vector3(0.5f, 1.8f, 0.5f);
-        DialogueParticipantSource source = Child(actor.transform, "Dialogue").AddComponent<DialogueParticipantSource>();
-        source.repeatEncounterNode = Node("vera_cultist_repeat", "Sister Vera", "The circle is patient, dear.", Reply("So am I."));
-        source.seatedNode = Node("vera_cultist_seated", "Sister Vera", "We watch over your rites now.", Reply("Good."));
+        DialogueParticipantSource source = Talker(actor, null,
+            Node("vera_cultist_repeat", "Sister Vera", "The circle is patient, dear.", Reply("So am I.")),
+            Node("vera_cultist_seated", "Sister Vera", "We watch over your rites now.", Reply("Good.")));
         actor.AddComponent<SeatDialogueInteractable>().participant = source;
         vera.cultistActorPrefab = actor;
 

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
-/// Issue D: the day's managers, the front door with its panel and world buttons, the visitors of the
+/// The day's managers, the front door with its panel and world buttons, the visitors of the
 /// schedule with their dialogue, the spider on the ceiling and the dialogue panel. The door stands
 /// ahead of the start on +z (its face at z 5.9); the start room ends at z 3 (the spider's exit
 /// trigger), and the spider's ceiling zone spans the ceiling above (y 3.5) between them.
@@ -12,15 +10,14 @@ using UnityEngine.UI;
 public static partial class Hall
 {
     // What the other parts of the hall hook into.
-    internal static DoorController door;
-    internal static DoorUI doorUI;
-    internal static GameObject doorSeatPanel;
-    internal static DayCycleManager dayCycle;
-    internal static VisitorManager visitorManager;
-    internal static TrapManager trapManager;
-    internal static ShopManager shopManager;
-    internal static SpiderAssistantManager spider;
-    internal static readonly List<VisitorData> visitors = new List<VisitorData>();
+    private static DoorController door;
+    private static DoorUI doorUI;
+    private static GameObject doorSeatPanel;
+    private static DayCycleManager dayCycle;
+    private static VisitorManager visitorManager;
+    private static TrapManager trapManager;
+    private static ShopManager shopManager;
+    private static readonly List<VisitorData> visitors = new List<VisitorData>();
 
     static partial void BuildVisitorsAndDoor()
     {
@@ -55,7 +52,7 @@ public static partial class Hall
         GameObject canvas = Canvas("Day HUD");
 
         GoldHUDController gold = canvas.AddComponent<GoldHUDController>();
-        GameObject goldRoot = Child(canvas.transform, "Gold", typeof(RectTransform));
+        GameObject goldRoot = Panel(canvas.transform, "Gold");
         SceneFile.Set(gold, "root", goldRoot);
         SceneFile.Set(gold, "goldText", Text(goldRoot.transform, "Gold Text", ""));
 
@@ -70,17 +67,12 @@ public static partial class Hall
     {
         GameObject canvas = Canvas("Dialogue UI");
         DialogueUIController ui = canvas.AddComponent<DialogueUIController>();
-        GameObject panel = Child(canvas.transform, "Dialogue Panel", typeof(RectTransform));
+        GameObject panel = Panel(canvas.transform, "Dialogue Panel");
         ui.rootPanel = panel;
         ui.speakerText = Text(panel.transform, "Speaker", "");
         ui.bodyText = Text(panel.transform, "Line", "");
-        ui.choicesParent = Child(panel.transform, "Replies", typeof(RectTransform)).transform;
-
-        GameObject reply = SceneFile.Prefab("Reply Button");
-        reply.AddComponent<RectTransform>();
-        reply.AddComponent<Image>();
-        Text(reply.transform, "Label", "");
-        ui.choiceButtonPrefab = reply.AddComponent<Button>();
+        ui.choicesParent = Panel(panel.transform, "Replies").transform;
+        ui.choiceButtonPrefab = Button(UiPrefab("Reply Button"), "");
 
         Root("DialogueRunner").AddComponent<DialogueRunner>().ui = ui;
     }
@@ -108,9 +100,7 @@ public static partial class Hall
         root.transform.position = new Vector3(0f, 0f, 6f);
         door = root.AddComponent<DoorController>();
         root.AddComponent<CardVendorController>();
-        BoxCollider frame = root.AddComponent<BoxCollider>();
-        frame.center = new Vector3(0f, 1.2f, 0f);
-        frame.size = new Vector3(1.4f, 2.4f, 0.2f);
+        Box(root, new Vector3(1.4f, 2.4f, 0.2f), new Vector3(0f, 1.2f, 0f));
         DoorInteractable interactable = root.AddComponent<DoorInteractable>();
         interactable.doorController = door;
         root.AddComponent<DoorWorldRaycaster>();
@@ -129,10 +119,7 @@ public static partial class Hall
         SceneFile.Set(visuals, "knockCue", Cue("Knock", 0.3f, AudioBusType.SFX));
         visuals.doorPivot = Child(visualsObject.transform, "Door Leaf").transform;
         visuals.knockLayer = Child(visuals.doorPivot, "Knock Layer").transform;
-        Child(visuals.knockLayer, "Grille").transform.localPosition = new Vector3(0f, 1.7f, 0f);
-        GameObject eye = Child(visuals.knockLayer, "Door Eye");
-        eye.transform.localPosition = new Vector3(0f, 1.85f, -0.12f);
-        eye.AddComponent<DoorEyeFollowOneAxis>();
+        Point(visuals.knockLayer, "Door Eye", new Vector3(0f, 1.85f, -0.12f)).gameObject.AddComponent<DoorEyeFollowOneAxis>();
 
         visuals.silhouetteAnchor = Point(visualsObject.transform, "Silhouette Anchor", new Vector3(0f, 0f, 0.8f));
         visuals.peekAnchor = Point(visualsObject.transform, "Peek Anchor", new Vector3(0.3f, 0f, 0.6f));
@@ -144,21 +131,19 @@ public static partial class Hall
         visuals.chainTautObject = Child(visualsObject.transform, "Chain Taut");
         visuals.chainRemovedObject = Child(visualsObject.transform, "Chain Off");
 
-        GameObject candle = Child(root.transform, "Door Candle");
-        candle.transform.localPosition = new Vector3(-0.8f, 1f, -0.4f);
-        GameObject flame = Child(candle.transform, "Candle Light");
+        Transform candle = Point(root.transform, "Door Candle", new Vector3(-0.8f, 1f, -0.4f));
+        GameObject flame = Child(candle, "Candle Light");
         flame.AddComponent<Light>();
         flame.SetActive(false);
 
-        GameObject dagger = Child(root.transform, "Door Dagger");
-        dagger.transform.localPosition = new Vector3(0.8f, 1f, -0.4f);
-        DoorDaggerInspectVisual daggerVisual = dagger.AddComponent<DoorDaggerInspectVisual>();
-        daggerVisual.defaultKnifeVisual = Child(dagger.transform, "Knife");
-        daggerVisual.inspectKnifeVisual = Child(dagger.transform, "Knife Drawn");
-        daggerVisual.redBloodVisual = Child(dagger.transform, "Red Blood");
-        daggerVisual.blackBloodVisual = Child(dagger.transform, "Black Blood");
-        daggerVisual.whiteBloodVisual = Child(dagger.transform, "White Blood");
-        daggerVisual.greenBloodVisual = Child(dagger.transform, "Green Blood");
+        Transform dagger = Point(root.transform, "Door Dagger", new Vector3(0.8f, 1f, -0.4f));
+        DoorDaggerInspectVisual daggerVisual = dagger.gameObject.AddComponent<DoorDaggerInspectVisual>();
+        daggerVisual.defaultKnifeVisual = Child(dagger, "Knife");
+        daggerVisual.inspectKnifeVisual = Child(dagger, "Knife Drawn");
+        daggerVisual.redBloodVisual = Child(dagger, "Red Blood");
+        daggerVisual.blackBloodVisual = Child(dagger, "Black Blood");
+        daggerVisual.whiteBloodVisual = Child(dagger, "White Blood");
+        daggerVisual.greenBloodVisual = Child(dagger, "Green Blood");
 
         BuildDoorPanel(root.transform, interactable, flame);
     }
@@ -169,48 +154,40 @@ public static partial class Hall
     /// </summary>
     private static void BuildDoorPanel(Transform doorRoot, DoorInteractable interactable, GameObject candleLight)
     {
-        GameObject panel = Child(doorRoot, "Door Panel", typeof(RectTransform));
+        GameObject panel = Panel(doorRoot, "Door Panel");
         panel.transform.localPosition = new Vector3(0f, 1.3f, -0.3f);
         panel.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
         doorUI = panel.AddComponent<DoorUI>();
         doorUI.visitorNameText = Text(panel.transform, "Visitor Name", "");
         doorUI.statusText = Text(panel.transform, "Door Status", "");
         doorUI.candleLight = candleLight;
-        doorSeatPanel = Child(panel.transform, "Seat Panel", typeof(RectTransform));
+        doorSeatPanel = Panel(panel.transform, "Seat Panel");
         doorSeatPanel.SetActive(false);
         doorUI.seatPanel = doorSeatPanel;
 
         DoorWorldButtonsPresenter presenter = panel.AddComponent<DoorWorldButtonsPresenter>();
-        presenter.peekButton = WorldButton(panel.transform, "Peek Button", DoorWorldActionButton.DoorAction.Peek, -0.9f);
-        presenter.candleButton = WorldButton(panel.transform, "Candle Button", DoorWorldActionButton.DoorAction.Candle, -0.6f);
-        presenter.toggleChainButton = WorldButton(panel.transform, "Chain Button", DoorWorldActionButton.DoorAction.ToggleChain, -0.3f);
-        presenter.openButton = WorldButton(panel.transform, "Open Button", DoorWorldActionButton.DoorAction.Open, 0f);
-        presenter.rejectButton = WorldButton(panel.transform, "Reject Button", DoorWorldActionButton.DoorAction.Reject, 0.3f);
-        presenter.trapButton = WorldButton(panel.transform, "Trap Button", DoorWorldActionButton.DoorAction.Trap, 0.6f);
-        presenter.daggerButton = WorldButton(panel.transform, "Dagger Button", DoorWorldActionButton.DoorAction.Dagger, 0.9f);
-        WorldButton(panel.transform, "Door Handle", DoorWorldActionButton.DoorAction.MainHandle, 0.45f).transform.localPosition = new Vector3(0.45f, 0.35f, 0.15f);
+        presenter.peekButton = DoorButton(panel.transform, "Peek Button", DoorWorldActionButton.DoorAction.Peek, new Vector3(-0.9f, 0f, 0f));
+        presenter.candleButton = DoorButton(panel.transform, "Candle Button", DoorWorldActionButton.DoorAction.Candle, new Vector3(-0.6f, 0f, 0f));
+        presenter.toggleChainButton = DoorButton(panel.transform, "Chain Button", DoorWorldActionButton.DoorAction.ToggleChain, new Vector3(-0.3f, 0f, 0f));
+        presenter.openButton = DoorButton(panel.transform, "Open Button", DoorWorldActionButton.DoorAction.Open, new Vector3(0f, 0f, 0f));
+        presenter.rejectButton = DoorButton(panel.transform, "Reject Button", DoorWorldActionButton.DoorAction.Reject, new Vector3(0.3f, 0f, 0f));
+        presenter.trapButton = DoorButton(panel.transform, "Trap Button", DoorWorldActionButton.DoorAction.Trap, new Vector3(0.6f, 0f, 0f));
+        presenter.daggerButton = DoorButton(panel.transform, "Dagger Button", DoorWorldActionButton.DoorAction.Dagger, new Vector3(0.9f, 0f, 0f));
+        DoorButton(panel.transform, "Door Handle", DoorWorldActionButton.DoorAction.MainHandle, new Vector3(0.45f, 0.35f, 0.15f));
 
         // A scene panel starts hidden; the door interaction shows it once the camera is there.
         panel.SetActive(false);
         interactable.doorUIInstance = panel;
     }
 
-    private static DoorWorldActionButton WorldButton(Transform panel, string name, DoorWorldActionButton.DoorAction action, float x)
+    private static DoorWorldActionButton DoorButton(Transform panel, string name, DoorWorldActionButton.DoorAction action, Vector3 localPosition)
     {
-        GameObject go = Child(panel, name);
-        go.transform.localPosition = new Vector3(x, 0f, 0f);
-        go.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.12f, 0.05f);
+        GameObject go = Point(panel, name, localPosition).gameObject;
+        Box(go, new Vector3(0.2f, 0.12f, 0.05f));
         DoorWorldActionButton button = go.AddComponent<DoorWorldActionButton>();
         button.action = action;
         button.hoverOutlineObject = Child(go.transform, "Outline");
         return button;
-    }
-
-    private static Transform Point(Transform parent, string name, Vector3 localPosition)
-    {
-        Transform point = Child(parent, name).transform;
-        point.localPosition = localPosition;
-        return point;
     }
 
     // ---------------- visitors of the days ----------------
@@ -257,25 +234,37 @@ public static partial class Hall
         });
     }
 
-    /// <summary>A visitor with a blank silhouette and a blank body whose dialogue source holds its nodes.</summary>
-    private static VisitorData Visitor(string id, string displayName, VisitorBloodType blood, DialogueNodeSO first, DialogueNodeSO repeat, DialogueNodeSO seated)
+    /// <summary>A visitor at the door (the traders too): a blank silhouette and a blank body.</summary>
+    private static VisitorData Visitor(string id, string displayName, VisitorBloodType blood)
     {
         VisitorData data = ScriptableObject.CreateInstance<VisitorData>();
         data.name = data.visitorId = id;
         data.displayName = displayName;
         data.bloodType = blood;
         data.silhouettePrefab = SceneFile.Prefab(displayName + " Silhouette");
+        data.actorPrefab = SceneFile.Prefab(displayName);
+        data.actorPrefab.AddComponent<VisitorActor>();
+        visitors.Add(data);
+        return data;
+    }
 
-        GameObject actor = SceneFile.Prefab(displayName);
-        actor.AddComponent<VisitorActor>();
+    /// <summary>A visitor one talks to: its body takes a collider and a dialogue source holding its nodes.</summary>
+    private static VisitorData Visitor(string id, string displayName, VisitorBloodType blood, DialogueNodeSO first, DialogueNodeSO repeat, DialogueNodeSO seated)
+    {
+        VisitorData data = Visitor(id, displayName, blood);
+        Talker(data.actorPrefab, first, repeat, seated);
+        return data;
+    }
+
+    /// <summary>A body one talks to: a collider (off while shown at the door) and a dialogue source holding its nodes.</summary>
+    private static DialogueParticipantSource Talker(GameObject actor, DialogueNodeSO first, DialogueNodeSO repeat, DialogueNodeSO seated)
+    {
+        Box(actor, new Vector3(0.5f, 1.8f, 0.5f), new Vector3(0f, 0.9f, 0f));
         DialogueParticipantSource source = Child(actor.transform, "Dialogue").AddComponent<DialogueParticipantSource>();
         source.firstEncounterNode = first;
         source.repeatEncounterNode = repeat;
         source.seatedNode = seated;
-        data.actorPrefab = actor;
-
-        visitors.Add(data);
-        return data;
+        return source;
     }
 
     // ---------------- the spider ----------------
@@ -290,7 +279,7 @@ public static partial class Hall
         visual.body = Child(prefab.transform, "Body");
         visual.dialogueSource = prefab.AddComponent<DialogueParticipantSource>();
 
-        spider = Root("SpiderAssistantManager").AddComponent<SpiderAssistantManager>();
+        SpiderAssistantManager spider = Root("SpiderAssistantManager").AddComponent<SpiderAssistantManager>();
         spider.spiderPrefab = visual;
         spider.startRoomAnchor = Point(spider.transform, "Spider Anchor", new Vector3(0f, 3.3f, 2.5f));
 
@@ -307,7 +296,7 @@ public static partial class Hall
 
         GameObject canvas = Canvas("Spider Whisper");
         SpiderWhisperUI whisper = canvas.AddComponent<SpiderWhisperUI>();
-        whisper.root = Child(canvas.transform, "Whisper", typeof(RectTransform));
+        whisper.root = Panel(canvas.transform, "Whisper");
         whisper.canvasGroup = whisper.root.AddComponent<CanvasGroup>();
         whisper.textLabel = Text(whisper.root.transform, "Whisper Text", "");
         spider.whisperUI = whisper;
@@ -316,12 +305,12 @@ public static partial class Hall
 
         GameObject exit = Root("Start Room Exit");
         exit.transform.position = new Vector3(0f, 1f, 3f);
-        exit.AddComponent<BoxCollider>().size = new Vector3(8f, 2f, 0.4f);
+        Box(exit, new Vector3(8f, 2f, 0.4f));
         exit.AddComponent<SpiderStartRoomExitTrigger>();
 
         GameObject ceiling = Root("Spider Ceiling Zone");
         ceiling.transform.position = new Vector3(0f, 3.5f, 2.5f);
-        ceiling.AddComponent<BoxCollider>().size = new Vector3(8f, 0.2f, 7f);
+        Box(ceiling, new Vector3(8f, 0.2f, 7f));
         ceiling.AddComponent<SpiderCeilingGazeZone>().room = SpiderAssistantRoom.StartRoomCeiling;
     }
 }

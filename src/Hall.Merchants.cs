@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
-/// Issue G: the traders at the door. A merchant sells items (the shop panel), a card vendor sells,
+/// The traders at the door. A merchant sells items (the shop panel), a card vendor sells,
 /// upgrades and trades spell cards through its hand in the door, and a fixer sells upgrades of the
 /// hall (comfort and its visuals in the start room, a prepared card slot on the pedestal, the trap's
 /// tier, the daily visitor capacity). Bought items and the vendor's cards land on the delivery table
@@ -15,11 +14,7 @@ using UnityEngine.UI;
 /// </summary>
 public static partial class Hall
 {
-    internal static VisitorData merchant;
-    internal static VisitorData cardVendor;
-    internal static VisitorData fixer;
-    internal static ItemSpawner itemSpawner;
-    internal static HallComfortManager hallComfort;
+    private static ItemSpawner itemSpawner;
 
     static partial void BuildMerchants()
     {
@@ -29,13 +24,11 @@ public static partial class Hall
         BuildFixerPanel();
         BuildFixerProgress();
 
-        merchant = BuildMerchant();
-        cardVendor = BuildCardVendor();
-        fixer = BuildFixer();
+        VisitorData[] traders = { BuildMerchant(), BuildCardVendor(), BuildFixer() };
 
         // Traders are special visitors: they take no regular place and come after the regulars.
         foreach (VisitorDay day in visitorManager.daySchedule)
-            day.fixedVisitors.AddRange(new[] { merchant, cardVendor, fixer });
+            day.fixedVisitors.AddRange(traders);
     }
 
     // ---------------- gold and the delivery table ----------------
@@ -46,7 +39,7 @@ public static partial class Hall
 
         GameObject table = Root("Delivery Table");
         table.transform.position = new Vector3(1.4f, 0.4f, 5.55f);
-        table.AddComponent<BoxCollider>().size = new Vector3(0.8f, 0.8f, 0.5f);
+        Box(table, new Vector3(0.8f, 0.8f, 0.5f));
 
         itemSpawner = Root("Item Spawner").AddComponent<ItemSpawner>();
         itemSpawner.transform.position = new Vector3(1.4f, 1.1f, 5.55f);
@@ -57,7 +50,7 @@ public static partial class Hall
 
     private static VisitorData BuildMerchant()
     {
-        VisitorData data = Trader("peddler", "The Peddler");
+        VisitorData data = Visitor("peddler", "The Peddler", VisitorBloodType.Red);
         data.isMerchant = true;
         data.handPrefab = MerchantHandPrefab("Peddler Hand");
         data.shopSlots = 5;
@@ -87,13 +80,8 @@ public static partial class Hall
         item.name = item.id = id;
         item.displayName = displayName;
         item.basePrice = price;
-
-        GameObject prefab = SceneFile.Prefab(displayName);
-        prefab.transform.localScale = Vector3.one * 0.2f;
-        prefab.AddComponent<BoxCollider>();
-        prefab.AddComponent<Rigidbody>();
-        prefab.AddComponent<DraggableObject>();
-        item.prefab = prefab;
+        item.prefab = SceneFile.Prefab(displayName);
+        Carriable(item.prefab, Vector3.one * 0.2f);
         return item;
     }
 
@@ -106,21 +94,19 @@ public static partial class Hall
         GameObject canvas = Canvas("Shop UI");
         ShopUIController shop = canvas.AddComponent<ShopUIController>();
         shop.itemSpawner = itemSpawner;
-        shop.rootPanel = Child(canvas.transform, "Shop Panel", typeof(RectTransform));
+        shop.rootPanel = Panel(canvas.transform, "Shop Panel");
         Text(shop.rootPanel.transform, "Shop Title", "Wares");
-        shop.contentParent = Child(shop.rootPanel.transform, "Shop Slots", typeof(RectTransform)).transform;
+        shop.contentParent = Panel(shop.rootPanel.transform, "Shop Slots").transform;
         shop.finishButton = Button(shop.rootPanel.transform, "Finish Button", "Finish");
 
-        GameObject slot = SceneFile.Prefab("Shop Slot");
-        slot.AddComponent<RectTransform>();
+        GameObject slot = UiPrefab("Shop Slot");
         ShopSlotUI slotUI = slot.AddComponent<ShopSlotUI>();
-        slotUI.icon = Child(slot.transform, "Icon", typeof(RectTransform)).AddComponent<Image>();
+        slotUI.icon = Image(slot.transform, "Icon");
         slotUI.buyButton = Button(slot.transform, "Buy Button", "");
         slotUI.nameText = slotUI.buyButton.GetComponentInChildren<TextMeshProUGUI>();
         slotUI.priceText = Text(slot.transform, "Price", "");
         slotUI.unlockButton = Button(slot.transform, "Unlock Button", "Unlock");
-        slotUI.lockIcon = Child(slot.transform, "Lock Icon", typeof(RectTransform));
-        slotUI.lockIcon.AddComponent<Image>();
+        slotUI.lockIcon = Image(slot.transform, "Lock Icon").gameObject;
         shop.slotPrefab = slot;
 
         door.shopUI = shop;
@@ -130,7 +116,7 @@ public static partial class Hall
 
     private static VisitorData BuildCardVendor()
     {
-        VisitorData data = Trader("card_dealer", "The Card Dealer");
+        VisitorData data = Visitor("card_dealer", "The Card Dealer", VisitorBloodType.Red);
         data.isCardVendor = true;
         data.handPrefab = MerchantHandPrefab("Card Dealer Hand");
         data.cardBuyPrice = 40;
@@ -156,9 +142,7 @@ public static partial class Hall
         vendor.cardItemPrefab = cardItemPrefab.gameObject;
         vendor.itemSpawner = itemSpawner;
         // Cards come back out of the door onto the delivery table.
-        Transform release = Point(door.transform, "Card Release Point", new Vector3(0.5f, 1.3f, -0.45f));
-        release.rotation = Quaternion.LookRotation(Vector3.right, Vector3.up);
-        vendor.explicitReleasePoint = release;
+        vendor.explicitReleasePoint = Point(door.transform, "Card Release Point", new Vector3(0.5f, 1.3f, -0.45f), Vector3.right);
         return data;
     }
 
@@ -169,12 +153,12 @@ public static partial class Hall
     private static void BuildCardVendorPanel()
     {
         GameObject canvas = Canvas("Card Vendor UI");
-        GameObject panel = Child(canvas.transform, "Card Vendor Panel", typeof(RectTransform));
+        GameObject panel = Panel(canvas.transform, "Card Vendor Panel");
         CardVendorUIController ui = panel.AddComponent<CardVendorUIController>();
         ui.vendor = door.GetComponent<CardVendorController>();
         ui.vendorNameText = Text(panel.transform, "Vendor Name", "");
 
-        ui.mainActionsRoot = Child(panel.transform, "Main Actions", typeof(RectTransform));
+        ui.mainActionsRoot = Panel(panel.transform, "Main Actions");
         ui.buyRandomButton = Button(ui.mainActionsRoot.transform, "Buy Random Button", "Buy random");
         ui.buyPriceText = Text(ui.mainActionsRoot.transform, "Buy Price", "");
         ui.tradeButton = Button(ui.mainActionsRoot.transform, "Trade Button", "Trade");
@@ -182,7 +166,7 @@ public static partial class Hall
         ui.upgradeButton = Button(ui.mainActionsRoot.transform, "Upgrade Button", "Upgrade");
         ui.upgradePriceText = Text(ui.mainActionsRoot.transform, "Upgrade Price", "");
 
-        ui.waitingForCardRoot = Child(panel.transform, "Waiting For Card", typeof(RectTransform));
+        ui.waitingForCardRoot = Panel(panel.transform, "Waiting For Card");
         ui.waitingText = Text(ui.waitingForCardRoot.transform, "Waiting Text", "");
         ui.cancelPendingButton = Button(ui.waitingForCardRoot.transform, "Cancel Button", "Cancel");
 
@@ -199,17 +183,13 @@ public static partial class Hall
     private static GameObject MerchantHandPrefab(string name)
     {
         GameObject prefab = SceneFile.Prefab(name);
-        BoxCollider trigger = prefab.AddComponent<BoxCollider>();
-        trigger.center = new Vector3(0f, 0.1f, 0f);
-        trigger.size = new Vector3(0.5f, 0.5f, 0.5f);
         MerchantHand hand = prefab.AddComponent<MerchantHand>();
-        hand.receiveTrigger = trigger;
+        hand.receiveTrigger = Box(prefab, new Vector3(0.5f, 0.5f, 0.5f), new Vector3(0f, 0.1f, 0f));
         hand.idleVisualRoot = Child(prefab.transform, "Open Palm");
         hand.holdingVisualRoot = Child(prefab.transform, "Closed Palm");
         hand.cardHoldAnchor = Point(prefab.transform, "Card Hold", new Vector3(0f, 0.1f, 0f));
 
-        GameObject grip = Child(prefab.transform, "Hand Grip");
-        grip.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.12f, 0.25f);
+        Box(Child(prefab.transform, "Hand Grip"), new Vector3(0.2f, 0.12f, 0.25f));
         return prefab;
     }
 
@@ -217,7 +197,7 @@ public static partial class Hall
 
     private static VisitorData BuildFixer()
     {
-        VisitorData data = Trader("fixer", "The Fixer");
+        VisitorData data = Visitor("fixer", "The Fixer", VisitorBloodType.Red);
         data.isFixerMerchant = true;
         data.fixerProfile = ScriptableObject.CreateInstance<FixerMerchantProfile>();
         data.fixerProfile.name = "Fixer Offers";
@@ -250,20 +230,17 @@ public static partial class Hall
     {
         GameObject canvas = Canvas("Fixer UI");
         FixerMerchantUIController fixerUI = canvas.AddComponent<FixerMerchantUIController>();
-        fixerUI.rootPanel = Child(canvas.transform, "Fixer Panel", typeof(RectTransform));
+        fixerUI.rootPanel = Panel(canvas.transform, "Fixer Panel");
         Text(fixerUI.rootPanel.transform, "Fixer Title", "Improvements");
-        fixerUI.contentParent = Child(fixerUI.rootPanel.transform, "Fixer Offers", typeof(RectTransform)).transform;
+        fixerUI.contentParent = Panel(fixerUI.rootPanel.transform, "Fixer Offers").transform;
         fixerUI.finishButton = Button(fixerUI.rootPanel.transform, "Finish Button", "Finish");
 
-        GameObject slot = SceneFile.Prefab("Fixer Offer");
-        slot.AddComponent<RectTransform>();
+        GameObject slot = UiPrefab("Fixer Offer");
         FixerOfferSlotUI slotUI = slot.AddComponent<FixerOfferSlotUI>();
-        slotUI.icon = Child(slot.transform, "Icon", typeof(RectTransform)).AddComponent<Image>();
-        GameObject buy = Child(slot.transform, "Buy Button", typeof(RectTransform));
-        buy.AddComponent<Image>();
-        slotUI.titleText = Text(buy.transform, "Offer Title", "");
-        slotUI.buyButtonText = Text(buy.transform, "Buy Label", "Buy");
-        slotUI.buyButton = buy.AddComponent<Button>();
+        slotUI.icon = Image(slot.transform, "Icon");
+        slotUI.buyButton = Button(Panel(slot.transform, "Buy Button"), null);
+        slotUI.titleText = Text(slotUI.buyButton.transform, "Offer Title", "");
+        slotUI.buyButtonText = Text(slotUI.buyButton.transform, "Buy Label", "Buy");
         slotUI.descriptionText = Text(slot.transform, "Offer Description", "");
         slotUI.priceText = Text(slot.transform, "Offer Price", "");
         fixerUI.offerSlotPrefab = slot;
@@ -272,21 +249,19 @@ public static partial class Hall
     }
 
     /// <summary>
-    /// What the fixer's offers act on: the hall's comfort with a visual per level in the start room,
-    /// the daily visitor capacity, and the purchases themselves (with the pedestal's base slots).
+    /// What the fixer's offers act on besides the pedestal, the trap and the daily visitor capacity:
+    /// the hall's comfort with a visual per level in the start room, and the purchases themselves.
     /// </summary>
     private static void BuildFixerProgress()
     {
         GameObject comfortRoot = Root("Hall Comfort");
-        hallComfort = comfortRoot.AddComponent<HallComfortManager>();
+        HallComfortManager hallComfort = comfortRoot.AddComponent<HallComfortManager>();
         hallComfort.levelVisuals = new List<HallComfortLevelVisual>
         {
             ComfortLevel(comfortRoot.transform, "Rug", new Vector3(0f, 0.01f, 1.5f)),
             ComfortLevel(comfortRoot.transform, "Lanterns", new Vector3(-2.5f, 2.5f, 1.5f)),
             ComfortLevel(comfortRoot.transform, "Tapestry", new Vector3(2.8f, 1.8f, 1.5f))
         };
-
-        Root("DayVisitorCapacityManager").AddComponent<DayVisitorCapacityManager>();
 
         FixerProgressManager progress = Root("FixerProgressManager").AddComponent<FixerProgressManager>();
         SceneFile.Set(progress, "targetPedestal", spellPedestal);
@@ -296,26 +271,7 @@ public static partial class Hall
 
     private static HallComfortLevelVisual ComfortLevel(Transform parent, string name, Vector3 position)
     {
-        GameObject visual = Child(parent, "Comfort " + name);
-        visual.transform.position = position;
+        GameObject visual = Point(parent, "Comfort " + name, position).gameObject;
         return new HallComfortLevelVisual { levelName = name, objectsToEnable = new List<GameObject> { visual } };
-    }
-
-    // ---------------- traders ----------------
-
-    /// <summary>A trader at the door: a blank silhouette and a blank body, with nothing to say.</summary>
-    private static VisitorData Trader(string id, string displayName)
-    {
-        VisitorData data = ScriptableObject.CreateInstance<VisitorData>();
-        data.name = data.visitorId = id;
-        data.displayName = displayName;
-        data.bloodType = VisitorBloodType.Red;
-        data.silhouettePrefab = SceneFile.Prefab(displayName + " Silhouette");
-        GameObject actor = SceneFile.Prefab(displayName);
-        actor.AddComponent<VisitorActor>();
-        data.actorPrefab = actor;
-
-        visitors.Add(data);
-        return data;
     }
 }

@@ -4,18 +4,14 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The rest of the hall: idle-animated decorations on the back shelf, the impact sound of the goat
-/// skull, the crystal reserve the combat bars borrow from, and the dropdown sample panel.
+/// The rest of the hall: idle-animated decorations on the back shelf, the crystal reserve the combat
+/// bars borrow from, and the dropdown sample panel.
 /// </summary>
 public static partial class Hall
 {
-    /// <summary>The scene reserve of crystals; its id is the one the combat bars' sceneReserveId names.</summary>
-    internal static SceneCrystalReserveSource crystalReserve;
-
     static partial void BuildRest()
     {
         BuildIdleDecorations();
-        BuildSkullImpactSound();
         BuildCrystalReserve();
         BuildDropdownSample();
     }
@@ -52,41 +48,20 @@ public static partial class Hall
 
     private static GameObject Decoration(Transform shelf, string name, float x)
     {
-        GameObject go = Child(shelf, name);
-        go.transform.localPosition = new Vector3(x, 0f, 0f);
-        return go;
-    }
-
-    // ---------------- impact sound ----------------
-
-    /// <summary>The goat skull on the side table knocks when it is dropped or thrown.</summary>
-    private static void BuildSkullImpactSound()
-    {
-        GameObject skull = roots.Find(r => r.name == "Goat Skull");
-        ImpactSoundOnCollision impact = skull.AddComponent<ImpactSoundOnCollision>();
-        SceneFile.Set(impact, "impactCue", Cue("Skull Impact", 0.1f, AudioBusType.SFX));
+        return Point(shelf, name, new Vector3(x, 0f, 0f)).gameObject;
     }
 
     // ---------------- crystal reserve ----------------
 
-    /// <summary>Crystals resting in a bowl behind the start, lent to the combat bars while they show.</summary>
+    /// <summary>Crystals resting in a bowl behind the start, lent to the player's health bar while it shows.</summary>
     private static void BuildCrystalReserve()
     {
         GameObject bowl = Root("Crystal Reserve");
         bowl.transform.position = new Vector3(3f, 1.2f, -4f);
-        crystalReserve = bowl.AddComponent<SceneCrystalReserveSource>();
-        SceneFile.Set(crystalReserve, "reserveId", "player_hp");
+        SceneFile.Set(bowl.AddComponent<SceneCrystalReserveSource>(), "reserveId", PlayerHpReserveId);
 
         for (int i = 0; i < 8; i++)
-        {
-            GameObject crystal = Child(bowl.transform, "Reserve Crystal " + i);
-            crystal.transform.localPosition = new Vector3((i % 4) * 0.15f, 0f, (i / 4) * 0.15f);
-            DiegeticCrystalUnit unit = crystal.AddComponent<DiegeticCrystalUnit>();
-            Transform visual = Child(crystal.transform, "Visual").transform;
-            SceneFile.Set(unit, "visualRoot", visual);
-            SceneFile.Set(unit, "filledVisual", Child(visual, "Filled"));
-            SceneFile.Set(unit, "emptyVisual", Child(visual, "Empty"));
-        }
+            Crystal(Point(bowl.transform, "Reserve Crystal " + i, new Vector3((i % 4) * 0.15f, 0f, (i / 4) * 0.15f)).gameObject);
     }
 
     // ---------------- dropdown sample ----------------
@@ -104,7 +79,7 @@ public static partial class Hall
 
     private static TMP_Dropdown Dropdown(Transform parent, string name, bool withPlaceholder)
     {
-        GameObject go = Child(parent, name, typeof(RectTransform));
+        GameObject go = Panel(parent, name);
         go.AddComponent<Image>();
         TMP_Dropdown dropdown = go.AddComponent<TMP_Dropdown>();
         foreach (string option in new[] { "Red", "Green", "Blue" })

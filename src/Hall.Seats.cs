@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
-/// Issue E: the seats of the hall with the door's seat buttons, what the visitors do once seated
+/// The seats of the hall with the door's seat buttons, what the visitors do once seated
 /// (talk, chatter), the visitors a day brings, and the trap: its lever beside the door, its contract
 /// and the notice board on the wall. The seats stand left of the way to the door, facing the middle
 /// of the hall: the front row at x -2.2 (z 4.5 and 3.5), the back row at x -3.2; the lever stands
@@ -11,12 +10,7 @@ using UnityEngine.UI;
 /// </summary>
 public static partial class Hall
 {
-    // What the other parts of the hall hook into.
-    internal static SeatingManager seating;
-    internal static readonly List<SeatSlot> seatSlots = new List<SeatSlot>();
-    internal static TrapController trapLever;
-    internal static TrapNoticeBoardUI trapBoard;
-    internal static TrapContractData trapContract;
+    private static readonly List<SeatSlot> seatSlots = new List<SeatSlot>();
 
     static partial void BuildSeatsAndTrap()
     {
@@ -36,7 +30,7 @@ public static partial class Hall
     private static void BuildSeats()
     {
         GameObject root = Root("Seating");
-        seating = root.AddComponent<SeatingManager>();
+        SeatingManager seating = root.AddComponent<SeatingManager>();
 
         SeatSlot f1 = Slot(root.transform, "F1", true, new Vector3(-2.2f, 0f, 4.5f), SeatAsset("oak_chair", "Oak Chair", SeatCategory.Chair, 0.5f));
         SeatSlot f2 = Slot(root.transform, "F2", true, new Vector3(-2.2f, 0f, 3.5f), SeatAsset("velvet_armchair", "Velvet Armchair", SeatCategory.Chair, 0.9f));
@@ -66,9 +60,7 @@ public static partial class Hall
     /// <summary>A slot facing the middle of the hall (+x), with a blank seat of the given data when there is one.</summary>
     private static SeatSlot Slot(Transform parent, string id, bool frontRow, Vector3 position, SeatData seatData)
     {
-        GameObject go = Child(parent, "Seat Slot " + id);
-        go.transform.position = position;
-        go.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+        GameObject go = Point(parent, "Seat Slot " + id, position, Vector3.right).gameObject;
         SeatSlot slot = go.AddComponent<SeatSlot>();
         slot.slotId = id;
         slot.isFrontRow = frontRow;
@@ -76,9 +68,7 @@ public static partial class Hall
         if (seatData != null)
         {
             GameObject seatObject = Child(go.transform, seatData.displayName);
-            BoxCollider box = seatObject.AddComponent<BoxCollider>();
-            box.center = new Vector3(0f, 0.45f, 0f);
-            box.size = new Vector3(0.6f, 0.9f, 0.6f);
+            Box(seatObject, new Vector3(0.6f, 0.9f, 0.6f), new Vector3(0f, 0.45f, 0f));
             SeatObject seat = seatObject.AddComponent<SeatObject>();
             seat.data = seatData;
             seat.sitPoint = Point(seatObject.transform, "Sit Point", new Vector3(0f, 0.45f, 0f));
@@ -107,14 +97,13 @@ public static partial class Hall
         for (int i = 0; i < seatSlots.Count; i++)
         {
             SeatSlot slot = seatSlots[i];
-            GameObject go = Child(doorSeatPanel.transform, "Seat Button " + slot.slotId, typeof(RectTransform));
+            GameObject go = Panel(doorSeatPanel.transform, "Seat Button " + slot.slotId);
             go.transform.localPosition = new Vector3(-0.45f + 0.3f * i, 0.3f, 0f);
-            go.AddComponent<Image>();
             DoorSeatButtonUI seatButton = go.AddComponent<DoorSeatButtonUI>();
+            seatButton.button = Button(go, null);
             seatButton.titleText = Text(go.transform, "Seat Title " + slot.slotId, "");
             seatButton.stateText = Text(go.transform, "Seat State " + slot.slotId, "");
-            seatButton.iconImage = Child(go.transform, "Seat Icon " + slot.slotId, typeof(RectTransform)).AddComponent<Image>();
-            seatButton.button = go.AddComponent<Button>();
+            seatButton.iconImage = Image(go.transform, "Seat Icon " + slot.slotId);
             seatButton.targetSlot = slot;
             seatButton.emptySlotIcon = emptySlot;
             seatButton.occupiedFallbackIcon = occupied;
@@ -124,14 +113,13 @@ public static partial class Hall
     // ---------------- seated visitors ----------------
 
     /// <summary>
-    /// The visitors' bodies: a body collider (off while shown at the door), talk with E once seated,
-    /// chatter bubbles over the head, and an icon for the seat buttons. The Pale Guest starts its
+    /// The visitors' bodies: talk with E once seated, chatter bubbles over the head, and an icon for
+    /// the seat buttons. The Pale Guest starts its
     /// seated line by itself; the Horned Man and the Moth Girl are talked to face to face.
     /// </summary>
     private static void BuildSeatedVisitors()
     {
-        GameObject bubblePrefab = SceneFile.Prefab("Chatter Bubble");
-        bubblePrefab.AddComponent<RectTransform>();
+        GameObject bubblePrefab = UiPrefab("Chatter Bubble");
         bubblePrefab.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
         Text(bubblePrefab.transform, "Chatter Text", "");
         WorldChatterBubble bubble = bubblePrefab.AddComponent<WorldChatterBubble>();
@@ -151,18 +139,12 @@ public static partial class Hall
                 data.ambientChatterLines = new List<string>(chatter);
 
             GameObject actor = data.actorPrefab;
-            BoxCollider body = actor.AddComponent<BoxCollider>();
-            body.center = new Vector3(0f, 0.9f, 0f);
-            body.size = new Vector3(0.5f, 1.8f, 0.5f);
-
             DialogueParticipantSource source = actor.GetComponentInChildren<DialogueParticipantSource>(true);
             if (data.visitorId == "horned_man" || data.visitorId == "moth_girl")
             {
                 DialogueInteractable talk = actor.AddComponent<DialogueInteractable>();
                 talk.participant = source;
-                Transform point = Point(actor.transform, "Talk Camera Point", new Vector3(0f, 1.6f, 1f));
-                point.localRotation = Quaternion.Euler(0f, 180f, 0f);
-                talk.dialogueCameraPoint = point;
+                talk.dialogueCameraPoint = Point(actor.transform, "Talk Camera Point", new Vector3(0f, 1.6f, 1f), Vector3.back);
             }
             else
             {
@@ -185,7 +167,7 @@ public static partial class Hall
     /// </summary>
     private static void BuildTrap()
     {
-        trapContract = ScriptableObject.CreateInstance<TrapContractData>();
+        TrapContractData trapContract = ScriptableObject.CreateInstance<TrapContractData>();
         trapContract.name = trapContract.contractId = "red_and_horned";
         trapContract.displayName = "Contract: Red Blood and Horns";
         trapContract.conditions = new List<TrapConditionData>
@@ -196,9 +178,8 @@ public static partial class Hall
 
         GameObject stand = Root("Trap Lever Stand");
         stand.transform.position = new Vector3(1.3f, 0f, 5.7f);
-        GameObject lever = Child(stand.transform, "Trap Lever");
-        lever.transform.localPosition = new Vector3(0f, 1f, 0f);
-        trapLever = lever.AddComponent<TrapController>();
+        GameObject lever = Point(stand.transform, "Trap Lever", new Vector3(0f, 1f, 0f)).gameObject;
+        TrapController trapLever = lever.AddComponent<TrapController>();
         trapLever.doorController = door;
         trapLever.trapManager = trapManager;
         trapLever.raisedVisual = Child(lever.transform, "Lever Raised");
@@ -210,13 +191,13 @@ public static partial class Hall
         board.AddComponent<RectTransform>();
         board.transform.position = new Vector3(2.4f, 1.6f, 5.9f);
         board.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
-        trapBoard = board.AddComponent<TrapNoticeBoardUI>();
+        TrapNoticeBoardUI trapBoard = board.AddComponent<TrapNoticeBoardUI>();
         trapBoard.titleText = Text(board.transform, "Trap Title", "");
-        GameObject sheet = Child(board.transform, "Contract Sheet", typeof(RectTransform));
-        trapBoard.condition1Row = Child(sheet.transform, "Condition 1 Row", typeof(RectTransform));
+        GameObject sheet = Panel(board.transform, "Contract Sheet");
+        trapBoard.condition1Row = Panel(sheet.transform, "Condition 1 Row");
         trapBoard.condition1Text = Text(trapBoard.condition1Row.transform, "Condition 1", "");
         trapBoard.condition1Check = Text(trapBoard.condition1Row.transform, "Condition 1 Check", "[x]").gameObject;
-        trapBoard.condition2Row = Child(sheet.transform, "Condition 2 Row", typeof(RectTransform));
+        trapBoard.condition2Row = Panel(sheet.transform, "Condition 2 Row");
         trapBoard.condition2Text = Text(trapBoard.condition2Row.transform, "Condition 2", "");
         trapBoard.condition2Check = Text(trapBoard.condition2Row.transform, "Condition 2 Check", "[x]").gameObject;
         trapBoard.slot1Object = Text(sheet.transform, "Trap Slot 1", "Slot").gameObject;

@@ -85,9 +85,7 @@ public static partial class Hall
         PlayerMotor motor = player.AddComponent<PlayerMotor>();
         SceneFile.Set(motor, "footstepCue", footstepCue);
 
-        Transform head = Child(player.transform, "Head").transform;
-        head.localPosition = new Vector3(0f, 1.6f, 0f);
-        return head;
+        return Point(player.transform, "Head", new Vector3(0f, 1.6f, 0f));
     }
 
     private static void BuildCamera(Transform head)
@@ -117,7 +115,7 @@ public static partial class Hall
         PauseMenuController pause = canvas.AddComponent<PauseMenuController>();
         SceneFile.Set(pause, "buttonClickCue", uiClickCue);
 
-        GameObject root = Child(canvas.transform, "Pause Menu Root", typeof(RectTransform));
+        GameObject root = Panel(canvas.transform, "Pause Menu Root");
         SceneFile.Set(pause, "pauseMenuRoot", root);
         Text(root.transform, "Title", "Paused");
         SceneFile.Set(pause, "continueButton", Button(root.transform, "Continue Button", "Continue"));
@@ -128,7 +126,7 @@ public static partial class Hall
             SceneFile.Set(pause, bus + "ValueText", Text(root.transform, bus + " Value", ""));
         }
 
-        GameObject confirm = Child(canvas.transform, "Exit Confirm", typeof(RectTransform));
+        GameObject confirm = Panel(canvas.transform, "Exit Confirm");
         SceneFile.Set(pause, "exitConfirmRoot", confirm);
         Text(confirm.transform, "Question", "Quit the game?");
         SceneFile.Set(pause, "exitYesButton", Button(confirm.transform, "Exit Yes Button", "Yes"));
@@ -141,30 +139,22 @@ public static partial class Hall
     {
         GameObject book = Root("Recipe Book");
         book.transform.position = new Vector3(-2f, 1.5f, 0f);
-        book.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.4f, 0.6f);
+        Box(book, new Vector3(0.5f, 0.4f, 0.6f));
         InspectBookObject inspect = book.AddComponent<InspectBookObject>();
-        Transform point = Child(book.transform, "Book Camera Point").transform;
-        point.localPosition = new Vector3(0.6f, 0.4f, 0f);
-        point.rotation = Quaternion.LookRotation(book.transform.position - point.position, Vector3.up);
-        inspect.cameraPoint = point;
+        inspect.cameraPoint = Point(book.transform, "Book Camera Point", new Vector3(0.6f, 0.4f, 0f), new Vector3(-0.6f, -0.4f, 0f));
     }
 
+    /// <summary>The goat skull on the side table: carried with the drag button, it knocks when it is dropped or thrown.</summary>
     private static void BuildWorldItems()
     {
         GameObject table = Root("Side Table");
         table.transform.position = new Vector3(2f, 0.75f, 0f);
-        table.AddComponent<BoxCollider>().size = new Vector3(1f, 1.5f, 1f);
-
-        ItemData skullData = ScriptableObject.CreateInstance<ItemData>();
-        skullData.name = skullData.id = "goat_skull";
-        skullData.displayName = "Goat Skull";
+        Box(table, new Vector3(1f, 1.5f, 1f));
 
         GameObject skull = Root("Goat Skull");
         skull.transform.position = new Vector3(2f, 1.65f, 0f);
-        skull.transform.localScale = Vector3.one * 0.3f;
-        skull.AddComponent<BoxCollider>();
-        skull.AddComponent<Rigidbody>();
-        skull.AddComponent<DraggableObject>().itemData = skullData;
+        Carriable(skull, Vector3.one * 0.3f);
+        SceneFile.Set(skull.AddComponent<ImpactSoundOnCollision>(), "impactCue", Cue("Skull Impact", 0.1f, AudioBusType.SFX));
     }
 
     // ---------------- building blocks ----------------
@@ -192,6 +182,20 @@ public static partial class Hall
         return go;
     }
 
+    /// <summary>A UI object: a child with a RectTransform.</summary>
+    private static GameObject Panel(Transform parent, string name)
+    {
+        return Child(parent, name, typeof(RectTransform));
+    }
+
+    /// <summary>A UI prefab asset: its root has a RectTransform.</summary>
+    private static GameObject UiPrefab(string name)
+    {
+        GameObject prefab = SceneFile.Prefab(name);
+        prefab.AddComponent<RectTransform>();
+        return prefab;
+    }
+
     private static TextMeshProUGUI Text(Transform parent, string name, string text)
     {
         TextMeshProUGUI label = Child(parent, name).AddComponent<TextMeshProUGUI>();
@@ -201,15 +205,64 @@ public static partial class Hall
 
     private static Button Button(Transform parent, string name, string label)
     {
-        GameObject go = Child(parent, name, typeof(RectTransform));
+        return Button(Panel(parent, name), label);
+    }
+
+    /// <summary>Makes a UI object a button with the given label; with no label the caller writes its own texts.</summary>
+    private static Button Button(GameObject go, string label)
+    {
         go.AddComponent<Image>();
-        Text(go.transform, "Label", label);
+        if (label != null)
+            Text(go.transform, "Label", label);
         return go.AddComponent<Button>();
     }
 
     private static Slider Slider(Transform parent, string name)
     {
-        return Child(parent, name, typeof(RectTransform)).AddComponent<Slider>();
+        return Panel(parent, name).AddComponent<Slider>();
+    }
+
+    private static Image Image(Transform parent, string name)
+    {
+        return Panel(parent, name).AddComponent<Image>();
+    }
+
+    /// <summary>An empty object at a local position, facing the given local direction when one is given.</summary>
+    private static Transform Point(Transform parent, string name, Vector3 localPosition, Vector3? forward = null)
+    {
+        Transform point = Child(parent, name).transform;
+        point.localPosition = localPosition;
+        if (forward.HasValue)
+            point.localRotation = Quaternion.LookRotation(forward.Value, Vector3.up);
+        return point;
+    }
+
+    private static BoxCollider Box(GameObject go, Vector3 size, Vector3 center = default, bool trigger = false)
+    {
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.center = center;
+        box.size = size;
+        box.isTrigger = trigger;
+        return box;
+    }
+
+    /// <summary>Something the player carries with the drag button: a box of the given size with a rigidbody.</summary>
+    private static DraggableObject Carriable(GameObject go, Vector3 size)
+    {
+        Box(go, size);
+        go.AddComponent<Rigidbody>();
+        return go.AddComponent<DraggableObject>();
+    }
+
+    /// <summary>A crystal of the combat bars: filled and empty looks under a visual root.</summary>
+    private static DiegeticCrystalUnit Crystal(GameObject go)
+    {
+        DiegeticCrystalUnit unit = go.AddComponent<DiegeticCrystalUnit>();
+        Transform visual = Child(go.transform, "Visual").transform;
+        SceneFile.Set(unit, "visualRoot", visual);
+        SceneFile.Set(unit, "filledVisual", Child(visual, "Filled"));
+        SceneFile.Set(unit, "emptyVisual", Child(visual, "Empty"));
+        return unit;
     }
 
     /// <summary>A sound cue with one silent clip of the given length.</summary>
