@@ -103,16 +103,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheDoorClosing_EndsTheDoorInteraction()
-        {
-            MeetTheSpider();
-            Play("key e", "wait 1");
-            Press("Reject Button");
-            Assert.IsType<PlayerMoveState>(The<PlayerStateMachine>().CurrentState);
-            Assert.False(Panel().gameObject.activeSelf);
-        }
-
-        [Fact]
         public void Scrolling_SwitchesToTheGrilleAndBack_WithTheFirstEncounterOnce_ThenTheGrilleAgain()
         {
             MeetTheSpider();
@@ -202,12 +192,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Reject_SendsTheVisitorAway_AndTheNextOneComes()
+        public void Reject_SendsTheVisitorAway_TheClosingDoorEndsTheInteraction_AndTheNextOneComes()
         {
             MeetTheSpider();
             Play("key e", "wait 1");
             Press("Reject Button");
             Assert.True(Logged("[DoorController] Old Vera was sent away."));
+            Assert.IsType<PlayerMoveState>(The<PlayerStateMachine>().CurrentState);
+            Assert.False(Panel().gameObject.activeSelf);
             Assert.Null(The<DoorController>().GetCurrentVisitorData());
             Assert.Null(Find("Old Vera Silhouette(Clone)"));
 
