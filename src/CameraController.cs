@@ -27,6 +27,10 @@ public class CameraController : MonoBehaviour
     private float lookMultiplier;
     private Vector2 lookOffset;
 
+    private bool lookAroundBeforeDialogue;
+    private float lookLimitBeforeDialogue;
+    private float lookMultiplierBeforeDialogue;
+
     private Coroutine transitionRoutine;
     private bool transitioning;
 
@@ -123,15 +127,23 @@ public class CameraController : MonoBehaviour
     /// <summary>Look around the current view without moving; a zero multiplier or limit freezes it.</summary>
     public void BeginDialogueLook(float lookMultiplier, float lookLimitDegrees)
     {
+        lookAroundBeforeDialogue = lookAround;
+        lookLimitBeforeDialogue = this.lookLimitDegrees;
+        lookMultiplierBeforeDialogue = this.lookMultiplier;
         lookAround = true;
         this.lookMultiplier = lookMultiplier;
         this.lookLimitDegrees = lookLimitDegrees;
         lookOffset = Vector2.zero;
     }
 
+    /// <summary>
+    /// Gives back the look-around that was in force when the dialogue look began.
+    /// </summary>
     public void EndDialogueLook()
     {
-        lookAround = false;
+        lookAround = lookAroundBeforeDialogue;
+        lookLimitDegrees = lookLimitBeforeDialogue;
+        lookMultiplier = lookMultiplierBeforeDialogue;
         lookOffset = Vector2.zero;
     }
 

@@ -25,7 +25,8 @@ public class DoorUI : MonoBehaviour
 
     private DoorController door;
     private DoorSeatButtonUI[] seatButtons;
-    private bool _candleLit;
+    private bool candleLit;
+    private VisitorData statusVisitor;
 
     /// <summary>Called on every door interaction; it is safe to call again with the same door.</summary>
     public void Initialize(DoorController controller)
@@ -48,7 +49,7 @@ public class DoorUI : MonoBehaviour
             seatButton.Initialize(this);
 
         if (candleLight != null)
-            candleLight.SetActive(_candleLit);
+            candleLight.SetActive(candleLit);
     }
 
     private void Unsubscribe()
@@ -77,9 +78,17 @@ public class DoorUI : MonoBehaviour
         Refresh();
     }
 
-    /// <summary>Redraws the visitor line and every seat button.</summary>
+    /// <summary>
+    /// Redraws the visitor line and every seat button. A new visitor at the door starts with an
+    /// empty status line.
+    /// </summary>
     public void Refresh()
     {
+        VisitorData visitor = door.GetCurrentVisitorData();
+        if (visitor != null && visitor != statusVisitor)
+            SetStatus("");
+        statusVisitor = visitor;
+
         if (visitorNameText != null)
             visitorNameText.text = DescribeVisitor();
 
@@ -140,12 +149,12 @@ public class DoorUI : MonoBehaviour
         if (door.IsFree)
             return;
 
-        _candleLit = !_candleLit;
+        candleLit = !candleLit;
 
         if (candleLight != null)
-            candleLight.SetActive(_candleLit);
+            candleLight.SetActive(candleLit);
 
-        Debug.Log("[DoorUI] Candle " + (_candleLit ? "lit" : "put out"));
+        Debug.Log("[DoorUI] Candle " + (candleLit ? "lit" : "put out"));
     }
 
     public void World_OnToggleChain()

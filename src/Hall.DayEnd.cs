@@ -193,7 +193,7 @@ public static partial class Hall
         sister.cultistBattleBuffs.Add(new CultistBattleBuffData { buffType = CultistBattleBuffType.BonusMana, flatValue = 1 });
         vera.cultistData = sister;
 
-        vera.cultistSilhouettePrefab = SceneFile.Prefab("Sister Vera Silhouette");
+        vera.cultistSilhouettePrefab = sister.silhouettePrefab = SceneFile.Prefab("Sister Vera Silhouette");
         GameObject actor = SceneFile.Prefab("Sister Vera");
         actor.AddComponent<VisitorActor>();
         DialogueParticipantSource source = Talker(actor, null,

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The day's managers, the front door with its panel and world buttons, the visitors of the
@@ -71,7 +72,9 @@ public static partial class Hall
         ui.rootPanel = panel;
         ui.speakerText = Text(panel.transform, "Speaker", "");
         ui.bodyText = Text(panel.transform, "Line", "");
-        ui.choicesParent = Panel(panel.transform, "Replies").transform;
+        ui.choicesScrollRect = Panel(panel.transform, "Reply List").AddComponent<ScrollRect>();
+        ui.choicesScrollRect.content = (RectTransform)Panel(ui.choicesScrollRect.transform, "Replies").transform;
+        ui.choicesParent = ui.choicesScrollRect.content;
         ui.choiceButtonPrefab = Button(UiPrefab("Reply Button"), "");
 
         Root("DialogueRunner").AddComponent<DialogueRunner>().ui = ui;

@@ -183,8 +183,9 @@ public static partial class Hall
     private static GameObject MerchantHandPrefab(string name)
     {
         GameObject prefab = SceneFile.Prefab(name);
+        BoxCollider receiveTrigger = Box(prefab, new Vector3(0.5f, 0.5f, 0.5f), new Vector3(0f, 0.1f, 0f));
         MerchantHand hand = prefab.AddComponent<MerchantHand>();
-        hand.receiveTrigger = Box(prefab, new Vector3(0.5f, 0.5f, 0.5f), new Vector3(0f, 0.1f, 0f));
+        hand.receiveTrigger = receiveTrigger;
         hand.idleVisualRoot = Child(prefab.transform, "Open Palm");
         hand.holdingVisualRoot = Child(prefab.transform, "Closed Palm");
         hand.cardHoldAnchor = Point(prefab.transform, "Card Hold", new Vector3(0f, 0.1f, 0f));
@@ -205,7 +206,7 @@ public static partial class Hall
         {
             Offer("hall_comfort", "Hall Comfort", "A warmer hall: guests pay more.", FixerOfferType.UpgradeHallComfort, 0, 20, 35, 50),
             Offer("card_slot", "Card Slot", "One more card on the pedestal.", FixerOfferType.AddPreparedCardSlot, 1, 30),
-            Offer("trap_tier", "Trap Upgrade", "A better trap at the door.", FixerOfferType.UpgradeTrapSystem, 0, 25, 60, 90, 120),
+            Offer("trap_tier", "Trap Upgrade", "A better trap at the door.", FixerOfferType.UpgradeTrapSystem, 0, 25, 60),
             Offer("visitor_capacity", "More Visitors", "One more guest a day.", FixerOfferType.UpgradeDailyVisitorCapacity, 0, 20, 40)
         };
         return data;

@@ -21,6 +21,7 @@ public static partial class Hall
         BuildAudio();
         Transform head = BuildPlayer();
         BuildCamera(head);
+        BuildWalls();
         BuildHud();
         BuildPauseMenu();
         BuildRecipeBook();
@@ -134,6 +135,26 @@ public static partial class Hall
     }
 
     // ---------------- hall objects ----------------
+
+    /// <summary>
+    /// The room's walls around all the hall holds (x -4 to 11, z -13 to 6): the door wall stands
+    /// either side of the door, in line with its face.
+    /// </summary>
+    private static void BuildWalls()
+    {
+        Wall("Left Wall", new Vector3(-4.1f, 2f, -3.5f), new Vector3(0.2f, 4f, 19.4f));
+        Wall("Right Wall", new Vector3(11.1f, 2f, -3.5f), new Vector3(0.2f, 4f, 19.4f));
+        Wall("Back Wall", new Vector3(3.5f, 2f, -13.1f), new Vector3(15.4f, 4f, 0.2f));
+        Wall("Door Wall Left", new Vector3(-2.45f, 2f, 6f), new Vector3(3.5f, 4f, 0.2f));
+        Wall("Door Wall Right", new Vector3(5.95f, 2f, 6f), new Vector3(10.5f, 4f, 0.2f));
+    }
+
+    private static void Wall(string name, Vector3 position, Vector3 size)
+    {
+        GameObject wall = Root(name);
+        wall.transform.position = position;
+        Box(wall, size);
+    }
 
     private static void BuildRecipeBook()
     {

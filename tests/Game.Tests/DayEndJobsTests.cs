@@ -223,6 +223,13 @@ namespace Game.Tests
             Play("ui Come in.", "wait 0.5", "ui Oak Chair", "wait 0.5");
             Assert.Equal("vera", SeatingManager.Instance.GetOccupantIdAt(0));
             Assert.Equal(VisitorActor.ActorState.Seated, sister.state);
+
+            // When the day's fight is won she walks by in her cultist silhouette.
+            var walkers = new HashSet<string>();
+            DayCycleManager.Instance.BeginPostCombatSequence(true, null);
+            WatchTheRewardScene(() => walkers.UnionWith(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None)
+                .Where(t => t.parent == null && t.name.EndsWith("Silhouette(Clone)")).Select(t => t.name)));
+            Assert.Equal(new[] { "Sister Vera Silhouette(Clone)" }, walkers);
         }
     }
 }

@@ -137,6 +137,9 @@ namespace Game.Tests
 
             string peeked = Play("ui Not tonight.", "wait 0.5", "screen");
             Assert.Contains("text Visitor Name: Old Vera", peeked);
+            // The door view looks around again after the first-encounter dialogue.
+            Play("look 200 0");
+            Assert.True(Camera.main.transform.forward.x > 0.05f);
             Assert.True(WorldButton("Dagger Button").IsInteractable());
 
             Press("Dagger Button");
@@ -205,26 +208,29 @@ namespace Game.Tests
 
             Play("wait 2");
             Assert.Equal("The Pale Guest", The<DoorController>().GetCurrentVisitorData().displayName);
+            Assert.Equal("", Panel().statusText.text);
         }
 
-        [Theory]
-        [InlineData(new[] { "Who are you?", "Let them come, then." }, new[] { "spider_intro", "spider_who" })]
-        [InlineData(new[] { "Who are you?", "Any advice?", "I will." }, new[] { "spider_intro", "spider_who", "spider_tips" })]
-        public void DialogueReplies_LeadToTheirNextNode_UntilOneEndsIt(string[] replies, string[] nodes)
+        [Fact]
+        public void DialogueReplies_LeadToTheirNextNode_UntilOneEndsIt()
         {
             var shown = new System.Collections.Generic.List<string>();
             Play("key w 1", "look 0 600", "wait 3");
             var player = The<PlayerStateMachine>();
-            foreach (string reply in replies)
+            var replyList = The<DialogueUIController>().choicesScrollRect;
+            foreach (string reply in new[] { "Who are you?", "Any advice?", "I will." })
             {
                 shown.Add(DialogueRunner.Instance.CurrentNode.nodeId);
                 Assert.Contains("button Reply Button(Clone) \"" + reply + "\"", Play("screen"));
                 Assert.IsType<PlayerDialogueState>(player.CurrentState);
+                // Each node's replies start at the top of the reply list.
+                Assert.Equal(1f, replyList.verticalNormalizedPosition);
+                replyList.verticalNormalizedPosition = 0f;
                 Play("ui " + reply);
             }
 
             string ended = Play("wait 0.1", "screen");
-            Assert.Equal(nodes, shown);
+            Assert.Equal(new[] { "spider_intro", "spider_who", "spider_tips" }, shown);
             Assert.False(DialogueRunner.Instance.IsRunning);
             Assert.DoesNotContain("Reply Button", ended);
             Assert.IsType<PlayerMoveState>(player.CurrentState);

@@ -24,6 +24,10 @@ namespace Game.Tests
             Play("look 900 0", "key w 0.5");
             Assert.InRange(player.position.x, 2f, 2.5f);
             Assert.InRange(Camera.main.transform.forward.x, 0.99f, 1.01f);
+
+            // The hall's right wall (x 11) stops the walk.
+            Play("key w 3");
+            Assert.InRange(player.position.x, 10.6f, 10.7f);
         }
 
         [Fact]

@@ -120,6 +120,11 @@ namespace Game.Tests
             Assert.True(Logged("[DoorController] Trade panel closed."));
             Assert.Contains("cursor: Locked visible=False", closed);
             Assert.Equal("The Peddler", The<DoorController>().GetCurrentVisitorData().displayName);
+
+            // The hand in the ajar door holds only its own colliders, so the Reject button beside it is what a click hits.
+            Play("look -125 160", "key e", "wait 1");
+            Press("Reject Button");
+            Assert.True(Logged("[DoorController] The Peddler was sent away."));
         }
 
         [Fact]
@@ -257,6 +262,14 @@ namespace Game.Tests
             Assert.Equal(4, DayVisitorCapacityManager.Instance.CurrentRegularVisitorsPerDay);
             Assert.Equal(5, Gold);
             Assert.Contains("text Gold Text: Gold: 5", bought);
+
+            // The trap's last upgrade reaches its top tier: the offer is sold out then.
+            ShopManager.Instance.gold = 60;
+            string top = Play("ui Trap Upgrade", "screen");
+            Assert.Equal(4, TrapManager.Instance.TrapUpgradeTier);
+            Assert.Equal(0, Gold);
+            Assert.Contains("text Offer Price: SOLD OUT", top);
+            Assert.Contains("button Buy Button \"Trap Upgrade\" (not interactable)", top);
 
             string closed = Play("ui Finish", "wait 0.2", "screen");
             Assert.DoesNotContain("Offer Title", closed);
