@@ -39,7 +39,9 @@ public class CameraController : MonoBehaviour
     private float shakePosAmplitude;
     private float shakeRotAmplitude;
 
-    /// <summary>True while a move to a point or back to follow is running.</summary>
+    /// <summary>
+    /// True while a move to a point or back to follow is running.
+    /// </summary>
     public bool IsTransitioning => transitioning;
 
     private void Awake()
@@ -97,7 +99,10 @@ public class CameraController : MonoBehaviour
         transform.SetPositionAndRotation(position, rotation);
     }
 
-    /// <summary>Leaves follow and moves to the point; with allowLook the view may turn around it within the limit.</summary>
+    /// <summary>
+    /// Leaves follow and moves to the point; with allowLook the view may turn around it within the
+    /// limit.
+    /// </summary>
     public void MoveToPoint(Transform point, float duration, bool allowLook, float lookLimitDegrees, float lookMultiplier)
     {
         if (point == null)
@@ -116,7 +121,9 @@ public class CameraController : MonoBehaviour
         MoveToPoint(point, duration, false, 0f, 0f);
     }
 
-    /// <summary>Moves back to the head and follows it again once there.</summary>
+    /// <summary>
+    /// Moves back to the head and follows it again once there.
+    /// </summary>
     public void ReturnToFollow(float duration)
     {
         lookAround = false;
@@ -124,7 +131,9 @@ public class CameraController : MonoBehaviour
         StartTransition(followTarget, duration, true);
     }
 
-    /// <summary>Look around the current view without moving; a zero multiplier or limit freezes it.</summary>
+    /// <summary>
+    /// Look around the current view without moving; a zero multiplier or limit freezes it.
+    /// </summary>
     public void BeginDialogueLook(float lookMultiplier, float lookLimitDegrees)
     {
         lookAroundBeforeDialogue = lookAround;
@@ -147,7 +156,9 @@ public class CameraController : MonoBehaviour
         lookOffset = Vector2.zero;
     }
 
-    /// <summary>An instant cut to the point.</summary>
+    /// <summary>
+    /// An instant cut to the point.
+    /// </summary>
     public void SnapToPoint(Transform point)
     {
         if (point == null)

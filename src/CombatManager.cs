@@ -737,8 +737,8 @@ public class CombatManager : MonoBehaviour
         // refused without spending one.
         currentDaggerUses--;
         int finalDagger = ModifyDaggerDamage(startingDaggerDamage);
-        // ReceiveDamage reports the hit through NotifyEnemyDamaged, which plays the hit feedback.
         currentEnemy.ReceiveDamage(finalDagger);
+        combatVfxDirector?.OnEnemyHit(finalDagger);
         ReportBattleEvent("player_dagger");
 
         OnTurnChanged?.Invoke();

@@ -31,9 +31,13 @@ public class DoorController : MonoBehaviour
     public FixerMerchantUIController fixerUI;
 
     public event Action<State> OnStateChanged;
-    /// <summary>The door opened fully for this visitor, who is now inside waiting for a seat.</summary>
+    /// <summary>
+    /// The door opened fully for this visitor, who is now inside waiting for a seat.
+    /// </summary>
     public event Action<VisitorData> OnDoorOpened;
-    /// <summary>The door is shut and the visit is over: the door is free for the next visitor.</summary>
+    /// <summary>
+    /// The door is shut and the visit is over: the door is free for the next visitor.
+    /// </summary>
     public event Action OnDoorClosed;
     public event Action<VisitorData> OnVisitorPeeked;
 
@@ -47,10 +51,14 @@ public class DoorController : MonoBehaviour
     public State CurrentState => _state;
     public bool IsChainLocked => _chainLocked;
 
-    /// <summary>The visitor let in and not yet seated. Its data is no longer the door's.</summary>
+    /// <summary>
+    /// The visitor let in and not yet seated. Its data is no longer the door's.
+    /// </summary>
     public VisitorActor CurrentVisitorActor { get; private set; }
 
-    /// <summary>No one at the door and no one let in waiting for a seat.</summary>
+    /// <summary>
+    /// No one at the door and no one let in waiting for a seat.
+    /// </summary>
     public bool IsFree => _visitor == null && CurrentVisitorActor == null;
 
     /// <summary>
@@ -104,7 +112,9 @@ public class DoorController : MonoBehaviour
         }
     }
 
-    /// <summary>The chain is put on or taken off only while the door is closed.</summary>
+    /// <summary>
+    /// The chain is put on or taken off only while the door is closed.
+    /// </summary>
     public bool ToggleChain()
     {
         if (_state != State.Closed)
@@ -188,7 +198,9 @@ public class DoorController : MonoBehaviour
         return true;
     }
 
-    /// <summary>End of day: the door is emptied and closed without announcing a finished visit.</summary>
+    /// <summary>
+    /// End of day: the door is emptied and closed without announcing a finished visit.
+    /// </summary>
     public void ClearCurrentVisitor()
     {
         if (IsFree && _state == State.Closed)
@@ -224,7 +236,9 @@ public class DoorController : MonoBehaviour
             OnDoorClosed?.Invoke();
     }
 
-    /// <summary>The visuals are updated before the event, so listeners find the actor already shown.</summary>
+    /// <summary>
+    /// The visuals are updated before the event, so listeners find the actor already shown.
+    /// </summary>
     private void ApplyState(State newState)
     {
         _state = newState;
@@ -269,7 +283,9 @@ public class DoorController : MonoBehaviour
             doorVisuals.SetGrilleInspection(enabled, _visitor, fallbackActorPrefab);
     }
 
-    /// <summary>The actor shown at the door (grille or peek), else the visitor let in.</summary>
+    /// <summary>
+    /// The actor shown at the door (grille or peek), else the visitor let in.
+    /// </summary>
     public DialogueParticipantSource GetCurrentDialogueParticipant()
     {
         DialogueParticipantSource participant = doorVisuals != null ? doorVisuals.GetCurrentDialogueParticipant() : null;
@@ -334,7 +350,9 @@ public class DoorController : MonoBehaviour
         Debug.Log("[DoorController] Trading with " + data.displayName);
     }
 
-    /// <summary>The trader stays at the door; the door's buttons are refreshed for the visit to go on.</summary>
+    /// <summary>
+    /// The trader stays at the door; the door's buttons are refreshed for the visit to go on.
+    /// </summary>
     private void HandleTradePanelClosed()
     {
         Debug.Log("[DoorController] Trade panel closed.");

@@ -28,7 +28,9 @@ public class DoorUI : MonoBehaviour
     private bool candleLit;
     private VisitorData statusVisitor;
 
-    /// <summary>Called on every door interaction; it is safe to call again with the same door.</summary>
+    /// <summary>
+    /// Called on every door interaction; it is safe to call again with the same door.
+    /// </summary>
     public void Initialize(DoorController controller)
     {
         if (door != controller)
@@ -143,7 +145,9 @@ public class DoorUI : MonoBehaviour
         Refresh();
     }
 
-    /// <summary>Lights the candle by the door, or puts it out.</summary>
+    /// <summary>
+    /// Lights the candle by the door, or puts it out.
+    /// </summary>
     public void World_OnCandle()
     {
         if (door.IsFree)
@@ -196,7 +200,9 @@ public class DoorUI : MonoBehaviour
         }
     }
 
-    /// <summary>Springs the trap (through its lever) on the visitor outside the closed door.</summary>
+    /// <summary>
+    /// Springs the trap (through its lever) on the visitor outside the closed door.
+    /// </summary>
     public void World_OnTrap()
     {
         if (!door.CanActivateTrapForCurrentVisitor())
@@ -212,7 +218,9 @@ public class DoorUI : MonoBehaviour
         SetStatus(visitor.displayName + " was taken by the trap.");
     }
 
-    /// <summary>While peeking, the dagger draws the visitor's blood and shows its colour.</summary>
+    /// <summary>
+    /// While peeking, the dagger draws the visitor's blood and shows its colour.
+    /// </summary>
     public void World_OnDagger()
     {
         if (door.CurrentState != DoorController.State.Ajar)
@@ -229,7 +237,9 @@ public class DoorUI : MonoBehaviour
         SetStatus("Blood: " + visitor.bloodType);
     }
 
-    /// <summary>Pulling the main handle opens the door, by the same rules as the Open button.</summary>
+    /// <summary>
+    /// Pulling the main handle opens the door, by the same rules as the Open button.
+    /// </summary>
     public void World_OnMainDoorHandle()
     {
         World_OnOpen();

@@ -11,16 +11,26 @@ using UnityEngine.UI;
 /// </summary>
 public static partial class Hall
 {
-    /// <summary>The pedestal whose laid cards are the deck (the fixer's card slot upgrades act on it).</summary>
+    /// <summary>
+    /// The pedestal whose laid cards are the deck (the fixer's card slot upgrades act on it).
+    /// </summary>
     private static SpellPedestal spellPedestal;
-    /// <summary>A world spell card as carried around the hall (the card vendor's cards are made from it).</summary>
+    /// <summary>
+    /// A world spell card as carried around the hall (the card vendor's cards are made from it).
+    /// </summary>
     private static CardItem cardItemPrefab;
-    /// <summary>The spell card assets of the starting cards.</summary>
+    /// <summary>
+    /// The spell card assets of the starting cards.
+    /// </summary>
     private static readonly List<SpellCardData> spellCards = new List<SpellCardData>();
-    /// <summary>The enemy the ritual summons.</summary>
+    /// <summary>
+    /// The enemy the ritual summons.
+    /// </summary>
     private static GameObject enemyPrefab;
 
-    /// <summary>The scene crystal reserve lends the player's health bar its crystals under this id.</summary>
+    /// <summary>
+    /// The scene crystal reserve lends the player's health bar its crystals under this id.
+    /// </summary>
     private const string PlayerHpReserveId = "player_hp";
 
     private static Material placeholderMaterial;
@@ -85,13 +95,18 @@ public static partial class Hall
         return arena;
     }
 
-    /// <summary>A point of the arena (which stands at the origin) looking at a place.</summary>
+    /// <summary>
+    /// A point of the arena (which stands at the origin) looking at a place.
+    /// </summary>
     private static Transform LookPoint(Transform arena, string name, Vector3 position, Vector3 lookAt)
     {
         return Point(arena, name, position, lookAt - position);
     }
 
-    /// <summary>A blank placeholder shape for what the fight lights up or tints: an object with a renderer and no collider.</summary>
+    /// <summary>
+    /// A blank placeholder shape for what the fight lights up or tints: an object with a renderer
+    /// and no collider.
+    /// </summary>
     private static GameObject Shape(Transform parent, string name, Vector3 localPosition, Vector3 localScale)
     {
         GameObject go = Point(parent, name, localPosition).gameObject;
@@ -102,7 +117,10 @@ public static partial class Hall
 
     // ---------------- the intro ----------------
 
-    /// <summary>Built before the director, so the banner's own Awake hides it first and the intro can show it.</summary>
+    /// <summary>
+    /// Built before the director, so the banner's own Awake hides it first and the intro can show
+    /// it.
+    /// </summary>
     private static CombatIntroNameBanner BuildIntroBanner()
     {
         GameObject canvas = Canvas("Combat Intro Banner");
@@ -189,7 +207,9 @@ public static partial class Hall
         return vfx;
     }
 
-    /// <summary>A group of hanging lamps, each swinging on its own pivot.</summary>
+    /// <summary>
+    /// A group of hanging lamps, each swinging on its own pivot.
+    /// </summary>
     private static LightGroupController LightGroup(string name, params Vector3[] positions)
     {
         GameObject go = Root(name);
@@ -227,7 +247,10 @@ public static partial class Hall
         SceneFile.Set(combat, "combatIntroDirector", intro);
     }
 
-    /// <summary>The ritual's enemy: one action of each kind, weak to fire, resisting cold, dropping two fangs.</summary>
+    /// <summary>
+    /// The ritual's enemy: one action of each kind, weak to fire, resisting cold, dropping two
+    /// fangs.
+    /// </summary>
     private static GameObject BuildEnemyPrefab()
     {
         StatusEffect brand = Burn("Searing Brand", 1, 2);
@@ -355,7 +378,9 @@ public static partial class Hall
         SceneFile.Set(Root("World Combat Raycaster").AddComponent<WorldCombatUIRaycaster>(), "tooltip", tooltip);
     }
 
-    /// <summary>A bar of crystals scaled down around its point; each bar has its own crystal prefab.</summary>
+    /// <summary>
+    /// A bar of crystals scaled down around its point; each bar has its own crystal prefab.
+    /// </summary>
     private static DiegeticCrystalBar CrystalBar(Transform parent, string name, string crystalName, Vector3 position, float scale, Transform retreat, string reserveId)
     {
         GameObject crystal = SceneFile.Prefab(crystalName);
@@ -392,7 +417,9 @@ public static partial class Hall
         return row;
     }
 
-    /// <summary>A world button that rises from under the floor to its shown pose while the fight runs.</summary>
+    /// <summary>
+    /// A world button that rises from under the floor to its shown pose while the fight runs.
+    /// </summary>
     private static DiegeticCombatButton CombatButton(Transform parent, string name, DiegeticCombatButtonAction action, Vector3 shown, string title, string description)
     {
         Transform shownPose = Point(parent, name + " Shown Pose", shown);
@@ -416,7 +443,9 @@ public static partial class Hall
 
     // ---------------- the hand ----------------
 
-    /// <summary>The cards float in a fan before the fighting player; a ritual dagger lies to their left.</summary>
+    /// <summary>
+    /// The cards float in a fan before the fighting player; a ritual dagger lies to their left.
+    /// </summary>
     private static void BuildCombatHand()
     {
         GameObject prefab = SceneFile.Prefab("Combat Card");
@@ -515,7 +544,10 @@ public static partial class Hall
         return card;
     }
 
-    /// <summary>An upright card the player can carry: 0.3 wide, 0.4 tall, with its title and cost written on it.</summary>
+    /// <summary>
+    /// An upright card the player can carry: 0.3 wide, 0.4 tall, with its title and cost written on
+    /// it.
+    /// </summary>
     private static CardItem BuildCardItemPrefab()
     {
         GameObject prefab = SceneFile.Prefab("Spell Card");
@@ -529,7 +561,10 @@ public static partial class Hall
 
     // ---------------- the ritual ----------------
 
-    /// <summary>The ritual stand 45° right of straight back, 1.7 m from the start; hold E there to start the fight.</summary>
+    /// <summary>
+    /// The ritual stand 45° right of straight back, 1.7 m from the start; hold E there to start the
+    /// fight.
+    /// </summary>
     private static void BuildRitual()
     {
         GameObject stand = Root("Ritual Stand");

@@ -10,7 +10,9 @@ using UnityEngine;
 /// </summary>
 public static partial class Hall
 {
-    /// <summary>The rent the hall pays at the end of each day.</summary>
+    /// <summary>
+    /// The rent the hall pays at the end of each day.
+    /// </summary>
     private const int DailyRent = 8;
 
     static partial void BuildDayEnd()
@@ -86,7 +88,9 @@ public static partial class Hall
         rewardSummary.cultPointsText = Text(panel.transform, "Reward Cult Points", "");
     }
 
-    /// <summary>The summary panel is saved hidden; the day's end shows it.</summary>
+    /// <summary>
+    /// The summary panel is saved hidden; the day's end shows it.
+    /// </summary>
     private static DaySummaryUI BuildDaySummaryPanel()
     {
         GameObject canvas = Canvas("Day Summary");

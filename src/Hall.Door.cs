@@ -237,7 +237,9 @@ public static partial class Hall
         });
     }
 
-    /// <summary>A visitor at the door (the traders too): a blank silhouette and a blank body.</summary>
+    /// <summary>
+    /// A visitor at the door (the traders too): a blank silhouette and a blank body.
+    /// </summary>
     private static VisitorData Visitor(string id, string displayName, VisitorBloodType blood)
     {
         VisitorData data = ScriptableObject.CreateInstance<VisitorData>();
@@ -251,7 +253,9 @@ public static partial class Hall
         return data;
     }
 
-    /// <summary>A visitor one talks to: its body takes a collider and a dialogue source holding its nodes.</summary>
+    /// <summary>
+    /// A visitor one talks to: its body takes a collider and a dialogue source holding its nodes.
+    /// </summary>
     private static VisitorData Visitor(string id, string displayName, VisitorBloodType blood, DialogueNodeSO first, DialogueNodeSO repeat, DialogueNodeSO seated)
     {
         VisitorData data = Visitor(id, displayName, blood);
@@ -259,7 +263,10 @@ public static partial class Hall
         return data;
     }
 
-    /// <summary>A body one talks to: a collider (off while shown at the door) and a dialogue source holding its nodes.</summary>
+    /// <summary>
+    /// A body one talks to: a collider (off while shown at the door) and a dialogue source holding
+    /// its nodes.
+    /// </summary>
     private static DialogueParticipantSource Talker(GameObject actor, DialogueNodeSO first, DialogueNodeSO repeat, DialogueNodeSO seated)
     {
         Box(actor, new Vector3(0.5f, 1.8f, 0.5f), new Vector3(0f, 0.9f, 0f));

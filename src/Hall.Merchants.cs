@@ -73,7 +73,9 @@ public static partial class Hall
         return data;
     }
 
-    /// <summary>An item that can be bought: a small carriable box.</summary>
+    /// <summary>
+    /// An item that can be bought: a small carriable box.
+    /// </summary>
     private static ItemData Item(string id, string displayName, int price)
     {
         ItemData item = ScriptableObject.CreateInstance<ItemData>();

@@ -18,7 +18,9 @@ public static partial class Hall
 
     // ---------------- idle decorations ----------------
 
-    /// <summary>Blank placeholders on a shelf behind the player's start, each with its idle animation.</summary>
+    /// <summary>
+    /// Blank placeholders on a shelf behind the player's start, each with its idle animation.
+    /// </summary>
     private static void BuildIdleDecorations()
     {
         GameObject shelf = Root("Back Shelf");
@@ -53,7 +55,9 @@ public static partial class Hall
 
     // ---------------- crystal reserve ----------------
 
-    /// <summary>Crystals resting in a bowl behind the start, lent to the player's health bar while it shows.</summary>
+    /// <summary>
+    /// Crystals resting in a bowl behind the start, lent to the player's health bar while it shows.
+    /// </summary>
     private static void BuildCrystalReserve()
     {
         GameObject bowl = Root("Crystal Reserve");
@@ -66,7 +70,10 @@ public static partial class Hall
 
     // ---------------- dropdown sample ----------------
 
-    /// <summary>Two dropdowns, one with a placeholder (nothing chosen at first), and a button that writes their values.</summary>
+    /// <summary>
+    /// Two dropdowns, one with a placeholder (nothing chosen at first), and a button that writes
+    /// their values.
+    /// </summary>
     private static void BuildDropdownSample()
     {
         GameObject canvas = Canvas("Dropdown Sample");

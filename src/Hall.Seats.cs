@@ -26,7 +26,9 @@ public static partial class Hall
 
     // ---------------- seats ----------------
 
-    /// <summary>Four slots in two rows; the last slot of the back row has no seat yet.</summary>
+    /// <summary>
+    /// Four slots in two rows; the last slot of the back row has no seat yet.
+    /// </summary>
     private static void BuildSeats()
     {
         GameObject root = Root("Seating");
@@ -57,7 +59,10 @@ public static partial class Hall
         return data;
     }
 
-    /// <summary>A slot facing the middle of the hall (+x), with a blank seat of the given data when there is one.</summary>
+    /// <summary>
+    /// A slot facing the middle of the hall (+x), with a blank seat of the given data when there is
+    /// one.
+    /// </summary>
     private static SeatSlot Slot(Transform parent, string id, bool frontRow, Vector3 position, SeatData seatData)
     {
         GameObject go = Point(parent, "Seat Slot " + id, position, Vector3.right).gameObject;
@@ -88,7 +93,9 @@ public static partial class Hall
 
     // ---------------- the door's seat buttons ----------------
 
-    /// <summary>One button per slot on the door panel's seat panel, each with its title, state and icon.</summary>
+    /// <summary>
+    /// One button per slot on the door panel's seat panel, each with its title, state and icon.
+    /// </summary>
     private static void BuildSeatButtons()
     {
         Sprite emptySlot = Icon("Empty Slot Icon");

@@ -165,7 +165,10 @@ public static partial class Hall
         inspect.cameraPoint = Point(book.transform, "Book Camera Point", new Vector3(0.6f, 0.4f, 0f), new Vector3(-0.6f, -0.4f, 0f));
     }
 
-    /// <summary>The goat skull on the side table: carried with the drag button, it knocks when it is dropped or thrown.</summary>
+    /// <summary>
+    /// The goat skull on the side table: carried with the drag button, it knocks when it is dropped
+    /// or thrown.
+    /// </summary>
     private static void BuildWorldItems()
     {
         GameObject table = Root("Side Table");
@@ -180,7 +183,9 @@ public static partial class Hall
 
     // ---------------- building blocks ----------------
 
-    /// <summary>A scene root, kept inactive until the whole hall is built.</summary>
+    /// <summary>
+    /// A scene root, kept inactive until the whole hall is built.
+    /// </summary>
     private static GameObject Root(string name)
     {
         GameObject go = new GameObject(name);
@@ -203,13 +208,17 @@ public static partial class Hall
         return go;
     }
 
-    /// <summary>A UI object: a child with a RectTransform.</summary>
+    /// <summary>
+    /// A UI object: a child with a RectTransform.
+    /// </summary>
     private static GameObject Panel(Transform parent, string name)
     {
         return Child(parent, name, typeof(RectTransform));
     }
 
-    /// <summary>A UI prefab asset: its root has a RectTransform.</summary>
+    /// <summary>
+    /// A UI prefab asset: its root has a RectTransform.
+    /// </summary>
     private static GameObject UiPrefab(string name)
     {
         GameObject prefab = SceneFile.Prefab(name);
@@ -229,7 +238,10 @@ public static partial class Hall
         return Button(Panel(parent, name), label);
     }
 
-    /// <summary>Makes a UI object a button with the given label; with no label the caller writes its own texts.</summary>
+    /// <summary>
+    /// Makes a UI object a button with the given label; with no label the caller writes its own
+    /// texts.
+    /// </summary>
     private static Button Button(GameObject go, string label)
     {
         go.AddComponent<Image>();
@@ -248,7 +260,9 @@ public static partial class Hall
         return Panel(parent, name).AddComponent<Image>();
     }
 
-    /// <summary>An empty object at a local position, facing the given local direction when one is given.</summary>
+    /// <summary>
+    /// An empty object at a local position, facing the given local direction when one is given.
+    /// </summary>
     private static Transform Point(Transform parent, string name, Vector3 localPosition, Vector3? forward = null)
     {
         Transform point = Child(parent, name).transform;
@@ -267,7 +281,9 @@ public static partial class Hall
         return box;
     }
 
-    /// <summary>Something the player carries with the drag button: a box of the given size with a rigidbody.</summary>
+    /// <summary>
+    /// Something the player carries with the drag button: a box of the given size with a rigidbody.
+    /// </summary>
     private static DraggableObject Carriable(GameObject go, Vector3 size)
     {
         Box(go, size);
@@ -275,7 +291,9 @@ public static partial class Hall
         return go.AddComponent<DraggableObject>();
     }
 
-    /// <summary>A crystal of the combat bars: filled and empty looks under a visual root.</summary>
+    /// <summary>
+    /// A crystal of the combat bars: filled and empty looks under a visual root.
+    /// </summary>
     private static DiegeticCrystalUnit Crystal(GameObject go)
     {
         DiegeticCrystalUnit unit = go.AddComponent<DiegeticCrystalUnit>();
@@ -286,7 +304,9 @@ public static partial class Hall
         return unit;
     }
 
-    /// <summary>A sound cue with one silent clip of the given length.</summary>
+    /// <summary>
+    /// A sound cue with one silent clip of the given length.
+    /// </summary>
     private static SoundCue Cue(string name, float seconds, AudioBusType bus)
     {
         SoundCue cue = ScriptableObject.CreateInstance<SoundCue>();

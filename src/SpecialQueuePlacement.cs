@@ -4,6 +4,8 @@
 public enum SpecialQueuePlacement
 {
     AfterRegularVisitors,
-    /// <summary>At VisitorData.specialQueueIndex in the day's queue, 0 being the very first.</summary>
+    /// <summary>
+    /// At VisitorData.specialQueueIndex in the day's queue, 0 being the very first.
+    /// </summary>
     AbsoluteIndex
 }

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 
-/// <summary>One day of the visitor schedule: the visitors who always come, and the pool the rest are drawn from.</summary>
+/// <summary>
+/// One day of the visitor schedule: the visitors who always come, and the pool the rest are drawn
+/// from.
+/// </summary>
 [System.Serializable]
 public class VisitorDay
 {

@@ -93,7 +93,9 @@ public class VisitorManager : MonoBehaviour
         ScheduleNextArrival();
     }
 
-    /// <summary>Drops the rest of the day's queue and whoever is at the door.</summary>
+    /// <summary>
+    /// Drops the rest of the day's queue and whoever is at the door.
+    /// </summary>
     public void ClearCurrentDayVisitors()
     {
         if (arrivalRoutine != null)
@@ -108,7 +110,9 @@ public class VisitorManager : MonoBehaviour
             door.ClearCurrentVisitor();
     }
 
-    /// <summary>Lifts the wait for the first spider dialogue; it stays lifted.</summary>
+    /// <summary>
+    /// Lifts the wait for the first spider dialogue; it stays lifted.
+    /// </summary>
     public void ReleaseInitialArrivalBlock(bool autoCallNextIfEligible)
     {
         if (!arrivalsBlocked)
@@ -134,7 +138,9 @@ public class VisitorManager : MonoBehaviour
         TryCallNextVisitor();
     }
 
-    /// <summary>Eligible when arrivals are not blocked, the door is free and someone is still queued.</summary>
+    /// <summary>
+    /// Eligible when arrivals are not blocked, the door is free and someone is still queued.
+    /// </summary>
     private void TryCallNextVisitor()
     {
         if (arrivalsBlocked || door == null || !door.IsFree || queue.Count == 0)

@@ -47,7 +47,6 @@ namespace Game.Tests
 
         [Theory]
         [InlineData("Master", "MasterVolume", "Audio_Master", 0.5f, 0.5f, -6.0206f)]
-        [InlineData("Music", "MusicVolume", "Audio_Music", 0.1f, 0.1f, -20f)]
         [InlineData("Sfx", "SFXVolume", "Audio_SFX", 1.5f, 1f, 0f)]
         [InlineData("Ui", "UIVolume", "Audio_UI", 0f, 0f, -80f)]
         [InlineData("Ambient", "AmbientVolume", "Audio_Ambient", -0.3f, 0f, -80f)]

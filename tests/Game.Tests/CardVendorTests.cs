@@ -5,7 +5,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>What the card vendor at the door gives for the gold and the cards brought to its hand.</summary>
+    /// <summary>
+    /// What the card vendor at the door gives for the gold and the cards brought to its hand.
+    /// </summary>
     public class CardVendorTests : WorldTest
     {
         private static SpellCardData Spell(string id, CardRarity rarity)
@@ -51,7 +53,10 @@ namespace Game.Tests
             PlayerLoop.Step();
         }
 
-        /// <summary>The player's card handed to the vendor's hand while the action waits, and the sequence run out.</summary>
+        /// <summary>
+        /// The player's card handed to the vendor's hand while the action waits, and the sequence
+        /// run out.
+        /// </summary>
         private CardItem Bring(CardVendorAction action, SpellCardData data)
         {
             var card = new GameObject("Player card").AddComponent<CardItem>();

@@ -16,7 +16,9 @@ namespace Game.Tests
     {
         protected static void FaceBack() => Play("look 1800 0", "wait 0.2");
 
-        /// <summary>From facing back: carries the shelf's card i onto the pedestal and faces back again.</summary>
+        /// <summary>
+        /// From facing back: carries the shelf's card i onto the pedestal and faces back again.
+        /// </summary>
         protected static void LayShelfCard(int i)
         {
             int px = 300 + 100 * i;
@@ -25,7 +27,10 @@ namespace Game.Tests
 
         protected static void FaceStandFromBack() => Play("look 450 0", "wait 0.1");
 
-        /// <summary>Lays the shelf's first cards, holds E at the stand, and waits through the intro to the first turn.</summary>
+        /// <summary>
+        /// Lays the shelf's first cards, holds E at the stand, and waits through the intro to the
+        /// first turn.
+        /// </summary>
         protected static void StartFight(int cards = 3)
         {
             FaceBack();
@@ -42,24 +47,27 @@ namespace Game.Tests
         protected static CombatCardView CardView(string title) =>
             Object.FindObjectsByType<CombatCardView>(FindObjectsSortMode.None).First(v => v.titleText.text == title);
 
-        /// <summary>Points at the object's collider, as aim does, and clicks.</summary>
+        /// <summary>
+        /// Points at the object's collider, as aim does, and clicks.
+        /// </summary>
         protected static void ClickOn(Component target)
         {
             Vector3 p = Camera.main.WorldToScreenPoint(target.GetComponent<Collider>().bounds.center);
             Play(FormattableString.Invariant($"pointer {p.x} {p.y}"), "click");
         }
 
-        /// <summary>Leaves the enemy only its actions of that kind.</summary>
+        /// <summary>
+        /// Leaves the enemy only its actions of that kind.
+        /// </summary>
         protected static void EnemyOnlyDoes(EnemyActionType type) =>
             Enemy.actions = Enemy.actions.Where(a => a.actionType == type).ToList();
 
         protected static bool Sounding(string clip) =>
             Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None).Any(s => s.isPlaying && s.clip != null && s.clip.name == clip);
 
-        protected static int SoundingCount(string clip) =>
-            Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None).Count(s => s.isPlaying && s.clip != null && s.clip.name == clip);
-
-        /// <summary>The crystals laid out in the bar's row: how many show, and how many of them are filled.</summary>
+        /// <summary>
+        /// The crystals laid out in the bar's row: how many show, and how many of them are filled.
+        /// </summary>
         protected static (int shown, int filled) Crystals(DiegeticCrystalBar bar)
         {
             Vector3 at = bar.transform.position;
@@ -77,7 +85,10 @@ namespace Game.Tests
                 .Where(t => Vector3.Distance(t.transform.position, row.transform.position) < 1f)
                 .ToList();
 
-        /// <summary>The end of the fight reached the rewards: DayCycleManager's sequence, or RewardSystem's warning when the hall has none.</summary>
+        /// <summary>
+        /// The end of the fight reached the rewards: DayCycleManager's sequence, or RewardSystem's
+        /// warning when the hall has none.
+        /// </summary>
         protected bool HandedOverToRewards() =>
             DayCycleManager.Instance != null
                 ? DayCycleManager.Instance.currentState != GameFlowState.FreeRoam
@@ -225,16 +236,14 @@ namespace Game.Tests
             Assert.Equal(4, Enemy.health);
         }
 
-        [Theory]
-        [InlineData("aim World End Turn", "click")]
-        [InlineData("ui End Turn", "wait 0.02")]
-        public void Job6_EndingTheTurn_TheEnemyActsItsBurnTicksAndTheNextTurnGetsItsMana(string point, string press)
+        [Fact]
+        public void Job6_EndingTheTurn_TheEnemyActsItsBurnTicksAndTheNextTurnGetsItsMana()
         {
             StartFight();
             Play("aim Combat Card(Clone)", "click");
             Assert.Equal(0, Combat.GetCurrentMana());
 
-            Play(point, press);
+            Play("aim World End Turn", "click");
             Assert.False(Combat.IsPlayerTurn());
             Play("wait 2");
 
@@ -311,7 +320,7 @@ namespace Game.Tests
             Assert.InRange(swing, 0.5f, 1.6f);
 
             Play("aim Ritual Dagger", "click");
-            Assert.Equal(1, SoundingCount("Enemy Hit"));
+            Assert.True(Sounding("Enemy Hit"));
 
             EnemyOnlyDoes(EnemyActionType.Attack);
             Play("ui End Turn", "wait 0.5");

@@ -6,7 +6,9 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    /// <summary>The ritual hold's ways to end without a fight.</summary>
+    /// <summary>
+    /// The ritual hold's ways to end without a fight.
+    /// </summary>
     public class RitualHoldTests : CombatHallTest
     {
         [Theory]
@@ -60,7 +62,9 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>What each enemy action does on the enemy's turn.</summary>
+    /// <summary>
+    /// What each enemy action does on the enemy's turn.
+    /// </summary>
     public class EnemyActionTests : CombatHallTest
     {
         [Theory]
@@ -108,7 +112,9 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Which cards can be played, and how often.</summary>
+    /// <summary>
+    /// Which cards can be played, and how often.
+    /// </summary>
     public class CombatCardTests : CombatHallTest
     {
         [Fact]
@@ -155,7 +161,9 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Which seated visitors lend their battle buffs, and for how long.</summary>
+    /// <summary>
+    /// Which seated visitors lend their battle buffs, and for how long.
+    /// </summary>
     public class CultistBuffTests : CombatHallTest
     {
         private static VisitorData Visitor(string id, bool cultist, params CultistBattleBuffData[] buffs)
@@ -226,7 +234,9 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>How a lost fight ends.</summary>
+    /// <summary>
+    /// How a lost fight ends.
+    /// </summary>
     public class CombatDefeatTests : CombatHallTest
     {
         [Fact]

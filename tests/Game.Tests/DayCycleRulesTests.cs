@@ -7,7 +7,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The day's end outside the hall: the summary panel, the economy step and the move to the next day.</summary>
+    /// <summary>
+    /// The day's end outside the hall: the summary panel, the economy step and the move to the next
+    /// day.
+    /// </summary>
     public class DayCycleRulesTests : WorldTest
     {
         private static TextMeshProUGUI Label(string name) => new GameObject(name).AddComponent<TextMeshProUGUI>();

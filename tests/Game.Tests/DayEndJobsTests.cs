@@ -16,7 +16,9 @@ namespace Game.Tests
     {
         private static GameObject SummaryPanel => Object.FindFirstObjectByType<DaySummaryUI>(FindObjectsInactive.Include).gameObject;
 
-        /// <summary>Seats the two first visitors side by side in the front row and walks back to the start.</summary>
+        /// <summary>
+        /// Seats the two first visitors side by side in the front row and walks back to the start.
+        /// </summary>
         internal static void SeatVeraAndThePaleGuest()
         {
             DoorJobsTests.MeetTheSpider();
@@ -26,7 +28,10 @@ namespace Game.Tests
             Play("ui Velvet Armchair", "wait 0.2", "ui Good.", "wait 1", "key s 1");
         }
 
-        /// <summary>Two turns of Ember Burst and a stab; the enemy only claws. The second turn's end kills it.</summary>
+        /// <summary>
+        /// Two turns of Ember Burst and a stab; the enemy only claws. The second turn's end kills
+        /// it.
+        /// </summary>
         internal static void WinTheFight()
         {
             StartFight();
@@ -35,7 +40,10 @@ namespace Game.Tests
             Play("aim Combat Card(Clone)", "click", "aim Ritual Dagger", "click", "ui End Turn");
         }
 
-        /// <summary>Runs frames until the day summary shows, with what the screen showed every quarter second.</summary>
+        /// <summary>
+        /// Runs frames until the day summary shows, with what the screen showed every quarter
+        /// second.
+        /// </summary>
         private static List<string> WatchTheRewardScene(System.Action eachFrame = null)
         {
             var screens = new List<string>();

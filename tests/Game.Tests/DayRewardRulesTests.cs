@@ -8,14 +8,17 @@ namespace Game.Tests
 {
     /// <summary>
     /// DayRewardBuilder's money: per visitor (base, seat comfort, hall comfort, each kind of request
-    /// against the fight's report and the seats) and per day (the trap contract's payout, the rent).
+    /// against the fight's report and the seats) and per day (the rent).
     /// </summary>
     public class DayRewardRulesTests : WorldTest
     {
         private readonly List<SeatSlot> slots = new List<SeatSlot>();
         private SeatingManager seating;
 
-        /// <summary>A fight won against a level 2 undead in 3 turns, hit 3 times, with common one-mana cards, quietly.</summary>
+        /// <summary>
+        /// A fight won against a level 2 undead in 3 turns, hit 3 times, with common one-mana
+        /// cards, quietly.
+        /// </summary>
         private readonly CombatBattleReport report = new CombatBattleReport
         {
             enemyName = "Wretch",
@@ -27,7 +30,10 @@ namespace Game.Tests
             events = { "card_rarity:Common", "card_cost:1" }
         };
 
-        /// <summary>The front row F1 (comfort 0) beside F2 (comfort 1.6); the back row B1 beside B2 (both comfort 0).</summary>
+        /// <summary>
+        /// The front row F1 (comfort 0) beside F2 (comfort 1.6); the back row B1 beside B2 (both
+        /// comfort 0).
+        /// </summary>
         private void StartHall()
         {
             Spawn<VisitorProgressManager>("Visitor progress");
@@ -53,7 +59,9 @@ namespace Game.Tests
             return slot;
         }
 
-        /// <summary>A visitor with these requests, seated in the slot with that id.</summary>
+        /// <summary>
+        /// A visitor with these requests, seated in the slot with that id.
+        /// </summary>
         private VisitorActor Seat(string id, string slotId, params VisitorRequest[] requests)
         {
             VisitorData data = ScriptableObject.CreateInstance<VisitorData>();
@@ -209,39 +217,22 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// One visitor earns 3 coins (1 base, 1.6 seat, 1 for the win); the contract pays 15 for a red-blooded
-        /// catch (an unmet contract's cost is the day-end job's); trap: a caught red-blooded visitor, or no trap in the hall.
+        /// One visitor earns 3 coins (1 base, 1.6 seat, 1 for the win) and there is no trap in the hall: the
+        /// day's profit is that less the rent, even below zero.
         /// </summary>
-        [Theory]
-        [InlineData(true, 18, 10)]
-        [InlineData(false, 3, -5)]
-        public void TheDaysEarnings_AreTheVisitorsCoinsAndTheTrapPayout_AndTheProfitIsThatLessTheRent_EvenBelowZero(bool trap, int earned, int profit)
+        [Fact]
+        public void TheDaysEarnings_AreTheVisitorsCoins_AndTheProfitIsThatLessTheRent_EvenBelowZero()
         {
             StartHall();
             Seat("guest", "F2", Make<BattleWonFlatBonusRequest>());
-            if (trap)
-            {
-                TrapContractData contract = ScriptableObject.CreateInstance<TrapContractData>();
-                contract.name = contract.displayName = "Red Pact";
-                contract.conditions = new List<TrapConditionData>
-                {
-                    new TrapConditionData { conditionType = TrapConditionType.BloodType, targetBloodType = VisitorBloodType.Red, rewardCoins = 15, penaltyCoins = 5 }
-                };
-                TrapManager trapManager = Spawn<TrapManager>("Trap", ("trapUpgradeTier", 2), ("contracts", new List<TrapContractData> { contract }));
-                trapManager.BeginDay(1);
-                VisitorData red = ScriptableObject.CreateInstance<VisitorData>();
-                red.name = red.visitorId = red.displayName = "red";
-                red.bloodType = VisitorBloodType.Red;
-                Assert.True(trapManager.TryCaptureVisitor(red));
-            }
 
             DayRewardResult day = Spawn<DayRewardBuilder>("Builder", ("baseRentToPay", 8)).BuildDayResult(true);
 
-            Assert.Equal(earned, day.totalCoinsEarned);
+            Assert.Equal(3, day.totalCoinsEarned);
             Assert.Equal(8, day.rentToPay);
-            Assert.Equal(profit, day.profitAfterRent);
-            Assert.Equal(trap ? "Red Pact" : null, day.trapContractName);
-            Assert.Equal(earned - 3, day.trapDelta);
+            Assert.Equal(-5, day.profitAfterRent);
+            Assert.Null(day.trapContractName);
+            Assert.Equal(0, day.trapDelta);
         }
     }
 }

@@ -10,7 +10,10 @@ namespace Game.Tests
     {
         private readonly string reserveId = "hp-" + Guid.NewGuid().ToString("N");
 
-        /// <summary>A crystal as its prefab holds it: a visual root child with filled and empty looks under it.</summary>
+        /// <summary>
+        /// A crystal as its prefab holds it: a visual root child with filled and empty looks under
+        /// it.
+        /// </summary>
         private static DiegeticCrystalUnit BuildCrystal(GameObject root)
         {
             var unit = root.AddComponent<DiegeticCrystalUnit>();

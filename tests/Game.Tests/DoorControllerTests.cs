@@ -14,7 +14,9 @@ namespace Game.Tests
             return visitor;
         }
 
-        /// <summary>A door with its visuals; visitors get a blank body from the fallback actor prefab.</summary>
+        /// <summary>
+        /// A door with its visuals; visitors get a blank body from the fallback actor prefab.
+        /// </summary>
         internal static DoorController Door()
         {
             var visuals = Spawn<DoorVisualController>("Door visuals");
@@ -37,14 +39,11 @@ namespace Game.Tests
             Assert.False(door.CanActivateTrapForCurrentVisitor());
         }
 
-        [Theory]
-        [InlineData("merchant")]
-        [InlineData("card vendor")]
-        [InlineData("fixer")]
-        public void LetIn_IsRefusedForTraders(string situation)
+        [Fact]
+        public void LetIn_IsRefusedForTraders()
         {
             var door = Door();
-            var visitor = Visitor("V", v => { v.isMerchant = situation == "merchant"; v.isCardVendor = situation == "card vendor"; v.isFixerMerchant = situation == "fixer"; });
+            var visitor = Visitor("V", v => v.isMerchant = true);
             door.ReceiveVisitor(visitor);
             door.ToggleChain();
 

@@ -4,10 +4,16 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Issue D's jobs: the day's start, the spider, visitors at the door, the door's buttons, dialogue.</summary>
+    /// <summary>
+    /// Issue D's jobs: the day's start, the spider, visitors at the door, the door's buttons,
+    /// dialogue.
+    /// </summary>
     public class DoorJobsTests : HallTest
     {
-        /// <summary>Out of the start room, up at the spider and through her dialogue; the first visitor is then at the door.</summary>
+        /// <summary>
+        /// Out of the start room, up at the spider and through her dialogue; the first visitor is
+        /// then at the door.
+        /// </summary>
         internal static void MeetTheSpider() => Play("key w 1", "look 0 600", "wait 3", "ui Later.", "look 0 -600", "wait 2");
 
         internal static void Press(string worldButton) => Play("aim " + worldButton, "click");

@@ -6,7 +6,9 @@ using static Game.Tests.DoorJobsTests;
 
 namespace Game.Tests
 {
-    /// <summary>The rules the door, the spider and the day's start rest on, driven from the Player.</summary>
+    /// <summary>
+    /// The rules the door, the spider and the day's start rest on, driven from the Player.
+    /// </summary>
     public class DoorRulesTests : HallTest
     {
         private static readonly string[] Buttons = { "Peek Button", "Candle Button", "Chain Button", "Open Button", "Reject Button", "Trap Button", "Dagger Button" };

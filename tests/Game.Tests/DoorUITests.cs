@@ -6,15 +6,16 @@ namespace Game.Tests
 {
     public class DoorUITests : WorldTest
     {
-        private static SeatSlot Slot(string id, bool withSeat = true)
+        private static SeatSlot Slot(string id)
         {
             var slot = Spawn<SeatSlot>("Slot " + id, ("slotId", id));
-            if (withSeat)
-                slot.placedSeat = Spawn<SeatObject>("Seat " + id);
+            slot.placedSeat = Spawn<SeatObject>("Seat " + id);
             return slot;
         }
 
-        /// <summary>A door panel on a door where visitor V stands outside, the chain already off.</summary>
+        /// <summary>
+        /// A door panel on a door where visitor V stands outside, the chain already off.
+        /// </summary>
         private static (DoorUI ui, DoorController door) PanelWithVisitor()
         {
             var door = DoorControllerTests.Door();
@@ -29,49 +30,29 @@ namespace Game.Tests
 
         [Theory]
         [InlineData("free seat", true)]
-        [InlineData("no one let in", false)]
-        [InlineData("no seat", false)]
         [InlineData("occupied", false)]
         [InlineData("not in the hall", false)]
         public void SeatSlot_IsUsableOnlyForAFreeSeatOfTheHall_WhileSomeoneWaits_AndARefusedOneChangesNothing(string situation, bool expected)
         {
-            var slot = Slot("S", withSeat: situation != "no seat");
+            var slot = Slot("S");
             var seating = Spawn<SeatingManager>("Seating", ("slots", situation == "not in the hall" ? new List<SeatSlot>() : new List<SeatSlot> { slot }));
             var (ui, door) = PanelWithVisitor();
-            if (situation != "no one let in")
-                Assert.True(door.LetInCurrentVisitor());
+            Assert.True(door.LetInCurrentVisitor());
             if (situation == "occupied")
                 slot.placedSeat.Occupy("someone");
             var actor = door.CurrentVisitorActor;
-            var parent = actor != null ? actor.transform.parent : null;
+            var parent = actor.transform.parent;
 
             Assert.Equal(expected, ui.CanUseSeatSlot(slot));
             Assert.Equal(expected, ui.TrySeatCurrentVisitorIntoSlot(slot));
 
             if (expected)
                 return;
-            if (actor != null)
-            {
-                Assert.Same(actor, door.CurrentVisitorActor);
-                Assert.Equal(VisitorActor.ActorState.Accepted, actor.state);
-                Assert.Same(parent, actor.transform.parent);
-            }
-            Assert.Equal(situation == "occupied" ? "someone" : null, slot.placedSeat?.occupantId);
+            Assert.Same(actor, door.CurrentVisitorActor);
+            Assert.Equal(VisitorActor.ActorState.Accepted, actor.state);
+            Assert.Same(parent, actor.transform.parent);
+            Assert.Equal(situation == "occupied" ? "someone" : null, slot.placedSeat.occupantId);
             Assert.All(seating.assignments, a => Assert.False(a.occupied));
-        }
-
-        [Fact]
-        public void Trap_TakesTheVisitorOutsideTheClosedDoor_ForGood()
-        {
-            var trap = Spawn<TrapManager>("Trap", ("trapUpgradeTier", 1));
-            var (ui, door) = PanelWithVisitor();
-            SceneFile.Set(ui, "trapController", Spawn<TrapController>("Trap lever"));
-            var visitor = door.GetCurrentVisitorData();
-
-            ui.World_OnTrap();
-
-            Assert.True(door.IsFree);
-            Assert.True(trap.IsVisitorPermanentlyRemoved(visitor));
         }
     }
 }

@@ -4,7 +4,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The fixer's purchases: what they cost, when they sell out, and the gold of one that cannot be applied.</summary>
+    /// <summary>
+    /// The fixer's purchases: what they cost, when they sell out, and the gold of one that cannot
+    /// be applied.
+    /// </summary>
     public class FixerProgressTests : WorldTest
     {
         private static FixerOfferData Offer(FixerOfferType type, bool repeatLast = false)

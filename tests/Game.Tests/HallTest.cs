@@ -3,7 +3,9 @@ using UnityEngine;
 
 namespace Game.Tests
 {
-    /// <summary>The hall built by the start, driven with the Player's commands.</summary>
+    /// <summary>
+    /// The hall built by the start, driven with the Player's commands.
+    /// </summary>
     public abstract class HallTest : WorldTest
     {
         protected HallTest()
@@ -11,7 +13,9 @@ namespace Game.Tests
             UnityPlayer.Boot();
         }
 
-        /// <summary>Runs the commands in order and returns what the last one printed.</summary>
+        /// <summary>
+        /// Runs the commands in order and returns what the last one printed.
+        /// </summary>
         protected static string Play(params string[] commands)
         {
             string output = "";

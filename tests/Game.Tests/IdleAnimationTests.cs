@@ -19,7 +19,10 @@ namespace Game.Tests
             return parts;
         }
 
-        /// <summary>An idle component on a new object with the given parts, set up before Awake as a scene holds it.</summary>
+        /// <summary>
+        /// An idle component on a new object with the given parts, set up before Awake as a scene
+        /// holds it.
+        /// </summary>
         private static T Start<T>(string listField, int parts, out List<GameObject> list, params (string, object)[] fields) where T : Component
         {
             var go = new GameObject(typeof(T).Name);
@@ -33,7 +36,9 @@ namespace Game.Tests
             return component;
         }
 
-        /// <summary>Frame by frame for the given time: how many parts were active at each frame.</summary>
+        /// <summary>
+        /// Frame by frame for the given time: how many parts were active at each frame.
+        /// </summary>
         private static List<int> ActiveCounts(List<GameObject> parts, float seconds)
         {
             var counts = new List<int>();

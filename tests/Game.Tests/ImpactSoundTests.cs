@@ -29,7 +29,10 @@ namespace Game.Tests
             PlayerLoop.Run(1f);
         }
 
-        /// <summary>Lets the jar fall from the given height (its bottom) to the floor; true if the thud played.</summary>
+        /// <summary>
+        /// Lets the jar fall from the given height (its bottom) to the floor; true if the thud
+        /// played.
+        /// </summary>
         private bool Drop(float height)
         {
             body.transform.position = new Vector3(0f, height + 0.5f, 0f);

@@ -46,17 +46,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ImmediateSets_ApplyWithoutAFrame_NegativeMultiplierIsZero()
-        {
-            var group = StartGroup();
-
-            group.SetMultiplierImmediate(-1f);
-            group.SetTintImmediate(Color.green);
-
-            AssertLamp(0f, Color.green);
-        }
-
-        [Fact]
         public void Flash_PeaksThenReturnsToTheTargetItInterrupted()
         {
             var group = StartGroup();

@@ -15,7 +15,9 @@ namespace Game.Tests
     {
         protected const int Merchant = 3, CardVendor = 4, Fixer = 5;
 
-        /// <summary>Meets the spider, then sends away the visitors before the trader.</summary>
+        /// <summary>
+        /// Meets the spider, then sends away the visitors before the trader.
+        /// </summary>
         protected static void BringTrader(int before)
         {
             MeetTheSpider();
@@ -32,7 +34,9 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>At the door: peek so the hand shows, step back, look at the hand and interact with it.</summary>
+        /// <summary>
+        /// At the door: peek so the hand shows, step back, look at the hand and interact with it.
+        /// </summary>
         protected static string OpenByTheHand()
         {
             Play("key e", "wait 1");
@@ -40,7 +44,9 @@ namespace Game.Tests
             return Play("wait 0.5", "key e", "wait 1", "look 125 -160", "key e", "wait 0.5", "screen");
         }
 
-        /// <summary>At the door with the chain off, the Open button opens the fixer's offers.</summary>
+        /// <summary>
+        /// At the door with the chain off, the Open button opens the fixer's offers.
+        /// </summary>
         protected static string OpenTheFixer()
         {
             Play("key e", "wait 1");
@@ -64,7 +70,9 @@ namespace Game.Tests
         protected static List<string> Lines(string screen, string prefix) =>
             screen.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.StartsWith(prefix)).ToList();
 
-        /// <summary>The shop's wares in slot order, as their buy buttons show them.</summary>
+        /// <summary>
+        /// The shop's wares in slot order, as their buy buttons show them.
+        /// </summary>
         protected static List<string> Wares(string screen) =>
             Lines(screen, "button Buy Button ").Select(l => l.Substring("button Buy Button ".Length)).ToList();
 
@@ -79,7 +87,9 @@ namespace Game.Tests
         protected static CardItem Card(string name) => Find(name).GetComponent<CardItem>();
     }
 
-    /// <summary>Issue G's jobs: the merchant's shop, the card vendor, the fixer.</summary>
+    /// <summary>
+    /// Issue G's jobs: the merchant's shop, the card vendor, the fixer.
+    /// </summary>
     public class MerchantJobsTests : MerchantHallTest
     {
         [Fact]

@@ -4,7 +4,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The rules the traders' jobs rest on, driven from the Player.</summary>
+    /// <summary>
+    /// The rules the traders' jobs rest on, driven from the Player.
+    /// </summary>
     public class MerchantRulesTests : MerchantHallTest
     {
         [Fact]

@@ -5,7 +5,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The rest of the hall, driven from the start: idle decorations, the skull's knock, the dropdown sample, the crystal reserve.</summary>
+    /// <summary>
+    /// The rest of the hall, driven from the start: idle decorations, the skull's knock, the
+    /// dropdown sample, the crystal reserve.
+    /// </summary>
     public class RestJobsTests : HallTest
     {
         private static Transform Shelf(string name) => Find("Back Shelf").transform.Find(name);

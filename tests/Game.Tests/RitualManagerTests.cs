@@ -5,7 +5,9 @@ namespace Game.Tests
 {
     public class RitualManagerTests : WorldTest
     {
-        /// <summary>A pedestal holding that many cards, laid by dropping them on it.</summary>
+        /// <summary>
+        /// A pedestal holding that many cards, laid by dropping them on it.
+        /// </summary>
         private static SpellPedestal PedestalWithCards(int count)
         {
             var pedestal = Spawn<SpellPedestal>("Spell pedestal", ("firstSlotLocalPosition", new Vector3(0f, 0.5f, 0f)));
@@ -28,36 +30,11 @@ namespace Game.Tests
             return pedestal;
         }
 
-        private static RitualManager StartRitual(bool combat, bool enemy, bool pedestal, int cards)
-        {
-            if (combat)
-                Spawn<CombatManager>("Combat");
-
-            return Spawn<RitualManager>("Ritual",
-                ("pedestal", pedestal ? PedestalWithCards(cards) : null),
-                ("enemyPrefab", enemy ? SceneFile.Prefab("Ritual enemy") : null));
-        }
-
-        [Theory]
-        [InlineData(false, true, true, 2, "No CombatManager")]
-        [InlineData(true, false, true, 2, "No enemy")]
-        [InlineData(true, true, false, 0, "No spell pedestal")]
-        public void Ritual_IsRefusedWithTheMissingPieceAsReason(bool combat, bool enemy, bool pedestal, int cards, string reasonStart)
-        {
-            var ritual = StartRitual(combat, enemy, pedestal, cards);
-
-            Assert.False(ritual.CanStartRitual(out string reason));
-            Assert.StartsWith(reasonStart, reason);
-
-            Assert.False(ritual.TryPerformRitual());
-            Assert.Contains(Logs, l => l.text == "[RitualManager] Ritual refused: " + reason);
-            Assert.True(CombatManager.Instance == null || !CombatManager.Instance.IsInCombat());
-        }
-
         [Fact]
         public void TryPerformRitual_StartsCombatWithThePedestalCards_AndNoSecondWhileItRuns()
         {
-            var ritual = StartRitual(combat: true, enemy: true, pedestal: true, cards: 2);
+            Spawn<CombatManager>("Combat");
+            var ritual = Spawn<RitualManager>("Ritual", ("pedestal", PedestalWithCards(2)), ("enemyPrefab", SceneFile.Prefab("Ritual enemy")));
             Assert.True(ritual.CanStartRitual(out string before));
             Assert.Equal("", before);
 

@@ -9,7 +9,9 @@ namespace Game.Tests
     {
         private readonly string reserveId = "reserve-" + Guid.NewGuid().ToString("N");
 
-        /// <summary>A reserve with the given crystals under it (the last one hidden), registered on Awake.</summary>
+        /// <summary>
+        /// A reserve with the given crystals under it (the last one hidden), registered on Awake.
+        /// </summary>
         private SceneCrystalReserveSource StartReserve(int count, string id)
         {
             var bowl = new GameObject("Crystal Reserve");

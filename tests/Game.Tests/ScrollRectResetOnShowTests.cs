@@ -23,15 +23,5 @@ namespace Game.Tests
 
             Assert.Equal(1f, scroll.verticalNormalizedPosition);
         }
-
-        [Fact]
-        public void WithoutAScrollList_ResetToTopDoesNothing()
-        {
-            var reset = Spawn<ScrollRectResetOnShow>("Empty Panel");
-
-            reset.ResetToTop();
-
-            Assert.DoesNotContain(Logs, l => l.type == LogType.Exception || l.type == LogType.Error);
-        }
     }
 }

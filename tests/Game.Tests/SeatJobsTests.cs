@@ -4,10 +4,14 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Issue E's seat jobs: the door's seat buttons, talking to seated visitors, their chatter.</summary>
+    /// <summary>
+    /// Issue E's seat jobs: the door's seat buttons, talking to seated visitors, their chatter.
+    /// </summary>
     public class SeatJobsTests : HallTest
     {
-        /// <summary>At the door: chain off, open, and the first-encounter dialogue answered to its end.</summary>
+        /// <summary>
+        /// At the door: chain off, open, and the first-encounter dialogue answered to its end.
+        /// </summary>
         internal static void LetInTheVisitor()
         {
             Play("key e", "wait 1");
@@ -18,7 +22,9 @@ namespace Game.Tests
             Play("wait 0.5");
         }
 
-        /// <summary>At the door: the visitor is sent away; the next one knocks.</summary>
+        /// <summary>
+        /// At the door: the visitor is sent away; the next one knocks.
+        /// </summary>
         internal static void SendAwayTheVisitor()
         {
             Play("key e", "wait 1");

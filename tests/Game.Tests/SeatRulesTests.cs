@@ -4,7 +4,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Which line talking to a visitor gives, by the interactable and what the visitor has seen and holds.</summary>
+    /// <summary>
+    /// Which line talking to a visitor gives, by the interactable and what the visitor has seen and
+    /// holds.
+    /// </summary>
     public class SeatDialogueRulesTests : HallTest
     {
         private static DialogueNodeSO Node(string id)
@@ -54,7 +57,9 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Ambient chatter and the door's seat buttons, outside the hall.</summary>
+    /// <summary>
+    /// Ambient chatter and the door's seat buttons, outside the hall.
+    /// </summary>
     public class SeatRulesTests : WorldTest
     {
         private static WorldChatterBubble BubblePrefab()
@@ -65,7 +70,9 @@ namespace Game.Tests
             return prefab.AddComponent<WorldChatterBubble>();
         }
 
-        /// <summary>A seated visitor who chatters every second from the start.</summary>
+        /// <summary>
+        /// A seated visitor who chatters every second from the start.
+        /// </summary>
         private static VisitorActor Chatterer(params string[] overrideLines)
         {
             var data = ScriptableObject.CreateInstance<VisitorData>();

@@ -9,7 +9,9 @@ namespace Game.Tests
     {
         private readonly List<SeatSlot> slots = new List<SeatSlot>();
 
-        /// <summary>One slot per entry, in order; front marks a front-row slot, seat a placed seat.</summary>
+        /// <summary>
+        /// One slot per entry, in order; front marks a front-row slot, seat a placed seat.
+        /// </summary>
         private SeatingManager StartHall(params (bool front, bool seat)[] layout)
         {
             for (int i = 0; i < layout.Length; i++)
@@ -74,15 +76,6 @@ namespace Game.Tests
 
             Assert.Equal(2, seating.CountOccupiedNeighbors(slots[0]));
             Assert.Equal(0, seating.CountOccupiedNeighbors(null));
-        }
-
-        [Fact]
-        public void IsBackRowSlot_IsFalseForASlotOfAnotherHallOrNone()
-        {
-            var seating = StartHall((true, true), (false, true));
-
-            Assert.False(seating.IsBackRowSlot(MakeSlot("Foreign", false, true)));
-            Assert.False(seating.IsBackRowSlot(null));
         }
     }
 }

@@ -5,7 +5,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The merchant's daily stock: how it is made, refilled on a purchase, and what a one-time item leaves behind.</summary>
+    /// <summary>
+    /// The merchant's daily stock: how it is made, refilled on a purchase, and what a one-time item
+    /// leaves behind.
+    /// </summary>
     public class ShopManagerTests : WorldTest
     {
         private static ItemData Item(string key)
@@ -32,7 +35,9 @@ namespace Game.Tests
             return merchant;
         }
 
-        /// <summary>Each slot by the pool its item came from (F, O, R), "-" for an empty one.</summary>
+        /// <summary>
+        /// Each slot by the pool its item came from (F, O, R), "-" for an empty one.
+        /// </summary>
         private static string Kinds(ShopManager.MerchantShopState state) =>
             string.Concat(state.items.Select(i => i == null ? "-" : i.name.Substring(0, 1)));
 

@@ -22,7 +22,9 @@ namespace Game.Tests
             return pedestal;
         }
 
-        /// <summary>Drops that many cards just above the pedestal, as the player lets go of them there.</summary>
+        /// <summary>
+        /// Drops that many cards just above the pedestal, as the player lets go of them there.
+        /// </summary>
         private void DropCards(int count)
         {
             for (int i = 0; i < count; i++)

@@ -3,7 +3,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The spider's lines around the end of a day: just the spider, the player, the dialogue runner and the day cycle.</summary>
+    /// <summary>
+    /// The spider's lines around the end of a day: just the spider, the player, the dialogue runner
+    /// and the day cycle.
+    /// </summary>
     public class SpiderFirstDayTests : WorldTest
     {
         private SpiderAssistantManager spider;
@@ -33,7 +36,9 @@ namespace Game.Tests
             PlayerLoop.Run(0.1f);
         }
 
-        /// <summary>Reveals the spider, returns the line it starts, and ends the dialogue.</summary>
+        /// <summary>
+        /// Reveals the spider, returns the line it starts, and ends the dialogue.
+        /// </summary>
         private string Talk()
         {
             spider.RequestReveal(SpiderAssistantRoom.StartRoomCeiling);

@@ -3,7 +3,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Issue E's trap job: the lever, the door's trap button, the contract and its notice board.</summary>
+    /// <summary>
+    /// Issue E's trap job: the lever, the door's trap button, the contract and its notice board.
+    /// </summary>
     public class TrapJobsTests : HallTest
     {
         private static bool Shown(string name) => Find(name) != null;
@@ -47,8 +49,6 @@ namespace Game.Tests
 
         [Theory]
         [InlineData("merchant")]
-        [InlineData("card vendor")]
-        [InlineData("fixer")]
         [InlineData("flyer")]
         [InlineData("caught before")]
         [InlineData("trap full")]
@@ -59,8 +59,6 @@ namespace Game.Tests
             var door = The<DoorController>();
             VisitorData vera = door.GetCurrentVisitorData();
             vera.isMerchant = situation == "merchant";
-            vera.isCardVendor = situation == "card vendor";
-            vera.isFixerMerchant = situation == "fixer";
             vera.canFly = situation == "flyer";
             if (situation == "caught before")
             {

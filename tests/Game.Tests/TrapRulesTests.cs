@@ -6,7 +6,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The trap's tiers, captures, contracts and payout, its notice board and its lever.</summary>
+    /// <summary>
+    /// The trap's tiers, captures, contracts and payout, its notice board and its lever.
+    /// </summary>
     public class TrapRulesTests : WorldTest
     {
         private static VisitorData Visitor(string id, Action<VisitorData> setup = null)
@@ -23,7 +25,10 @@ namespace Game.Tests
         private static TrapConditionData Condition(TrapConditionType type, int reward = 10, int penalty = 5) =>
             new TrapConditionData { conditionType = type, targetBloodType = VisitorBloodType.Red, rewardCoins = reward, penaltyCoins = penalty };
 
-        /// <summary>A contract for a red-blooded, a horned and a winged catch (the third condition is never active).</summary>
+        /// <summary>
+        /// A contract for a red-blooded, a horned and a winged catch (the third condition is never
+        /// active).
+        /// </summary>
         private static TrapContractData Contract(string name, params TrapConditionData[] conditions)
         {
             var contract = ScriptableObject.CreateInstance<TrapContractData>();
@@ -204,7 +209,9 @@ namespace Game.Tests
             Assert.Equal("Bring me one", condition.GetDisplayText());
         }
 
-        /// <summary>A notice board with every text, row, check and slot of its own.</summary>
+        /// <summary>
+        /// A notice board with every text, row, check and slot of its own.
+        /// </summary>
         private static TrapNoticeBoardUI Board()
         {
             var board = new GameObject("Board");

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -13,14 +12,14 @@ namespace Game.Tests
             VisitorDialogueMemory.ResetAll();
         }
 
-        /// <summary>A new run of the game: what the session remembered in memory is gone, the PlayerPrefs file stays.</summary>
+        /// <summary>
+        /// A new run of the game: what the session remembered in memory is gone, PlayerPrefs stay.
+        /// </summary>
         private static void Restart()
         {
             var seen = (HashSet<string>)typeof(VisitorDialogueMemory).GetField("seenVisitorIds", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             seen.Clear();
         }
-
-        private static string PrefsFile() => File.ReadAllText(Path.Combine(System.Environment.GetEnvironmentVariable("UNITY_PREFS_DIR"), "PlayerPrefs.txt"));
 
         [Fact]
         public void GreetedVisitors_AreRememberedAcrossRestarts_AndForgottenOnReset()
@@ -28,7 +27,7 @@ namespace Game.Tests
             Assert.False(VisitorDialogueMemory.HasSeenFirstEncounter("wanderer"));
 
             VisitorDialogueMemory.MarkFirstEncounterSeen("wanderer");
-            Assert.Contains("VisitorFirstEncounter_wanderer", PrefsFile());
+            Assert.Equal(1, PlayerPrefs.GetInt("VisitorFirstEncounter_wanderer", 0));
 
             Restart();
             Assert.True(VisitorDialogueMemory.HasSeenFirstEncounter("wanderer"));
@@ -38,7 +37,7 @@ namespace Game.Tests
             Assert.False(VisitorDialogueMemory.HasSeenFirstEncounter("wanderer"));
             Restart();
             Assert.False(VisitorDialogueMemory.HasSeenFirstEncounter("wanderer"));
-            Assert.DoesNotContain("VisitorFirstEncounter_wanderer", PrefsFile());
+            Assert.Equal(0, PlayerPrefs.GetInt("VisitorFirstEncounter_wanderer", 0));
         }
 
         [Fact]
@@ -48,7 +47,7 @@ namespace Game.Tests
             VisitorDialogueMemory.MarkFirstEncounterSeen(id);
 
             Assert.False(VisitorDialogueMemory.HasSeenFirstEncounter(id));
-            Assert.False(PlayerPrefs.HasKey("VisitorFirstEncounter_" + id));
+            Assert.Equal(0, PlayerPrefs.GetInt("VisitorFirstEncounter_" + id, 0));
         }
     }
 }

@@ -27,7 +27,9 @@ namespace Game.Tests
             return manager;
         }
 
-        /// <summary>Every visitor the door receives, in order: each one is sent away so the next comes.</summary>
+        /// <summary>
+        /// Every visitor the door receives, in order: each one is sent away so the next comes.
+        /// </summary>
         private static List<string> Arrivals(DoorController door)
         {
             var ids = new List<string>();

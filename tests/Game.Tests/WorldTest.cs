@@ -7,7 +7,9 @@ using UnityEngine;
 
 namespace Game.Tests
 {
-    /// <summary>A clean world per test: no objects, clock at zero, PlayerPrefs in a fresh folder.</summary>
+    /// <summary>
+    /// A clean world per test: no objects, clock at zero, PlayerPrefs in a fresh folder.
+    /// </summary>
     public abstract class WorldTest : IDisposable
     {
         private readonly string prefsDir = Path.Combine(Path.GetTempPath(), "game-tests-prefs-" + Guid.NewGuid().ToString("N"));
@@ -22,7 +24,10 @@ namespace Game.Tests
 
         private void OnLog(string text, string stackTrace, LogType type) => Logs.Add((text, type));
 
-        /// <summary>Adds T to a new object with its serialized fields set before Awake, as a scene load does.</summary>
+        /// <summary>
+        /// Adds T to a new object with its serialized fields set before Awake, as a scene load
+        /// does.
+        /// </summary>
         protected static T Spawn<T>(string name, params (string field, object value)[] fields) where T : Component
         {
             var go = new GameObject(name);
