@@ -5,35 +5,31 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum AudioRolloffMode { Logarithmic }
 
     public sealed class AudioClip : Object
     {
-        int m_Samples, m_Channels, m_Frequency;
+        int m_Samples, m_Frequency;
         AudioClip() { }
 
         public float length => m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f;
-        public int samples => m_Samples;
-        public int channels => m_Channels;
-        public int frequency => m_Frequency;
 
         /// <summary>A silent clip of lengthSamples samples at frequency Hz.</summary>
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, m_Samples = lengthSamples, m_Channels = channels, m_Frequency = frequency };
+            new AudioClip { name = name, m_Samples = lengthSamples, m_Frequency = frequency };
     }
 
     public class AudioSource : Behaviour
     {
         AudioClip m_Clip;
         float m_Volume = 1f, m_Pitch = 1f;
-        bool m_Loop, m_Mute, m_PlayOnAwake = true;
+        bool m_Loop, m_PlayOnAwake = true;
         float m_SpatialBlend, m_MinDistance = 1f, m_MaxDistance = 500f;
         AudioRolloffMode m_RolloffMode = AudioRolloffMode.Logarithmic;
         Audio.AudioMixerGroup m_OutputGroup;
-        int m_Priority = 128;
 
-        [NonSerialized] bool m_Playing, m_Paused;
-        [NonSerialized] float m_StartTime, m_PausedElapsed;
+        [NonSerialized] bool m_Playing;
+        [NonSerialized] float m_StartTime;
 
         public AudioClip clip
         {
@@ -43,26 +39,20 @@ namespace UnityEngine
         public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
         public float pitch { get => m_Pitch; set => m_Pitch = value; }
         public bool loop { get => m_Loop; set => m_Loop = value; }
-        public bool mute { get => m_Mute; set => m_Mute = value; }
         public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
         public float spatialBlend { get => m_SpatialBlend; set => m_SpatialBlend = Mathf.Clamp01(value); }
         public float minDistance { get => m_MinDistance; set => m_MinDistance = value; }
         public float maxDistance { get => m_MaxDistance; set => m_MaxDistance = value; }
         public AudioRolloffMode rolloffMode { get => m_RolloffMode; set => m_RolloffMode = value; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get => m_OutputGroup; set => m_OutputGroup = value; }
-        public int priority { get => m_Priority; set => m_Priority = value; }
-
-        /// <summary>For tests: the clip of the last PlayOneShot, and how many there were.</summary>
-        [field: NonSerialized] public AudioClip lastOneShotClip { get; private set; }
-        [field: NonSerialized] public int oneShotCount { get; private set; }
 
         /// <summary>From Play() until the clip has run (length / |pitch| seconds), or forever while looping.</summary>
         public bool isPlaying
         {
             get
             {
-                if (!isActiveAndEnabled) m_Playing = m_Paused = false; // Unity stops a source that is disabled
-                if (!m_Playing || m_Paused || m_Clip == null) return false;
+                if (!isActiveAndEnabled) m_Playing = false; // Unity stops a source that is disabled
+                if (!m_Playing || m_Clip == null) return false;
                 if (m_Loop || Mathf.Abs(m_Pitch) < 1e-6f) return true;
                 if (Time.realtimeSinceStartup - m_StartTime < m_Clip.length / Mathf.Abs(m_Pitch)) return true;
                 m_Playing = false;
@@ -81,29 +71,13 @@ namespace UnityEngine
         {
             if (!CanPlay()) return;
             m_Playing = true;
-            m_Paused = false;
             m_StartTime = Time.realtimeSinceStartup;
         }
-        public void Stop() { m_Playing = false; m_Paused = false; }
-        public void Pause()
-        {
-            if (!isPlaying) return;
-            m_Paused = true;
-            m_PausedElapsed = Time.realtimeSinceStartup - m_StartTime;
-        }
-        public void UnPause()
-        {
-            if (!m_Paused) return;
-            m_Paused = false;
-            m_StartTime = Time.realtimeSinceStartup - m_PausedElapsed;
-        }
+        public void Stop() { m_Playing = false; }
 
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null || !CanPlay()) return;
-            lastOneShotClip = clip;
-            oneShotCount++;
         }
 
         internal override void OnEnabled()
@@ -130,17 +104,11 @@ namespace UnityEngine.Audio
 
         public bool SetFloat(string name, float value) { m_Floats[name] = value; return true; }
         public bool GetFloat(string name, out float value) => m_Floats.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => m_Floats.Remove(name);
     }
 
     public class AudioMixerGroup : Object
     {
-        AudioMixer m_AudioMixer;
-
         /// <summary>Unity loads groups with their mixer asset; here one is made directly.</summary>
-        public AudioMixerGroup() { }
-        public AudioMixerGroup(AudioMixer audioMixer) { m_AudioMixer = audioMixer; }
-
-        public AudioMixer audioMixer => m_AudioMixer;
+        public AudioMixerGroup(AudioMixer audioMixer) { }
     }
 }

@@ -16,22 +16,16 @@ namespace UnityEngine
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject.transform;
         public override string name { get => m_GameObject != null ? m_GameObject.name : base.name; set { if (m_GameObject != null) m_GameObject.name = value; else base.name = value; } }
-        public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
         public bool CompareTag(string t) => m_GameObject.CompareTag(t);
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public Component GetComponent(string type) => m_GameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.SendMessage(methodName, value, options);
 
         internal bool IsLive => !m_Destroyed && m_GameObject != null && m_GameObject.IsLive;
         internal virtual bool IsEnabledForMessages => true;
@@ -125,25 +119,8 @@ namespace UnityEngine
             co.Step();
             return co;
         }
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = Messages.Find(GetType(), methodName, 0);
-            return m == null ? null : StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var co in m_Coroutines.ToArray()) if (co.Runs(routine)) co.Stop();
-        }
         public void StopAllCoroutines() { foreach (var co in m_Coroutines.ToArray()) co.Stop(); }
-        public void Invoke(string methodName, float time) => StartCoroutine(InvokeLater(methodName, time));
-        IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Messages.Send(this, methodName);
-        }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     /// <summary>Calls Unity's messages by name on a behaviour, whatever their access, as Unity does.</summary>
@@ -164,8 +141,6 @@ namespace UnityEngine
             s_Cache[key] = m;
             return m;
         }
-
-        internal static bool Has(MonoBehaviour mb, string name, int argCount = 0) => Find(mb.GetType(), name, argCount) != null;
 
         internal static void Send(MonoBehaviour mb, string name, params object[] args)
         {

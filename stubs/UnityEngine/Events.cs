@@ -6,7 +6,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     /// <summary>
     /// Runtime listeners only (nothing persistent). Invoke calls the listeners present when it starts, in the order
@@ -26,7 +25,6 @@ namespace UnityEngine.Events
         internal void RemoveDelegate(Delegate call) { if (call != null) m_Listeners.RemoveAll(d => d.Equals(call)); }
 
         public void RemoveAllListeners() => m_Listeners.Clear();
-        public int GetPersistentEventCount() => 0;
 
         internal void InvokeAll(Action<Delegate> call)
         {
@@ -56,7 +54,6 @@ namespace UnityEngine.Events
         public UnityEvent() { }
         internal override UnityEventBase CloneForInstantiate() => NewOfSameType();
         public void AddListener(UnityAction<T0> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
         public void Invoke(T0 arg0) => InvokeAll(d => ((UnityAction<T0>)d)(arg0));
     }
 }

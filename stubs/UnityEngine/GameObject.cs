@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
     public sealed partial class GameObject : Object
     {
         [NonSerialized] internal readonly List<Component> m_Components = new List<Component>();
@@ -15,7 +13,6 @@ namespace UnityEngine
         [NonSerialized] internal bool m_IsAsset;
         [NonSerialized] internal Transform m_Transform;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
         public GameObject(string name, params Type[] components) : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0)
         {
@@ -31,12 +28,10 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Transform;
-        public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => m_ActiveSelf && (m_Transform.parent == null || m_Transform.parent.gameObject.activeInHierarchy);
-        public bool isStatic { get; set; }
         public bool CompareTag(string t) => tag == t;
 
         /// <summary>Prefab assets (and everything under them) are inert: no messages, not found by Find*.</summary>
@@ -87,7 +82,7 @@ namespace UnityEngine
             }
             if (withRequired)
                 foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                    foreach (var r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                    foreach (var r in new[] { req.m_Type0 })
                         if (r != null && GetComponent(r) == null)
                             AddComponentInternal(r.IsAbstract ? DefaultFor(r) : r, true);
             var c = (Component)Activator.CreateInstance(type, true);
@@ -112,7 +107,6 @@ namespace UnityEngine
             foreach (var c in m_Components) if (!c.m_Destroyed && c.GetType().Name == type) return c;
             return null;
         }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
@@ -145,7 +139,6 @@ namespace UnityEngine
             list.AddRange(go.GetComponents<T>());
             foreach (var child in go.m_Transform.ChildrenSnapshot()) CollectInChildren(child.gameObject, includeInactive, list);
         }
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (var t = m_Transform; t != null; t = t.parent)
@@ -156,32 +149,12 @@ namespace UnityEngine
             }
             return default;
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = m_Transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var c in m_Components.ToArray())
-                if (c is MonoBehaviour mb) Messages.Send(mb, methodName, value == null ? Array.Empty<object>() : new[] { value });
-        }
 
         // ---------------- finding ----------------
         public static GameObject FindWithTag(string tag)
         {
             foreach (var o in SceneObjects(typeof(GameObject), false)) if (((GameObject)o).tag == tag) return (GameObject)o;
             return null;
-        }
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var o in SceneObjects(typeof(GameObject), false)) if (((GameObject)o).tag == tag) list.Add((GameObject)o);
-            return list.ToArray();
         }
         public static GameObject Find(string name)
         {

@@ -12,18 +12,16 @@ namespace UnityEngine.InputSystem.Controls
     public class ButtonControl : InputControl
     {
         bool m_Down;
-        int m_PressedIn = -1, m_ReleasedIn = -1;
-        public bool isPressed => m_Down;
+        int m_PressedIn = -1;
         public bool wasPressedThisFrame => m_PressedIn == InputSystem.s_UpdateCount;
-        public bool wasReleasedThisFrame => m_ReleasedIn == InputSystem.s_UpdateCount;
         internal override Vector2 Read() => new Vector2(m_Down ? 1f : 0f, 0f);
         internal void Set(bool down)
         {
             if (m_Down == down) return;
             m_Down = down;
-            if (down) m_PressedIn = InputSystem.s_UpdateCount; else m_ReleasedIn = InputSystem.s_UpdateCount;
+            if (down) m_PressedIn = InputSystem.s_UpdateCount;
         }
-        internal void Clear() { m_Down = false; m_PressedIn = m_ReleasedIn = -1; }
+        internal void Clear() { m_Down = false; m_PressedIn = -1; }
     }
 
     public class Vector2Control : InputControl
@@ -37,12 +35,10 @@ namespace UnityEngine.InputSystem.Controls
 
 namespace UnityEngine.InputSystem
 {
-    // Unity's values, for the keys kept.
     public enum Key
     {
-        None, Space, Enter, Tab, A = 15, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0, LeftShift = 51, LeftCtrl = 55,
-        Escape = 60, LeftArrow, RightArrow, UpArrow, DownArrow,
+        None, A = 15, D, E, S, W,
+        Escape = 60,
     }
 
     public enum InputActionType { Value, Button }
@@ -70,18 +66,16 @@ namespace UnityEngine.InputSystem
         public Vector2Control delta { get; } = new Vector2Control();
         public Vector2Control scroll { get; } = new Vector2Control();
         public ButtonControl leftButton { get; } = new ButtonControl();
-        public ButtonControl rightButton { get; } = new ButtonControl();
-        public ButtonControl middleButton { get; } = new ButtonControl();
         internal Mouse() { }
 
         internal static Vector2 Centre => new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
         internal static Vector2 Clamp(Vector2 p) => new Vector2(Mathf.Clamp(p.x, 0f, Screen.width), Mathf.Clamp(p.y, 0f, Screen.height));
-        internal void ResetState() { leftButton.Clear(); rightButton.Clear(); middleButton.Clear(); position.m_Value = Centre; delta.m_Value = scroll.m_Value = Vector2.zero; }
-        /// <summary>"position", "delta", "scroll", "leftButton", "rightButton", "middleButton" (any case); else null.</summary>
+        internal void ResetState() { leftButton.Clear(); position.m_Value = Centre; delta.m_Value = scroll.m_Value = Vector2.zero; }
+        /// <summary>"position", "delta", "scroll", "leftButton" (any case); else null.</summary>
         internal InputControl Lookup(string name) => name.ToLowerInvariant() switch
         {
             "position" => position, "delta" => delta, "scroll" => scroll,
-            "leftbutton" => leftButton, "rightbutton" => rightButton, "middlebutton" => middleButton, _ => null,
+            "leftbutton" => leftButton, _ => null,
         };
     }
 
@@ -93,18 +87,15 @@ namespace UnityEngine.InputSystem
         /// <summary>Presses or releases a key.</summary>
         public static void SetKey(Key key, bool down) { var k = Keyboard.current[key]; InputSystem.Queue(k, () => k.Set(down)); }
 
-        /// <summary>Presses or releases a key by name ("w", "escape", "space", "leftShift", "up", "1" ...; any case). False for an unknown name.</summary>
+        /// <summary>Presses or releases a key by name ("w", "escape" ...; any case). False for an unknown name.</summary>
         public static bool SetKey(string keyName, bool down) { if (!TryParseKey(keyName, out var key)) return false; SetKey(key, down); return true; }
 
-        static readonly Dictionary<string, Key> s_Aliases = new Dictionary<string, Key> { ["esc"] = Key.Escape, ["return"] = Key.Enter,
-            ["shift"] = Key.LeftShift, ["ctrl"] = Key.LeftCtrl, ["control"] = Key.LeftCtrl,
-            ["up"] = Key.UpArrow, ["down"] = Key.DownArrow, ["left"] = Key.LeftArrow, ["right"] = Key.RightArrow };
+        static readonly Dictionary<string, Key> s_Aliases = new Dictionary<string, Key> { ["esc"] = Key.Escape };
 
-        /// <summary>A Key name (any case), a digit, or esc/return/shift/ctrl/control/up/down/left/right.</summary>
+        /// <summary>A Key name (any case), or esc.</summary>
         internal static bool TryParseKey(string keyName, out Key key)
         {
             string n = (keyName ?? "").Trim().ToLowerInvariant();
-            if (n.Length == 1 && char.IsDigit(n[0])) n = "digit" + n;
             if (s_Aliases.TryGetValue(n, out key)) return true;
             // Names only: no numbers, no "a,b" flag combinations.
             return n.Length > 0 && char.IsLetter(n[0]) && n.All(char.IsLetterOrDigit)
@@ -121,14 +112,14 @@ namespace UnityEngine.InputSystem
         /// <summary>Puts the pointer at a screen position (pixels, bottom-left origin; clamped to the screen). Adds no delta.</summary>
         public static void SetMousePosition(Vector2 position) => InputSystem.Queue(null, () => Mouse.current.position.m_Value = Mouse.Clamp(position));
 
-        /// <summary>Presses or releases a mouse button: 0 left, 1 right, 2 middle.</summary>
+        /// <summary>Presses or releases a mouse button: 0 left.</summary>
         public static void SetMouseButton(int button, bool down)
         {
             var m = Mouse.current;
             var b = button switch
             {
-                0 => m.leftButton, 1 => m.rightButton, 2 => m.middleButton,
-                _ => throw new ArgumentOutOfRangeException(nameof(button), button, "Mouse buttons are 0 (left), 1 (right), 2 (middle)."),
+                0 => m.leftButton,
+                _ => throw new ArgumentOutOfRangeException(nameof(button), button, "Mouse buttons are 0 (left)."),
             };
             InputSystem.Queue(b, () => b.Set(down));
         }

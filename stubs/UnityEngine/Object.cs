@@ -8,8 +8,7 @@ using System.Reflection;
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum HideFlags { None = 0, DontSave = 52 }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -28,8 +27,6 @@ namespace UnityEngine
         }
 
         public virtual string name { get => m_Name; set => m_Name = value ?? ""; }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => m_InstanceID;
         public override string ToString() => $"{name} ({GetType().FullName})";
         public override int GetHashCode() => m_InstanceID;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && m_Destroyed;
@@ -51,7 +48,6 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             PlayerLoop.ScheduleDestroy(obj, t);
         }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) obj.DestroyNow(); }
         public static void DontDestroyOnLoad(Object target) { }
 
         internal virtual void DestroyNow()
@@ -67,8 +63,6 @@ namespace UnityEngine
             foreach (var o in SceneObjects(typeof(T), inactive == FindObjectsInactive.Include)) return (T)o;
             return null;
         }
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object
         {
@@ -76,7 +70,6 @@ namespace UnityEngine
             foreach (var o in SceneObjects(typeof(T), inactive == FindObjectsInactive.Include)) list.Add((T)o);
             return list.ToArray();
         }
-        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None);
 
         /// <summary>Scene objects of a type (assets and destroyed objects left out), in creation order.</summary>
         internal static IEnumerable<Object> SceneObjects(Type type, bool includeInactive)
@@ -100,14 +93,8 @@ namespace UnityEngine
         }
 
         // ---------------- Instantiate ----------------
-        public static Object Instantiate(Object original) => CloneObject(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => CloneObject(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => CloneObject(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => CloneObject(original, null, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => CloneObject(original, parent, true, position, rotation);
         public static T Instantiate<T>(T original) where T : Object => (T)CloneObject(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)CloneObject(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)CloneObject(original, parent, instantiateInWorldSpace, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)CloneObject(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)CloneObject(original, parent, true, position, rotation);
 

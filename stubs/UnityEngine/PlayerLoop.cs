@@ -18,12 +18,8 @@ namespace UnityEngine
         public static float time => s_InFixedStep ? s_FixedTime : s_Time;
         public static float unscaledTime => s_UnscaledTime;
         public static float realtimeSinceStartup => s_UnscaledTime;
-        public static float timeSinceLevelLoad => s_Time;
-        public static float fixedTime => s_FixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float smoothDeltaTime => s_DeltaTime;
         public static int frameCount { get; internal set; }
-        public static bool inFixedTimeStep => s_InFixedStep;
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = Mathf.Max(0f, value); }
     }
 
@@ -33,8 +29,6 @@ namespace UnityEngine
         internal readonly float m_Seconds;
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -64,27 +58,19 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
         public override bool keepWaiting => !m_Predicate();
     }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
 
     /// <summary>A running coroutine: a stack of nested iterators and what the top one waits for.</summary>
     public sealed class Coroutine : YieldInstruction
     {
         readonly MonoBehaviour m_Owner;
         readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
-        readonly IEnumerator m_Root;
         object m_Wait;
         float m_ResumeAt;
         int m_LastStepFrame = -1;
         internal bool m_Done;
         readonly List<Coroutine> m_Waiters = new List<Coroutine>();
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_Owner = owner; m_Root = routine; m_Stack.Push(routine); }
-        internal bool Runs(IEnumerator routine) => m_Root == routine;
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_Owner = owner; m_Stack.Push(routine); }
 
         internal void Stop()
         {
@@ -92,8 +78,6 @@ namespace UnityEngine
             m_Done = true;
             m_Owner.m_Coroutines.Remove(this);
         }
-
-        internal bool EndOfFrameWait => m_Wait is WaitForEndOfFrame;
 
         internal bool Ready()
         {
@@ -151,11 +135,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
-        public RuntimeInitializeLoadType loadType { get; }
-        public RuntimeInitializeOnLoadMethodAttribute() : this(RuntimeInitializeLoadType.AfterSceneLoad) { }
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
+        public RuntimeInitializeOnLoadMethodAttribute() { }
     }
-    public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1, AfterAssembliesLoaded = 2, BeforeSplashScreen = 3, SubsystemRegistration = 4 }
 
     /// <summary>The frame loop of the stand-in: what the Unity player does each frame.</summary>
     public static class PlayerLoop
@@ -188,7 +169,6 @@ namespace UnityEngine
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
                 .Where(x => x.a != null)
-                .OrderBy(x => x.a.loadType == RuntimeInitializeLoadType.AfterSceneLoad ? 1 : 0)
                 .ToList();
             foreach (var (m, _) in methods) m.Invoke(null, null);
         }
@@ -222,9 +202,8 @@ namespace UnityEngine
             SendMouseEvents.DoSendMouseEvents();
             CallStarts();
             foreach (var mb in Live()) if (mb.m_Started) Messages.Send(mb, "Update");
-            RunCoroutines(endOfFrame: false);
+            RunCoroutines();
             foreach (var mb in Live()) if (mb.m_Started) Messages.Send(mb, "LateUpdate");
-            RunCoroutines(endOfFrame: true);
             ProcessDestroys();
         }
 
@@ -252,11 +231,11 @@ namespace UnityEngine
             }
         }
 
-        static void RunCoroutines(bool endOfFrame)
+        static void RunCoroutines()
         {
             s_Coroutines.RemoveAll(c => c.m_Done);
             foreach (var co in s_Coroutines.ToArray())
-                if (co.EndOfFrameWait == endOfFrame && co.Ready()) co.Step();
+                if (co.Ready()) co.Step();
         }
 
         static void ProcessDestroys()

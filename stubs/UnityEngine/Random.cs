@@ -7,8 +7,6 @@ namespace UnityEngine
     {
         private static System.Random rng = new System.Random();
 
-        public static void InitState(int seed) { rng = new System.Random(seed); }
-
         // Uniform in [0, 1], both ends included.
         private static float Unit() => (float)(rng.Next() / (double)(int.MaxValue - 1));
 

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -18,18 +18,10 @@ namespace UnityEngine
             Application.Raise(text, type);
         }
         public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null");
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null");
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null");
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception.ToString());
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
     }
 
     public static class Application
@@ -37,10 +29,6 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
         internal static void Raise(string text, LogType type) => logMessageReceived?.Invoke(text, "", type);
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static int targetFrameRate { get; set; } = -1;
-        public static string persistentDataPath => PlayerPrefs.Folder;
         public static void Quit()
         {
             Debug.Log("[Application] Quit");
@@ -84,17 +72,14 @@ namespace UnityEngine
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void SetInt(string key, int value) { Values[key] = "i:" + value; Save(); }
         public static void SetFloat(string key, float value) { Values[key] = "f:" + value.ToString("R", System.Globalization.CultureInfo.InvariantCulture); Save(); }
-        public static void SetString(string key, string value) { Values[key] = "s:" + value; Save(); }
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v.StartsWith("i:") && int.TryParse(v.Substring(2), out var i) ? i : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out var v) && v.StartsWith("f:") && float.TryParse(v.Substring(2), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var f) ? f : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v.StartsWith("s:") ? v.Substring(2) : defaultValue;
         public static void Save() => File.WriteAllLines(FilePath, Values.Select(p => Uri.EscapeDataString(p.Key) + "\t" + Uri.EscapeDataString(p.Value)));
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
     public static class Cursor
     {
         public static CursorLockMode lockState { get; set; } = CursorLockMode.None;
@@ -141,7 +126,6 @@ namespace UnityEngine
     {
         /// <summary>Every live object of the type, assets and inactive objects included.</summary>
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.s_All.Where(o => !o.m_Destroyed && o is T).Cast<T>().ToArray();
-        public static T Load<T>(string path) where T : Object => null;
     }
 
     /// <summary>

@@ -9,20 +9,14 @@ namespace TMPro
 {
     public enum TextAlignmentOptions
     {
-        TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264, TopFlush = 272, TopGeoAligned = 288,
-        Left = 513, Center = 514, Right = 516, Justified = 520, Flush = 528, CenterGeoAligned = 544,
-        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, BottomJustified = 1032, BottomFlush = 1040, BottomGeoAligned = 1056,
-        BaselineLeft = 2049, Baseline = 2050, BaselineRight = 2052,
-        MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100,
-        CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196,
-        Converted = 65535,
+        TopLeft = 257,
+        Center = 514,
     }
 
     /// <summary>Text held as set; nothing is laid out or drawn. A change marks havePropertiesChanged until ForceMeshUpdate.</summary>
     public abstract class TMP_Text : MaskableGraphic
     {
         string m_Text = "";
-        float m_FontSize = 36f;
         bool m_EnableAutoSizing;
         float m_FontSizeMin = 18f;
         float m_FontSizeMax = 72f;
@@ -43,7 +37,6 @@ namespace TMPro
                 m_HavePropertiesChanged = true;
             }
         }
-        public float fontSize { get => m_FontSize; set { if (m_FontSize != value) { m_FontSize = value; m_HavePropertiesChanged = true; } } }
         public bool enableAutoSizing { get => m_EnableAutoSizing; set { if (m_EnableAutoSizing != value) { m_EnableAutoSizing = value; m_HavePropertiesChanged = true; } } }
         public float fontSizeMin { get => m_FontSizeMin; set { if (m_FontSizeMin != value) { m_FontSizeMin = value; m_HavePropertiesChanged = true; } } }
         public float fontSizeMax { get => m_FontSizeMax; set { if (m_FontSizeMax != value) { m_FontSizeMax = value; m_HavePropertiesChanged = true; } } }
@@ -69,13 +62,8 @@ namespace TMPro
         public class OptionData
         {
             [SerializeField] string m_Text;
-            [SerializeField] Sprite m_Image;
-            public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
             public string text { get => m_Text; set => m_Text = value; }
-            public Sprite image { get => m_Image; set => m_Image = value; }
         }
 
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
@@ -86,7 +74,6 @@ namespace TMPro
         DropdownEvent m_OnValueChanged = new DropdownEvent();
 
         public List<OptionData> options { get => m_Options; set => m_Options = value; }
-        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         /// <summary>With a placeholder the value may be -1 (nothing chosen).</summary>
         public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: uGUI as state holders (RectTransform layout values, Canvas, CanvasGroup,
+// Stand-in for the Unity engine: uGUI as state holders (Canvas, CanvasGroup,
 // RectTransformUtility, the EventSystems click data, Graphic/Image, Selectable/Button/Slider, ScrollRect, LayoutRebuilder).
 using System;
 using UnityEngine.Events;
@@ -6,35 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public partial class RectTransform
-    {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-
-        // Plain layout: the rect is sizeDelta around the pivot (anchors are stored, not stretched against the parent),
-        // and anchoredPosition is the local position's x and y.
-        [NonSerialized] Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
-        [NonSerialized] Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
-        [NonSerialized] Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
-        [NonSerialized] Vector2 m_SizeDelta = new Vector2(100f, 100f);
-
-        public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
-        public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
-        public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
-        public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
-        public Vector2 anchoredPosition
-        {
-            get { var p = localPosition; return new Vector2(p.x, p.y); }
-            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-        }
-        public Rect rect => new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y);
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            if (axis == Axis.Horizontal) m_SizeDelta.x = size; else m_SizeDelta.y = size;
-        }
-    }
-
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+    public enum RenderMode { ScreenSpaceOverlay = 0, WorldSpace = 2 }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
@@ -104,26 +76,19 @@ namespace UnityEngine.EventSystems
 
     public class EventSystem : UIBehaviour
     {
-        public static EventSystem current { get; set; }
     }
 
     public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
-        public bool used { get; private set; }
-        public void Use() => used = true;
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public InputButton button { get; set; } = InputButton.Left;
-        public Vector2 position { get; set; }
     }
-
-    public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 }
 
 namespace UnityEngine.UI
@@ -132,17 +97,13 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         Color m_Color = Color.white;
-        bool m_RaycastTarget = true;
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public RectTransform rectTransform => transform as RectTransform;
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        bool m_Maskable = true;
-        public bool maskable { get => m_Maskable; set => m_Maskable = value; }
     }
 
     public class Image : MaskableGraphic
@@ -184,7 +145,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
 
@@ -207,31 +168,20 @@ namespace UnityEngine.UI
 
         float m_MinValue;
         float m_MaxValue = 1f;
-        bool m_WholeNumbers;
         float m_Value;
         SliderEvent m_OnValueChanged = new SliderEvent();
 
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
-        // Changing the range or wholeNumbers re-clamps the value (notifying if it moves), as in Unity.
-        public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); } }
+        // Changing the range re-clamps the value (notifying if it moves), as in Unity.
         public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value, true); } }
 
-        public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
-
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+        public virtual float value { get => m_Value; set => Set(value, true); }
 
         float ClampValue(float input)
         {
             float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            return m_WholeNumbers ? Mathf.Round(v) : v;
+            return v;
         }
 
         protected virtual void Set(float input, bool sendCallback)
@@ -247,15 +197,11 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour
     {
         RectTransform m_Content;
-        RectTransform m_Viewport;
         Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
         [NonSerialized] Vector2 m_Velocity;
 
         public RectTransform content { get => m_Content; set => m_Content = value; }
-        public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
         /// <summary>Scroll position held as set: 0 bottom/left, 1 top/right (starts at the top left).</summary>
-        public Vector2 normalizedPosition { get => m_NormalizedPosition; set => m_NormalizedPosition = value; }
-        public float horizontalNormalizedPosition { get => m_NormalizedPosition.x; set => m_NormalizedPosition.x = value; }
         public float verticalNormalizedPosition { get => m_NormalizedPosition.y; set => m_NormalizedPosition.y = value; }
         public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
     }
