@@ -17,7 +17,10 @@ public static class UnityPlayer
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-    /// <summary>Starts the game afresh: clears the scene and the input, runs the start methods and one frame.</summary>
+    /// <summary>
+    /// Starts the game afresh: clears the scene and the input, runs the start methods and one
+    /// frame.
+    /// </summary>
     public static void Boot()
     {
         PlayerLoop.Reset();
@@ -26,7 +29,9 @@ public static class UnityPlayer
         PlayerLoop.Step();
     }
 
-    /// <summary>Runs one command line; returns what it prints (empty for commands that print nothing).</summary>
+    /// <summary>
+    /// Runs one command line; returns what it prints (empty for commands that print nothing).
+    /// </summary>
     public static string Execute(string line)
     {
         line = (line ?? "").Trim();
@@ -164,7 +169,10 @@ public static class UnityPlayer
 
     static bool Same(string a, string b) => a != null && string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase);
 
-    /// <summary>Shown: active in the hierarchy, enabled, and no enabled CanvasGroup on it or above it has alpha 0.</summary>
+    /// <summary>
+    /// Shown: active in the hierarchy, enabled, and no enabled CanvasGroup on it or above it has
+    /// alpha 0.
+    /// </summary>
     static bool Visible(Behaviour b)
     {
         if (b == null || !b.gameObject.activeInHierarchy || !b.enabled) return false;
@@ -184,7 +192,10 @@ public static class UnityPlayer
 
     static string V3(Vector3 v) => "(" + v.x.ToString("0.00", Inv) + ", " + v.y.ToString("0.00", Inv) + ", " + v.z.ToString("0.00", Inv) + ")";
 
-    /// <summary>What the screen shows: camera, what is at the centre, cursor, time scale, texts, buttons and sliders.</summary>
+    /// <summary>
+    /// What the screen shows: camera, what is at the centre, cursor, time scale, texts, buttons and
+    /// sliders.
+    /// </summary>
     static string ScreenText()
     {
         var sb = new StringBuilder();
@@ -217,7 +228,9 @@ public static class UnityPlayer
 
 public static class Program
 {
-    /// <summary>Boots the game, then runs the commands read from standard input until quit or its end.</summary>
+    /// <summary>
+    /// Boots the game, then runs the commands read from standard input until quit or its end.
+    /// </summary>
     public static void Main()
     {
         UnityPlayer.Boot();

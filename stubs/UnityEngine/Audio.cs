@@ -14,7 +14,9 @@ namespace UnityEngine
 
         public float length => m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f;
 
-        /// <summary>A silent clip of lengthSamples samples at frequency Hz.</summary>
+        /// <summary>
+        /// A silent clip of lengthSamples samples at frequency Hz.
+        /// </summary>
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
             new AudioClip { name = name, m_Samples = lengthSamples, m_Frequency = frequency };
     }
@@ -46,7 +48,9 @@ namespace UnityEngine
         public AudioRolloffMode rolloffMode { get => m_RolloffMode; set => m_RolloffMode = value; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get => m_OutputGroup; set => m_OutputGroup = value; }
 
-        /// <summary>From Play() until the clip has run (length / |pitch| seconds), or forever while looping.</summary>
+        /// <summary>
+        /// From Play() until the clip has run (length / |pitch| seconds), or forever while looping.
+        /// </summary>
         public bool isPlaying
         {
             get
@@ -99,7 +103,9 @@ namespace UnityEngine.Audio
     {
         readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
 
-        /// <summary>Unity loads mixers as assets; here one is made directly.</summary>
+        /// <summary>
+        /// Unity loads mixers as assets; here one is made directly.
+        /// </summary>
         public AudioMixer() { }
 
         public bool SetFloat(string name, float value) { m_Floats[name] = value; return true; }
@@ -108,7 +114,9 @@ namespace UnityEngine.Audio
 
     public class AudioMixerGroup : Object
     {
-        /// <summary>Unity loads groups with their mixer asset; here one is made directly.</summary>
+        /// <summary>
+        /// Unity loads groups with their mixer asset; here one is made directly.
+        /// </summary>
         public AudioMixerGroup(AudioMixer audioMixer) { }
     }
 }

@@ -15,13 +15,15 @@ namespace UnityEngine
         [SerializeField] int m_CullingMask = -1;
         [NonSerialized] float m_Aspect = -1f;
 
-        /// <summary>The first enabled camera tagged "MainCamera", or null.</summary>
+        /// <summary>
+        /// The first enabled camera tagged "MainCamera", or null.
+        /// </summary>
         public static Camera main
         {
             get
             {
                 foreach (var c in s_Enabled)
-                    if (!c.m_Destroyed && c.isActiveAndEnabled && c.CompareTag("MainCamera")) return c;
+                    if (!c.m_Destroyed && c.isActiveAndEnabled && c.gameObject.tag == "MainCamera") return c;
                 return null;
             }
         }
@@ -36,7 +38,9 @@ namespace UnityEngine
         internal override void OnEnabled() { if (!s_Enabled.Contains(this)) s_Enabled.Add(this); }
         internal override void OnDisabled() => s_Enabled.Remove(this);
 
-        /// <summary>Half extents of the view at distance 1.</summary>
+        /// <summary>
+        /// Half extents of the view at distance 1.
+        /// </summary>
         Vector2 HalfView => new Vector2(Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad) * aspect, Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad));
 
         // ---------------- viewport space (0..1, origin bottom-left; z = distance along forward) ----------------
@@ -50,7 +54,9 @@ namespace UnityEngine
             return new Vector3(local.x / (zz * h.x) * 0.5f + 0.5f, local.y / (zz * h.y) * 0.5f + 0.5f, z);
         }
 
-        /// <summary>The ray from the near clip plane through the viewport point.</summary>
+        /// <summary>
+        /// The ray from the near clip plane through the viewport point.
+        /// </summary>
         public Ray ViewportPointToRay(Vector3 position)
         {
             var t = transform;
@@ -70,7 +76,10 @@ namespace UnityEngine
         public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
     }
 
-    /// <summary>The mouse messages Unity sends to colliders' scripts: OnMouseDown on the collider under the pointer.</summary>
+    /// <summary>
+    /// The mouse messages Unity sends to colliders' scripts: OnMouseDown on the collider under the
+    /// pointer.
+    /// </summary>
     internal static class SendMouseEvents
     {
         internal static void DoSendMouseEvents()

@@ -16,7 +16,6 @@ namespace UnityEngine
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject.transform;
         public override string name { get => m_GameObject != null ? m_GameObject.name : base.name; set { if (m_GameObject != null) m_GameObject.name = value; else base.name = value; } }
-        public bool CompareTag(string t) => m_GameObject.CompareTag(t);
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public Component GetComponent(string type) => m_GameObject.GetComponent(type);
@@ -30,7 +29,10 @@ namespace UnityEngine
         internal bool IsLive => !m_Destroyed && m_GameObject != null && m_GameObject.IsLive;
         internal virtual bool IsEnabledForMessages => true;
 
-        /// <summary>The object became active (or the component was added to an active object): Awake, then OnEnable.</summary>
+        /// <summary>
+        /// The object became active (or the component was added to an active object): Awake, then
+        /// OnEnable.
+        /// </summary>
         internal void OnBecameLive()
         {
             if (!m_Awoken)
@@ -123,7 +125,9 @@ namespace UnityEngine
         public void StopAllCoroutines() { foreach (var co in m_Coroutines.ToArray()) co.Stop(); }
     }
 
-    /// <summary>Calls Unity's messages by name on a behaviour, whatever their access, as Unity does.</summary>
+    /// <summary>
+    /// Calls Unity's messages by name on a behaviour, whatever their access, as Unity does.
+    /// </summary>
     internal static class Messages
     {
         static readonly Dictionary<(Type, string, int), MethodInfo> s_Cache = new Dictionary<(Type, string, int), MethodInfo>();

@@ -16,7 +16,10 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<Delegate> m_Listeners = new List<Delegate>();
 
-        /// <summary>What Instantiate gives the clone: a new empty event of the same type (listeners are not copied).</summary>
+        /// <summary>
+        /// What Instantiate gives the clone: a new empty event of the same type (listeners are not
+        /// copied).
+        /// </summary>
         internal abstract UnityEventBase CloneForInstantiate();
 
         internal UnityEventBase NewOfSameType() => (UnityEventBase)Activator.CreateInstance(GetType(), true);

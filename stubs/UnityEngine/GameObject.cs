@@ -32,9 +32,10 @@ namespace UnityEngine
         public int layer { get; set; }
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => m_ActiveSelf && (m_Transform.parent == null || m_Transform.parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
-        /// <summary>Prefab assets (and everything under them) are inert: no messages, not found by Find*.</summary>
+        /// <summary>
+        /// Prefab assets (and everything under them) are inert: no messages, not found by Find*.
+        /// </summary>
         internal bool IsAsset => m_Transform.root.gameObject.m_IsAsset;
         internal bool IsLive => !m_Destroyed && !m_Dormant && !IsAsset && activeInHierarchy;
 
@@ -48,7 +49,9 @@ namespace UnityEngine
             else if (!live && wasLive) Deactivate(this, true);
         }
 
-        /// <summary>Brings a cloned hierarchy to life once it is placed.</summary>
+        /// <summary>
+        /// Brings a cloned hierarchy to life once it is placed.
+        /// </summary>
         internal void SetAliveRecursive()
         {
             foreach (var t in m_Transform.GetComponentsInChildren<Transform>(true)) t.gameObject.m_Dormant = false;
@@ -82,9 +85,8 @@ namespace UnityEngine
             }
             if (withRequired)
                 foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                    foreach (var r in new[] { req.m_Type0 })
-                        if (r != null && GetComponent(r) == null)
-                            AddComponentInternal(r.IsAbstract ? DefaultFor(r) : r, true);
+                    if (req.m_Type0 != null && GetComponent(req.m_Type0) == null)
+                        AddComponentInternal(req.m_Type0.IsAbstract ? DefaultFor(req.m_Type0) : req.m_Type0, true);
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = this;
             m_Components.Add(c);

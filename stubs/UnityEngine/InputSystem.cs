@@ -43,7 +43,9 @@ namespace UnityEngine.InputSystem
 
     public enum InputActionType { Value, Button }
 
-    /// <summary>A key, button, or two-axis value (a mouse's position, delta, scroll; a 2DVector composite).</summary>
+    /// <summary>
+    /// A key, button, or two-axis value (a mouse's position, delta, scroll; a 2DVector composite).
+    /// </summary>
     public abstract class InputControl
     {
         internal abstract Vector2 Read();
@@ -71,7 +73,9 @@ namespace UnityEngine.InputSystem
         internal static Vector2 Centre => new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
         internal static Vector2 Clamp(Vector2 p) => new Vector2(Mathf.Clamp(p.x, 0f, Screen.width), Mathf.Clamp(p.y, 0f, Screen.height));
         internal void ResetState() { leftButton.Clear(); position.m_Value = Centre; delta.m_Value = scroll.m_Value = Vector2.zero; }
-        /// <summary>"position", "delta", "scroll", "leftButton" (any case); else null.</summary>
+        /// <summary>
+        /// "position", "delta", "scroll", "leftButton" (any case); else null.
+        /// </summary>
         internal InputControl Lookup(string name) => name.ToLowerInvariant() switch
         {
             "position" => position, "delta" => delta, "scroll" => scroll,
@@ -81,18 +85,28 @@ namespace UnityEngine.InputSystem
 
     // ------------------------------------------------------------------ feeding and update
 
-    /// <summary>How the Player and the tests feed the devices. What is fed takes effect at the next InputSystem.Update.</summary>
+    /// <summary>
+    /// How the Player and the tests feed the devices. What is fed takes effect at the next
+    /// InputSystem.Update.
+    /// </summary>
     public static class InputFeed
     {
-        /// <summary>Presses or releases a key.</summary>
+        /// <summary>
+        /// Presses or releases a key.
+        /// </summary>
         public static void SetKey(Key key, bool down) { var k = Keyboard.current[key]; InputSystem.Queue(k, () => k.Set(down)); }
 
-        /// <summary>Presses or releases a key by name ("w", "escape" ...; any case). False for an unknown name.</summary>
+        /// <summary>
+        /// Presses or releases a key by name ("w", "escape" ...; any case). False for an unknown
+        /// name.
+        /// </summary>
         public static bool SetKey(string keyName, bool down) { if (!TryParseKey(keyName, out var key)) return false; SetKey(key, down); return true; }
 
         static readonly Dictionary<string, Key> s_Aliases = new Dictionary<string, Key> { ["esc"] = Key.Escape };
 
-        /// <summary>A Key name (any case), or esc.</summary>
+        /// <summary>
+        /// A Key name (any case), or esc.
+        /// </summary>
         internal static bool TryParseKey(string keyName, out Key key)
         {
             string n = (keyName ?? "").Trim().ToLowerInvariant();
@@ -102,17 +116,25 @@ namespace UnityEngine.InputSystem
                 && Enum.TryParse(n, true, out key) && key != Key.None && Enum.IsDefined(typeof(Key), key);
         }
 
-        /// <summary>Moves the mouse: adds to the coming frame's delta and moves the position (clamped to the screen).</summary>
+        /// <summary>
+        /// Moves the mouse: adds to the coming frame's delta and moves the position (clamped to the
+        /// screen).
+        /// </summary>
         public static void MoveMouse(Vector2 delta)
         {
             var m = Mouse.current;
             InputSystem.Queue(null, () => { m.delta.m_Value += delta; m.position.m_Value = Mouse.Clamp(m.position.m_Value + delta); });
         }
 
-        /// <summary>Puts the pointer at a screen position (pixels, bottom-left origin; clamped to the screen). Adds no delta.</summary>
+        /// <summary>
+        /// Puts the pointer at a screen position (pixels, bottom-left origin; clamped to the
+        /// screen). Adds no delta.
+        /// </summary>
         public static void SetMousePosition(Vector2 position) => InputSystem.Queue(null, () => Mouse.current.position.m_Value = Mouse.Clamp(position));
 
-        /// <summary>Presses or releases a mouse button: 0 left.</summary>
+        /// <summary>
+        /// Presses or releases a mouse button: 0 left.
+        /// </summary>
         public static void SetMouseButton(int button, bool down)
         {
             var m = Mouse.current;
@@ -124,10 +146,15 @@ namespace UnityEngine.InputSystem
             InputSystem.Queue(b, () => b.Set(down));
         }
 
-        /// <summary>Turns the wheel: adds to the coming frame's scroll (y positive = up).</summary>
+        /// <summary>
+        /// Turns the wheel: adds to the coming frame's scroll (y positive = up).
+        /// </summary>
         public static void Scroll(Vector2 delta) => InputSystem.Queue(null, () => Mouse.current.scroll.m_Value += delta);
 
-        /// <summary>At once: drops what was fed and not yet applied, releases every key and button, centres the mouse.</summary>
+        /// <summary>
+        /// At once: drops what was fed and not yet applied, releases every key and button, centres
+        /// the mouse.
+        /// </summary>
         public static void Reset() { InputSystem.s_Pending.Clear(); InputSystem.s_Keyboard.ResetState(); InputSystem.s_Mouse.ResetState(); }
     }
 
@@ -143,7 +170,10 @@ namespace UnityEngine.InputSystem
 
         internal static void Queue(ButtonControl button, Action apply) => s_Pending.Add((button, apply));
 
-        /// <summary>The start of a frame: applies what was fed since the last update, then fires the enabled actions' callbacks.</summary>
+        /// <summary>
+        /// The start of a frame: applies what was fed since the last update, then fires the enabled
+        /// actions' callbacks.
+        /// </summary>
         public static void Update()
         {
             s_UpdateCount++;
@@ -165,7 +195,10 @@ namespace UnityEngine.InputSystem
 
         static void OnReset() { foreach (var a in s_Enabled.ToArray()) a.DisableSilently(); InputFeed.Reset(); }
 
-        /// <summary>"&lt;Keyboard&gt;/w", "&lt;Keyboard&gt;/escape", "&lt;Mouse&gt;/delta", "&lt;Mouse&gt;/leftButton" ...; null for what the stand-in lacks (gamepads ...).</summary>
+        /// <summary>
+        /// "&lt;Keyboard&gt;/w", "&lt;Keyboard&gt;/escape", "&lt;Mouse&gt;/delta",
+        /// "&lt;Mouse&gt;/leftButton" ...; null for what the stand-in lacks (gamepads ...).
+        /// </summary>
         internal static InputControl Resolve(string path)
         {
             int e = path?.IndexOf(">/") ?? -1;
@@ -203,7 +236,9 @@ namespace UnityEngine.InputSystem
             m_Blocked = type == InputActionType.Button && Read(out _) > 0f;
         }
 
-        /// <summary>Stops listening; an action in progress is canceled first (its canceled callbacks run).</summary>
+        /// <summary>
+        /// Stops listening; an action in progress is canceled first (its canceled callbacks run).
+        /// </summary>
         public void Disable()
         {
             if (!m_Enabled) return;
@@ -218,7 +253,9 @@ namespace UnityEngine.InputSystem
             InputSystem.s_Enabled.Remove(this);
         }
 
-        /// <summary>The bound control (or composite) actuated the most: its magnitude, and its value.</summary>
+        /// <summary>
+        /// The bound control (or composite) actuated the most: its magnitude, and its value.
+        /// </summary>
         float Read(out Vector2 value)
         {
             value = Vector2.zero;
@@ -226,7 +263,10 @@ namespace UnityEngine.InputSystem
             return value.magnitude;
         }
 
-        /// <summary>Called by InputSystem.Update: works out the phase changes since the last look and fires the callbacks.</summary>
+        /// <summary>
+        /// Called by InputSystem.Update: works out the phase changes since the last look and fires
+        /// the callbacks.
+        /// </summary>
         internal void Evaluate()
         {
             float mag = Read(out var v);
@@ -248,7 +288,10 @@ namespace UnityEngine.InputSystem
             else if (m_Phase != W) Fire(C, W);
         }
 
-        /// <summary>Runs one phase's callbacks (an exception is logged, as Unity does); false when a callback disabled or re-enabled the action.</summary>
+        /// <summary>
+        /// Runs one phase's callbacks (an exception is logged, as Unity does); false when a
+        /// callback disabled or re-enabled the action.
+        /// </summary>
         bool Fire(Phase ph, Phase after)
         {
             m_Phase = ph;
@@ -269,7 +312,10 @@ namespace UnityEngine.InputSystem
             readonly InputAction m_Action; readonly Vector2 m_Value; readonly bool m_IsVec;
             internal CallbackContext(InputAction action, Vector2 value, bool isVec) { m_Action = action; m_Value = value; m_IsVec = isVec; }
 
-            /// <summary>Vector2 from a vector binding (mouse delta, 2DVector), float from a button; default when at rest.</summary>
+            /// <summary>
+            /// Vector2 from a vector binding (mouse delta, 2DVector), float from a button; default
+            /// when at rest.
+            /// </summary>
             public TValue ReadValue<TValue>() where TValue : struct
             {
                 if (m_Value.x == 0f && m_Value.y == 0f) return default;
@@ -290,7 +336,9 @@ namespace UnityEngine.InputSystem
         public void Disable() { foreach (var a in m_Actions) a.Disable(); }
     }
 
-    /// <summary>Building actions in code, as Unity's extension methods do.</summary>
+    /// <summary>
+    /// Building actions in code, as Unity's extension methods do.
+    /// </summary>
     public static class InputActionSetupExtensions
     {
         public static InputAction AddAction(this InputActionMap map, string name, InputActionType type = default, string binding = null)
@@ -302,7 +350,9 @@ namespace UnityEngine.InputSystem
             return action;
         }
 
-        /// <summary>Only "2DVector" (digital, diagonals normalized), with parts Up, Down, Left, Right.</summary>
+        /// <summary>
+        /// Only "2DVector" (digital, diagonals normalized), with parts Up, Down, Left, Right.
+        /// </summary>
         public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite)
         {
             if (!string.Equals(composite, "2DVector", StringComparison.OrdinalIgnoreCase)) throw new NotSupportedException($"The stand-in has no '{composite}' composite");
@@ -322,7 +372,9 @@ namespace UnityEngine.InputSystem
         }
     }
 
-    /// <summary>The 2DVector composite: each part is on when one of its controls is past the press point.</summary>
+    /// <summary>
+    /// The 2DVector composite: each part is on when one of its controls is past the press point.
+    /// </summary>
     sealed class Vector2Composite : InputControl
     {
         internal readonly List<(string part, InputControl control)> m_Parts = new List<(string, InputControl)>();

@@ -71,7 +71,9 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        /// <summary>Scene objects of a type (assets and destroyed objects left out), in creation order.</summary>
+        /// <summary>
+        /// Scene objects of a type (assets and destroyed objects left out), in creation order.
+        /// </summary>
         internal static IEnumerable<Object> SceneObjects(Type type, bool includeInactive)
         {
             foreach (var o in s_All.ToArray())
@@ -197,7 +199,10 @@ namespace UnityEngine
 
         static readonly object Skip = new object();
 
-        /// <summary>The value a clone gets, or Skip where Unity would not serialize it (the clone keeps its own default).</summary>
+        /// <summary>
+        /// The value a clone gets, or Skip where Unity would not serialize it (the clone keeps its
+        /// own default).
+        /// </summary>
         static object CopyValue(object value, Dictionary<Object, Object> map, bool engineField)
         {
             switch (value)

@@ -59,7 +59,9 @@ namespace UnityEngine
         public override bool keepWaiting => !m_Predicate();
     }
 
-    /// <summary>A running coroutine: a stack of nested iterators and what the top one waits for.</summary>
+    /// <summary>
+    /// A running coroutine: a stack of nested iterators and what the top one waits for.
+    /// </summary>
     public sealed class Coroutine : YieldInstruction
     {
         readonly MonoBehaviour m_Owner;
@@ -92,7 +94,9 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs the coroutine until it yields something to wait for, or ends.</summary>
+        /// <summary>
+        /// Runs the coroutine until it yields something to wait for, or ends.
+        /// </summary>
         internal void Step()
         {
             m_LastStepFrame = Time.frameCount;
@@ -138,7 +142,9 @@ namespace UnityEngine
         public RuntimeInitializeOnLoadMethodAttribute() { }
     }
 
-    /// <summary>The frame loop of the stand-in: what the Unity player does each frame.</summary>
+    /// <summary>
+    /// The frame loop of the stand-in: what the Unity player does each frame.
+    /// </summary>
     public static class PlayerLoop
     {
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
@@ -147,10 +153,14 @@ namespace UnityEngine
         static readonly List<(Object obj, float at)> s_Destroys = new List<(Object, float)>();
         static float s_FixedAccumulator;
 
-        /// <summary>Frames per second the Player runs at.</summary>
+        /// <summary>
+        /// Frames per second the Player runs at.
+        /// </summary>
         public const float FrameTime = 1f / 60f;
 
-        /// <summary>Set by Application.Quit.</summary>
+        /// <summary>
+        /// Set by Application.Quit.
+        /// </summary>
         public static bool QuitRequested { get; internal set; }
 
         internal static void Register(MonoBehaviour mb) { if (s_Registered.Add(mb)) s_Behaviours.Add(mb); }
@@ -162,7 +172,9 @@ namespace UnityEngine
             s_Destroys.Add((obj, Time.time + delay));
         }
 
-        /// <summary>Calls the game's [RuntimeInitializeOnLoadMethod] methods, as the player does at start.</summary>
+        /// <summary>
+        /// Calls the game's [RuntimeInitializeOnLoadMethod] methods, as the player does at start.
+        /// </summary>
         public static void RunStartMethods(Assembly game)
         {
             var methods = game.GetTypes()
@@ -173,7 +185,9 @@ namespace UnityEngine
             foreach (var (m, _) in methods) m.Invoke(null, null);
         }
 
-        /// <summary>Runs one frame of dt seconds (unscaled).</summary>
+        /// <summary>
+        /// Runs one frame of dt seconds (unscaled).
+        /// </summary>
         public static void Step(float dt = FrameTime)
         {
             Time.frameCount++;
@@ -207,7 +221,9 @@ namespace UnityEngine
             ProcessDestroys();
         }
 
-        /// <summary>Runs frames for that many seconds.</summary>
+        /// <summary>
+        /// Runs frames for that many seconds.
+        /// </summary>
         public static void Run(float seconds)
         {
             int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime));
@@ -248,7 +264,9 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object and starts the clock again, as a new run of the player would.</summary>
+        /// <summary>
+        /// Destroys every object and starts the clock again, as a new run of the player would.
+        /// </summary>
         public static void Reset()
         {
             foreach (var o in Object.s_All.ToArray())
@@ -263,7 +281,9 @@ namespace UnityEngine
             ResetHooks?.Invoke();
         }
 
-        /// <summary>Other parts of the stand-in clear their own state here (input devices, cursor, ...).</summary>
+        /// <summary>
+        /// Other parts of the stand-in clear their own state here (input devices, cursor, ...).
+        /// </summary>
         internal static event Action ResetHooks;
     }
 }

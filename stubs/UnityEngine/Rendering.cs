@@ -8,7 +8,9 @@ namespace UnityEngine
     public class Shader : Object
     {
         Shader() { }
-        /// <summary>Every name is found: a new shader of that name.</summary>
+        /// <summary>
+        /// Every name is found: a new shader of that name.
+        /// </summary>
         public static Shader Find(string name) => new Shader { name = name };
     }
 
@@ -73,7 +75,10 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>This renderer's own material: the first read replaces the shared material by a copy, as Unity does.</summary>
+        /// <summary>
+        /// This renderer's own material: the first read replaces the shared material by a copy, as
+        /// Unity does.
+        /// </summary>
         public Material material
         {
             get => m_Materials.Length > 0 ? Instance(0) : null;
@@ -96,7 +101,9 @@ namespace UnityEngine
             m_Instances[i] = m;
         }
 
-        /// <summary>World bounds: centred on the transform, as large as its lossy scale.</summary>
+        /// <summary>
+        /// World bounds: centred on the transform, as large as its lossy scale.
+        /// </summary>
         public Bounds bounds
         {
             get

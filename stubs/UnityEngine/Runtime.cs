@@ -38,7 +38,9 @@ namespace UnityEngine
 
     public static class PlayerPrefs
     {
-        /// <summary>The folder of the prefs file: UNITY_PREFS_DIR, or the user's local application data.</summary>
+        /// <summary>
+        /// The folder of the prefs file: UNITY_PREFS_DIR, or the user's local application data.
+        /// </summary>
         internal static string Folder
         {
             get
@@ -124,7 +126,9 @@ namespace UnityEngine
 
     public static class Resources
     {
-        /// <summary>Every live object of the type, assets and inactive objects included.</summary>
+        /// <summary>
+        /// Every live object of the type, assets and inactive objects included.
+        /// </summary>
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.s_All.Where(o => !o.m_Destroyed && o is T).Cast<T>().ToArray();
     }
 
@@ -146,7 +150,9 @@ namespace UnityEngine
             throw new MissingFieldException(target.GetType().Name, field);
         }
 
-        /// <summary>A new prefab asset: build it with AddComponent and child objects, then Instantiate it.</summary>
+        /// <summary>
+        /// A new prefab asset: build it with AddComponent and child objects, then Instantiate it.
+        /// </summary>
         public static GameObject Prefab(string name)
         {
             var go = new GameObject(name);

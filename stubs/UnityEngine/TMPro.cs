@@ -13,7 +13,10 @@ namespace TMPro
         Center = 514,
     }
 
-    /// <summary>Text held as set; nothing is laid out or drawn. A change marks havePropertiesChanged until ForceMeshUpdate.</summary>
+    /// <summary>
+    /// Text held as set; nothing is laid out or drawn. A change marks havePropertiesChanged until
+    /// ForceMeshUpdate.
+    /// </summary>
     public abstract class TMP_Text : MaskableGraphic
     {
         string m_Text = "";
@@ -46,14 +49,18 @@ namespace TMPro
         public int maxVisibleLines { get => m_MaxVisibleLines; set { if (m_MaxVisibleLines != value) { m_MaxVisibleLines = value; m_HavePropertiesChanged = true; } } }
         public bool havePropertiesChanged { get => m_HavePropertiesChanged; set => m_HavePropertiesChanged = value; }
 
-        /// <summary>Regenerates the text mesh now: here only clears havePropertiesChanged.</summary>
+        /// <summary>
+        /// Regenerates the text mesh now: here only clears havePropertiesChanged.
+        /// </summary>
         public virtual void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) => m_HavePropertiesChanged = false;
         public virtual void UpdateVertexData() { }
     }
 
     public class TextMeshProUGUI : TMP_Text { }
 
-    /// <summary>World-space text (drawn by a MeshRenderer in Unity; here only the state).</summary>
+    /// <summary>
+    /// World-space text (drawn by a MeshRenderer in Unity; here only the state).
+    /// </summary>
     public class TextMeshPro : TMP_Text { }
 
     public class TMP_Dropdown : Selectable
@@ -74,10 +81,15 @@ namespace TMPro
         DropdownEvent m_OnValueChanged = new DropdownEvent();
 
         public List<OptionData> options { get => m_Options; set => m_Options = value; }
-        /// <summary>With a placeholder the value may be -1 (nothing chosen).</summary>
+        /// <summary>
+        /// With a placeholder the value may be -1 (nothing chosen).
+        /// </summary>
         public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
 
-        /// <summary>Clamped to the options (-1 allowed with a placeholder); ignored while there are no options.</summary>
+        /// <summary>
+        /// Clamped to the options (-1 allowed with a placeholder); ignored while there are no
+        /// options.
+        /// </summary>
         public int value { get => m_Value; set => SetValue(value, true); }
         public void SetValueWithoutNotify(int input) => SetValue(input, false);
 

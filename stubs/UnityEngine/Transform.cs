@@ -71,7 +71,10 @@ namespace UnityEngine
 
         internal void SetLocalTRS(Vector3 p, Quaternion r, Vector3 s) { m_LocalPosition = p; m_LocalRotation = r; m_LocalScale = s; }
 
-        /// <summary>AddComponent&lt;RectTransform&gt;: the object's Transform becomes a RectTransform in place.</summary>
+        /// <summary>
+        /// AddComponent&lt;RectTransform&gt;: the object's Transform becomes a RectTransform in
+        /// place.
+        /// </summary>
         internal void BecomeRect()
         {
             var rect = new RectTransform();

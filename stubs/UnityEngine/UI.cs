@@ -19,7 +19,9 @@ namespace UnityEngine
         public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
 
-        /// <summary>Nothing is laid out or drawn here, so there is nothing to bring up to date.</summary>
+        /// <summary>
+        /// Nothing is laid out or drawn here, so there is nothing to bring up to date.
+        /// </summary>
         public static void ForceUpdateCanvases() { }
     }
 
@@ -68,7 +70,9 @@ namespace UnityEngine
 
 namespace UnityEngine.EventSystems
 {
-    /// <summary>Base of the uGUI components; IsActive is "active in the hierarchy and enabled".</summary>
+    /// <summary>
+    /// Base of the uGUI components; IsActive is "active in the hierarchy and enabled".
+    /// </summary>
     public abstract class UIBehaviour : MonoBehaviour
     {
         public virtual bool IsActive() => isActiveAndEnabled;
@@ -153,7 +157,10 @@ namespace UnityEngine.UI
 
         public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
 
-        /// <summary>A left click (a null event counts as one) runs onClick if the button is active and interactable.</summary>
+        /// <summary>
+        /// A left click (a null event counts as one) runs onClick if the button is active and
+        /// interactable.
+        /// </summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
@@ -201,14 +208,18 @@ namespace UnityEngine.UI
         [NonSerialized] Vector2 m_Velocity;
 
         public RectTransform content { get => m_Content; set => m_Content = value; }
-        /// <summary>Scroll position held as set: 0 bottom/left, 1 top/right (starts at the top left).</summary>
+        /// <summary>
+        /// Scroll position held as set: 0 bottom/left, 1 top/right (starts at the top left).
+        /// </summary>
         public float verticalNormalizedPosition { get => m_NormalizedPosition.y; set => m_NormalizedPosition.y = value; }
         public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
     }
 
     public static class LayoutRebuilder
     {
-        /// <summary>No layout is computed here, so there is nothing to rebuild.</summary>
+        /// <summary>
+        /// No layout is computed here, so there is nothing to rebuild.
+        /// </summary>
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
     }
 }
