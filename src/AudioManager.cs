@@ -304,11 +304,13 @@ public class AudioManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Fades only the active source to silence and stops it. The sources do not swap roles.
+    /// Fades the active source, and the incoming one of a crossfade cut short, to silence and stops
+    /// them. The sources do not swap roles.
     /// </summary>
     private IEnumerator FadeOutMusicRoutine(float duration)
     {
         float startVolume = _activeMusicSource.volume;
+        float startInactiveVolume = _inactiveMusicSource.isPlaying ? _inactiveMusicSource.volume : 0f;
         float time = 0f;
 
         while (time < duration)
@@ -320,12 +322,15 @@ public class AudioManager : MonoBehaviour
                 : time / duration;
 
             _activeMusicSource.volume = Mathf.Lerp(startVolume, 0f, t);
+            _inactiveMusicSource.volume = Mathf.Lerp(startInactiveVolume, 0f, t);
 
             yield return null;
         }
 
         _activeMusicSource.Stop();
         _activeMusicSource.volume = 0f;
+        _inactiveMusicSource.Stop();
+        _inactiveMusicSource.volume = 0f;
         _musicFadeRoutine = null;
     }
 

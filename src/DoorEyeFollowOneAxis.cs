@@ -57,10 +57,10 @@ public class DoorEyeFollowOneAxis : MonoBehaviour
 
         Vector3 worldDirection = toTarget.normalized;
         // The direction is converted into parent space, because localPosition is expressed in that
-        // space.
+        // space; at the scene root that space is the world.
         Vector3 localDirection = transform.parent != null
             ? transform.parent.InverseTransformDirection(worldDirection)
-            : transform.InverseTransformDirection(worldDirection);
+            : worldDirection;
 
         float axisValue = 0f;
 

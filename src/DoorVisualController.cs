@@ -876,15 +876,18 @@ public class DoorVisualController : MonoBehaviour
         _knockLoopCoroutine = StartCoroutine(KnockLoop());
     }
 
+    /// <summary>
+    /// The pose is reset only when a loop was running, since without knockLayer it belongs to
+    /// doorPivot, which may have been animated open since.
+    /// </summary>
     private void StopKnockLoop()
     {
         if (_knockLoopCoroutine != null)
         {
             StopCoroutine(_knockLoopCoroutine);
             _knockLoopCoroutine = null;
+            ResetKnockOffset();
         }
-
-        ResetKnockOffset();
     }
 
     private IEnumerator KnockLoop()

@@ -47,6 +47,11 @@ public class LightGroupController : MonoBehaviour
     private float pulseReturnMultiplier;
     private Color pulseReturnTint;
 
+    // Targets a blackout returns to. Overlapping blackouts keep the ones saved by the first.
+    private bool overloadHolding;
+    private float overloadReturnMultiplier;
+    private Color overloadReturnTint;
+
     private void Awake()
     {
         // Assumes the lights array is assigned.
@@ -163,6 +168,7 @@ public class LightGroupController : MonoBehaviour
         {
             StopCoroutine(overloadRoutine);
             overloadRoutine = null;
+            overloadHolding = false;
         }
 
         for (int i = 0; i < lights.Length; i++)
@@ -306,8 +312,12 @@ public class LightGroupController : MonoBehaviour
                                                 float flickerStep,
                                                 Color? overloadTint)
     {
-        float previousTargetMultiplier = targetMultiplier;
-        Color previousTargetTint = targetTint;
+        if (!overloadHolding)
+        {
+            overloadHolding = true;
+            overloadReturnMultiplier = targetMultiplier;
+            overloadReturnTint = targetTint;
+        }
 
         targetMultiplier = Mathf.Max(0f, blackoutMultiplier);
         if (overloadTint.HasValue)
@@ -328,10 +338,12 @@ public class LightGroupController : MonoBehaviour
             yield return new WaitForSeconds(Mathf.Max(0.01f, flickerStep));
         }
 
-        // Restores the targets recorded when this routine started, not the base values.
-        targetMultiplier = previousTargetMultiplier;
-        targetTint = previousTargetTint;
+        // Restores the targets recorded when the first of any overlapping blackouts started, not
+        // the base values.
+        targetMultiplier = overloadReturnMultiplier;
+        targetTint = overloadReturnTint;
 
+        overloadHolding = false;
         overloadRoutine = null;
     }
 

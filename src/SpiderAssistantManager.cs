@@ -53,6 +53,7 @@ public class SpiderAssistantManager : MonoBehaviour
     private bool initialVisitorFlowReleased = false;
 
     private Coroutine hideRoutine;
+    private SpiderAssistantRoom hidingRoom;
     private Coroutine whisperReminderRoutine;
     private DialogueNodeSO activeSpiderDialogueNode;
 
@@ -126,6 +127,14 @@ public class SpiderAssistantManager : MonoBehaviour
             revealInProgress = false;
             StartReminderWhispersIfNeeded();
             yield break;
+        }
+
+        // A hide of this room still running from the last dialogue would deactivate the spider
+        // revealed here.
+        if (hideRoutine != null && hidingRoom == room)
+        {
+            StopCoroutine(hideRoutine);
+            hideRoutine = null;
         }
 
         // The spider is re-placed at the anchor and turned toward the player on every reveal. The
@@ -318,6 +327,7 @@ public class SpiderAssistantManager : MonoBehaviour
         else
         {
             hideRoutine = StartCoroutine(HideRoutine(visual));
+            hidingRoom = room;
         }
     }
 

@@ -10,13 +10,16 @@ namespace Game.Tests
         private static readonly string[] Keys = { "Audio_Master", "Audio_Music", "Audio_SFX", "Audio_UI", "Audio_Ambient" };
 
         private AudioMixer mixer;
+        private AudioSource musicA, musicB;
 
         private AudioManager StartAudio()
         {
             mixer = new AudioMixer();
             var voice = SceneFile.Prefab("Voice");
             var pooled = voice.AddComponent<PooledAudioSource>();
-            return Spawn<AudioManager>("Audio", ("mixer", mixer), ("pooledSourcePrefab", pooled));
+            musicA = new GameObject("Music A").AddComponent<AudioSource>();
+            musicB = new GameObject("Music B").AddComponent<AudioSource>();
+            return Spawn<AudioManager>("Audio", ("mixer", mixer), ("pooledSourcePrefab", pooled), ("musicSourceA", musicA), ("musicSourceB", musicB));
         }
 
         private float MixerDb(string param)
@@ -76,6 +79,22 @@ namespace Game.Tests
             AssertDefaultsInMixer();
             Assert.All(Keys, key => Assert.False(PlayerPrefs.HasKey(key)));
             Assert.Equal(0.45f, audio.GetCurrentMusicVolume());
+        }
+
+        [Fact]
+        public void StopMusic_DuringACrossfade_SilencesTheIncomingTrackToo()
+        {
+            var audio = StartAudio();
+            var music = ScriptableObject.CreateInstance<SoundCue>();
+            SceneFile.Set(music, "clips", new[] { AudioClip.Create("Day Music", 44100 * 60, 1, 44100, false) });
+
+            audio.PlayMusic(music, 1f);
+            PlayerLoop.Run(0.5f);
+            audio.StopMusic(0.5f);
+            PlayerLoop.Run(1f);
+
+            Assert.False(musicA.isPlaying);
+            Assert.False(musicB.isPlaying);
         }
     }
 }

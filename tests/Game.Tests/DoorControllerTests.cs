@@ -40,6 +40,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LettingIn_SwingsTheLeafOnFromAjar_WhenItAlsoCarriesTheKnock()
+        {
+            var leaf = new GameObject("Door Leaf").transform;
+            var visuals = Spawn<DoorVisualController>("Door visuals", ("doorPivot", leaf));
+            var door = Spawn<DoorController>("Door", ("doorVisuals", visuals), ("fallbackActorPrefab", SceneFile.Prefab("Visitor body")));
+            door.ReceiveVisitor(Visitor("V"));
+            door.ToggleChain();
+            door.TogglePeek();
+            PlayerLoop.Run(1f);
+            Assert.Equal(15f, leaf.localEulerAngles.y, 1);
+
+            Assert.True(door.LetInCurrentVisitor());
+            PlayerLoop.Step();
+
+            Assert.InRange(leaf.localEulerAngles.y, 15f, 75f);
+        }
+
+        [Fact]
         public void LetIn_IsRefusedForTraders()
         {
             var door = Door();

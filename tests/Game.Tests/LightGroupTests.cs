@@ -117,6 +117,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OverlappingBlackouts_RestoreTheTargetsBeforeTheFirst()
+        {
+            var group = StartGroup();
+            group.SetMultiplierImmediate(0.5f);
+
+            group.PlayOverloadBlackout(blackoutMultiplier: 0f, blackoutHold: 0.2f, flickerCount: 2, overloadTint: Color.red);
+            PlayerLoop.Step();
+            group.PlayOverloadBlackout(blackoutMultiplier: 0f, blackoutHold: 0.2f, flickerCount: 2, overloadTint: Color.red);
+            PlayerLoop.Run(3f);
+
+            AssertLamp(1f, Color.white);
+        }
+
+        [Fact]
         public void Shake_SwingsTheLightAndPutsItBack()
         {
             var group = StartGroup();

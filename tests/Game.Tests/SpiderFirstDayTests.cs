@@ -72,5 +72,21 @@ namespace Game.Tests
             EndDay();
             Assert.Equal("default", Talk());
         }
+
+        [Fact]
+        public void ARevealWhileTheSpiderIsStillHiding_KeepsItShownForTheNextLine()
+        {
+            StartOnTheFirstDay();
+            spider.RequestReveal(SpiderAssistantRoom.StartRoomCeiling);
+            PlayerLoop.Run(2f);
+            DialogueRunner.Instance.EndDialogue();
+            PlayerLoop.Run(0.05f);
+
+            spider.RequestReveal(SpiderAssistantRoom.StartRoomCeiling);
+            PlayerLoop.Run(2f);
+
+            Assert.NotNull(Object.FindFirstObjectByType<SpiderAssistantVisual>());
+            Assert.Equal("default", DialogueRunner.Instance.CurrentNode?.nodeId);
+        }
     }
 }
