@@ -228,6 +228,9 @@ public class CombatCardView : MonoBehaviour
 
     public void ActivateForCombat(CardRuntime data)
     {
+        // Activating first lets a card that starts inactive run Awake now, before the setup below,
+        // which Awake would otherwise undo.
+        gameObject.SetActive(true);
         runtime = data;
         combatModeActive = true;
         hovered = false;
@@ -287,7 +290,6 @@ public class CombatCardView : MonoBehaviour
 
         SetRuntime(runtime);
         enabled = true;
-        gameObject.SetActive(true);
     }
 
     public void DeactivateAfterCombat()
@@ -730,7 +732,8 @@ public class CombatCardView : MonoBehaviour
         hovered = false;
 
         Vector3 startPos = transform.localPosition;
-        Vector3 endPos = startPos + transform.forward * playForward + transform.up * playUp;
+        // The card's own axes in its parent's space, as startPos is local.
+        Vector3 endPos = startPos + transform.localRotation * (Vector3.forward * playForward + Vector3.up * playUp);
 
         Vector3 startScale = transform.localScale;
         Vector3 endScale = startScale * playShrinkMultiplier;

@@ -114,6 +114,7 @@ public class CombatIntroDirector : MonoBehaviour
         }
 
         bool barrierTriggered = false;
+        bool shotPlayed = false;
 
         for (int i = 0; i < shots.Count; i++)
         {
@@ -151,6 +152,8 @@ public class CombatIntroDirector : MonoBehaviour
                 }
             }
 
+            shotPlayed = true;
+
             if (verboseLogs)
             {
                 Debug.Log($"[CombatIntroDirector] Playing shot {i}: {shot.shotName}");
@@ -184,6 +187,13 @@ public class CombatIntroDirector : MonoBehaviour
                     shot.holdDuration,
                     progressCallback);
             }
+        }
+
+        // With no valid shot nothing has faded in from the opening black, so the reveal is shown
+        // here.
+        if (!shotPlayed && ScreenFader.Instance != null)
+        {
+            yield return ScreenFader.Instance.FadeInRoutine(shotCutFadeInDuration);
         }
 
         // This delay applies only when the barrier appeared, so it can grow before the enemy

@@ -24,12 +24,15 @@ public class CombatIntroNameBanner : MonoBehaviour
 
     private Coroutine routine;
 
+    /// <summary>
+    /// Awake may run inside ShowRoutine's first activation, so it hides without deactivating.
+    /// </summary>
     private void Awake()
     {
-        HideImmediate();
+        HideImmediate(deactivate: false);
     }
 
-    public void HideImmediate()
+    public void HideImmediate(bool deactivate = true)
     {
         if (routine != null)
         {
@@ -48,7 +51,8 @@ public class CombatIntroNameBanner : MonoBehaviour
         }
 
         // A deactivated object is the hidden state; ShowRoutine activates it again.
-        gameObject.SetActive(false);
+        if (deactivate)
+            gameObject.SetActive(false);
     }
 
     public IEnumerator ShowRoutine(string monsterName)

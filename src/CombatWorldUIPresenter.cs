@@ -204,13 +204,13 @@ public class CombatWorldUIPresenter : MonoBehaviour
 
     /// <summary>
     /// Enabling mid-combat shows the display instantly and forces a full refresh, so nothing slides
-    /// in from the hidden pose.
+    /// in from the hidden pose. While the reveal is locked, the Update polling shows it later.
     /// </summary>
     private void RefreshInstantIfNeeded()
     {
         CombatManager cm = CombatManager.Instance;
 
-        if (cm != null && cm.IsInCombat())
+        if (cm != null && cm.IsInCombat() && cm.IsWorldUIRevealUnlocked())
         {
             if (verboseLogs)
                 Debug.Log("[CombatWorldUIPresenter] RefreshInstantIfNeeded -> already in combat");

@@ -32,25 +32,37 @@ public class DiegeticCombatUIRoot : MonoBehaviour
     /// </summary>
     public void ShowAnimated(bool instant)
     {
-        endTurnButton?.ShowAnimated(instant);
-        daggerButton?.ShowAnimated(instant);
+        if (endTurnButton != null)
+            endTurnButton.ShowAnimated(instant);
+        if (daggerButton != null)
+            daggerButton.ShowAnimated(instant);
     }
 
     public void HideAnimated(bool instant)
     {
-        playerHealthBar?.HideAll(instant);
-        playerManaBar?.HideAll(instant);
-        playerArmorBar?.HideAll(instant);
-        playerDaggerBar?.HideAll(instant);
+        if (playerHealthBar != null)
+            playerHealthBar.HideAll(instant);
+        if (playerManaBar != null)
+            playerManaBar.HideAll(instant);
+        if (playerArmorBar != null)
+            playerArmorBar.HideAll(instant);
+        if (playerDaggerBar != null)
+            playerDaggerBar.HideAll(instant);
 
-        enemyHealthBar?.HideAll(instant);
-        enemyArmorBar?.HideAll(instant);
+        if (enemyHealthBar != null)
+            enemyHealthBar.HideAll(instant);
+        if (enemyArmorBar != null)
+            enemyArmorBar.HideAll(instant);
 
-        playerTraitsRow?.HideAll(instant);
-        enemyTraitsRow?.HideAll(instant);
+        if (playerTraitsRow != null)
+            playerTraitsRow.HideAll(instant);
+        if (enemyTraitsRow != null)
+            enemyTraitsRow.HideAll(instant);
 
-        endTurnButton?.HideAnimated(instant);
-        daggerButton?.HideAnimated(instant);
+        if (endTurnButton != null)
+            endTurnButton.HideAnimated(instant);
+        if (daggerButton != null)
+            daggerButton.HideAnimated(instant);
 
         // The tooltip always hides immediately, whatever the value of instant.
         if (tooltip != null)

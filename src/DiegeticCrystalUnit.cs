@@ -39,6 +39,7 @@ public class DiegeticCrystalUnit : MonoBehaviour
     private Coroutine pulseRoutine;
     private bool isFilled = true;
     private bool isHovered;
+    private bool materialsCopied;
 
     private Vector3 baseScale;
     private Vector3 localVisualBasePos;
@@ -310,7 +311,8 @@ public class DiegeticCrystalUnit : MonoBehaviour
             t += Time.deltaTime / half;
         }
 
-        visualRoot.localScale = originalScale;
+        // The hover may have changed during the pulse, so its current state picks the end scale.
+        visualRoot.localScale = isHovered ? baseScale * hoverScale : baseScale;
         visualRoot.localPosition = localVisualBasePos;
 
         pulseRoutine = null;
@@ -404,6 +406,8 @@ public class DiegeticCrystalUnit : MonoBehaviour
         if (highlightRenderers == null)
             return;
 
+        materialsCopied = true;
+
         for (int i = 0; i < highlightRenderers.Length; i++)
         {
             Renderer r = highlightRenderers[i];
@@ -439,6 +443,14 @@ public class DiegeticCrystalUnit : MonoBehaviour
         visualRoot.localScale = isHovered ? baseScale * hoverScale : baseScale;
         visualRoot.localPosition = localVisualBasePos;
         visualRoot.localRotation = localVisualBaseRot;
+    }
+
+    private void OnDestroy()
+    {
+        // The copies Renderer.material made on hover go with this crystal.
+        if (materialsCopied)
+            foreach (Renderer r in highlightRenderers)
+                if (r != null) Destroy(r.material);
     }
 
     private void StopAllManagedCoroutines()

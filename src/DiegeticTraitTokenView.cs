@@ -24,6 +24,7 @@ public class DiegeticTraitTokenView : MonoBehaviour, IWorldCombatHoverTarget
     private Vector3 baseLocalPos;
     private Quaternion baseLocalRot;
     private bool hovered;
+    private bool materialsCopied;
     private Coroutine scaleRoutine;
 
     private float seedA;
@@ -183,6 +184,7 @@ public class DiegeticTraitTokenView : MonoBehaviour, IWorldCombatHoverTarget
         }
 
         if (highlightRenderers == null) return;
+        materialsCopied = true;
 
         for (int i = 0; i < highlightRenderers.Length; i++)
         {
@@ -203,5 +205,13 @@ public class DiegeticTraitTokenView : MonoBehaviour, IWorldCombatHoverTarget
                 r.material.DisableKeyword("_EMISSION");
             }
         }
+    }
+
+    private void OnDestroy()
+    {
+        // The copies Renderer.material made on hover go with this token.
+        if (materialsCopied)
+            foreach (Renderer r in highlightRenderers)
+                if (r != null) Destroy(r.material);
     }
 }

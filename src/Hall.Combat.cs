@@ -118,8 +118,8 @@ public static partial class Hall
     // ---------------- the intro ----------------
 
     /// <summary>
-    /// Built before the director, so the banner's own Awake hides it first and the intro can show
-    /// it.
+    /// The name banner starts hidden: its own Awake clears it, and the director's Awake deactivates
+    /// it until the intro shows it.
     /// </summary>
     private static CombatIntroNameBanner BuildIntroBanner()
     {

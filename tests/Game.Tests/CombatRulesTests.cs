@@ -149,6 +149,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACardViewThatStartsInactive_IsReadyForClicksOnceActivatedForCombat()
+        {
+            var go = new GameObject("Inactive Card");
+            go.SetActive(false);
+            go.AddComponent<BoxCollider>();
+            var body = go.AddComponent<Rigidbody>();
+            var view = go.AddComponent<CombatCardView>();
+
+            view.ActivateForCombat(new CardRuntime(ScriptableObject.CreateInstance<SpellCardData>()));
+
+            Assert.True(view.enabled);
+            Assert.True(body.isKinematic);
+        }
+
+        [Fact]
         public void NoCardIsPlayedOnTheEnemysTurn()
         {
             StartFight();
