@@ -303,6 +303,9 @@ public class PauseMenuController : MonoBehaviour
 
     private void ApplyClosedCursorState()
     {
+        if (!lockCursorWhenClosed)
+            return;
+
         Cursor.lockState = CursorLockMode.Locked;
         Cursor.visible = false;
     }

@@ -16,6 +16,7 @@ public class PlayerRewardState : PlayerState
     private Action onSequenceClosed;
 
     private bool canExit = false;
+    private Coroutine openRoutine;
 
     public PlayerRewardState(PlayerStateMachine sm, Transform cameraPoint, Transform playerRewardPoint, float duration, Action opened, Action closed) : base(sm)
     {
@@ -38,7 +39,7 @@ public class PlayerRewardState : PlayerState
         if (CameraController.Instance != null && cameraPoint != null)
             CameraController.Instance.MoveToPoint(cameraPoint, transitionDuration, true, 12f, 0.03f);
 
-        stateMachine.StartCoroutine(WaitForCameraAndOpen());
+        openRoutine = stateMachine.StartCoroutine(WaitForCameraAndOpen());
     }
 
     private IEnumerator WaitForCameraAndOpen()
@@ -56,6 +57,10 @@ public class PlayerRewardState : PlayerState
 
     public override void Exit()
     {
+        // A pop before the camera settled must not open the sequence after it was closed.
+        if (openRoutine != null)
+            stateMachine.StopCoroutine(openRoutine);
+
         onSequenceClosed?.Invoke();
 
         // Exit also returns the camera and locks the cursor, covering pops that do not go through

@@ -277,8 +277,8 @@ public class RewardSequenceDirector : MonoBehaviour
     }
 
     /// <summary>
-    /// Hides rather than destroys spawned objects; coins are frozen and their colliders disabled so
-    /// hidden coins leave the physics.
+    /// Hides spawned objects and destroys the coins; coins are frozen and their colliders disabled so
+    /// hidden coins leave the physics at once.
     /// </summary>
     public void CleanupRewardVisuals()
     {
@@ -301,6 +301,8 @@ public class RewardSequenceDirector : MonoBehaviour
             }
 
             coin.SetActive(false);
+            // Nothing reuses a hidden coin, so it goes for good.
+            Destroy(coin);
         }
 
         foreach (GameObject silhouette in spawnedSilhouettes)

@@ -43,6 +43,7 @@ public class ShopSlotUI : MonoBehaviour
             priceText.text = "-";
             buyButton.interactable = false;
             unlockButton.gameObject.SetActive(false);
+            lockIcon.SetActive(false);
             return;
         }
 

@@ -95,6 +95,10 @@ public class ShopUIController : MonoBehaviour
     /// </summary>
     public void Hide()
     {
+        // Hiding stops a purchase fade midway, so the slots are made opaque again for the next open.
+        var cg = GetOrAddContentCanvasGroup();
+        if (cg != null) cg.alpha = 1f;
+
         if (rootPanel != null) rootPanel.SetActive(false);
         gameObject.SetActive(false);
     }
@@ -177,7 +181,10 @@ public class ShopUIController : MonoBehaviour
 
         if (spawned == null)
         {
+            // Nothing was handed over, so the gold goes back and the slot keeps its item.
             Debug.LogWarning("[ShopUI] Spawn failed or no ItemSpawner assigned");
+            ShopManager.Instance.AddGold(price);
+            return;
         }
 
         Debug.Log("[ShopUI] Bought " + slotData.item.displayName + " for " + price + " gold");

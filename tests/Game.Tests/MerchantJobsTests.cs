@@ -162,6 +162,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Job1_FinishingDuringThePurchaseFade_ReopensTheShopWithItsWaresShowing()
+        {
+            BringTrader(Merchant);
+            OpenByTheHand();
+
+            string reopened = Play("ui Black Candle", "wait 0.1", "ui Finish", "wait 0.2", "key e", "wait 0.5", "screen");
+
+            Assert.Equal(5, Wares(reopened).Count);
+            Assert.Equal(1f, The<ShopUIController>().contentParent.GetComponent<CanvasGroup>().alpha);
+        }
+
+        [Fact]
         public void Job2_TheCardVendorsBuyRandom_TakesThePrice_AndTheHandBringsOutACardOfItsPool()
         {
             BringTrader(CardVendor);
