@@ -277,8 +277,8 @@ public class RewardSequenceDirector : MonoBehaviour
     }
 
     /// <summary>
-    /// Hides spawned objects and destroys the coins; coins are frozen and their colliders disabled so
-    /// hidden coins leave the physics at once.
+    /// Hides spawned objects and destroys the coins; coins are frozen and their colliders disabled
+    /// so hidden coins leave the physics at once.
     /// </summary>
     public void CleanupRewardVisuals()
     {

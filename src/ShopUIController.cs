@@ -95,7 +95,8 @@ public class ShopUIController : MonoBehaviour
     /// </summary>
     public void Hide()
     {
-        // Hiding stops a purchase fade midway, so the slots are made opaque again for the next open.
+        // Hiding stops a purchase fade midway, so the slots are made opaque again for the next
+        // open.
         var cg = GetOrAddContentCanvasGroup();
         if (cg != null) cg.alpha = 1f;
 
