@@ -214,7 +214,7 @@ public class CombatIntroDirector : MonoBehaviour
         {
             // Waits for the banner's full cycle, about 1.65 s with its defaults, so the barrier
             // shrinks only after the banner has hidden.
-            yield return nameBanner.ShowRoutine(enemy.enemyName);
+            yield return nameBanner.Show(enemy.enemyName);
         }
 
         if (barrierTriggered)

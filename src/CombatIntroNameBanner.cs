@@ -25,7 +25,7 @@ public class CombatIntroNameBanner : MonoBehaviour
     private Coroutine routine;
 
     /// <summary>
-    /// Awake may run inside ShowRoutine's first activation, so it hides without deactivating.
+    /// Awake may run inside Show's first activation, so it hides without deactivating.
     /// </summary>
     private void Awake()
     {
@@ -53,6 +53,15 @@ public class CombatIntroNameBanner : MonoBehaviour
         // A deactivated object is the hidden state; ShowRoutine activates it again.
         if (deactivate)
             gameObject.SetActive(false);
+    }
+
+    /// <summary>
+    /// Runs ShowRoutine as the banner's own coroutine, so a later show or HideImmediate stops it.
+    /// </summary>
+    public Coroutine Show(string monsterName)
+    {
+        gameObject.SetActive(true);
+        return routine = StartCoroutine(ShowRoutine(monsterName));
     }
 
     public IEnumerator ShowRoutine(string monsterName)
