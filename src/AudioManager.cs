@@ -295,10 +295,10 @@ public class AudioManager : MonoBehaviour
 
         // After the swap, the source that just faded in is the active one, so the next PlayMusic
         // fades it out.
-        AudioSource oldActive = _inactiveMusicSource;
+        AudioSource fadedInSource = _inactiveMusicSource;
 
         _inactiveMusicSource = _activeMusicSource;
-        _activeMusicSource = oldActive;
+        _activeMusicSource = fadedInSource;
 
         _musicFadeRoutine = null;
     }
