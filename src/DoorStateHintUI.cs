@@ -59,7 +59,7 @@ public class DoorStateHintUI : MonoBehaviour
     private Coroutine routineA;
     private Coroutine routineB;
 
-    private bool wasShowingAny;
+    private bool prevHasRule;
     private bool prevShowA;
     private bool prevShowB;
 
@@ -88,7 +88,7 @@ public class DoorStateHintUI : MonoBehaviour
         // Acts only when rule presence or a flag changes, so hint timers are not restarted every
         // frame. Switching straight between two states whose rules give the same flags counts as
         // no change, and the hints are not replayed.
-        if (hasRule != wasShowingAny ||
+        if (hasRule != prevHasRule ||
             showA != prevShowA ||
             showB != prevShowB)
         {
@@ -110,7 +110,7 @@ public class DoorStateHintUI : MonoBehaviour
                     ShowHint(hintObjectB, ref routineB);
             }
 
-            wasShowingAny = hasRule;
+            prevHasRule = hasRule;
             prevShowA = showA;
             prevShowB = showB;
         }
