@@ -778,11 +778,11 @@ public class DoorVisualController : MonoBehaviour
         }
 
         bool isDealer = _visitorData.isMerchant || _visitorData.isCardVendor;
-        bool amAjar = _state == DoorController.State.Ajar;
+        bool isAjar = _state == DoorController.State.Ajar;
 
         // The hand shows only for a merchant or card vendor while the door is Ajar. This class
         // only ever disables receiving.
-        bool shouldShow = isDealer && amAjar;
+        bool shouldShow = isDealer && isAjar;
 
         if (!shouldShow)
         {
