@@ -374,11 +374,11 @@ public class DoorVisualController : MonoBehaviour
                 t = doorEase.Evaluate(t);
             }
 
-            float value = Mathf.Lerp(from, to, t);
+            float angle = Mathf.Lerp(from, to, t);
             // The current euler angles are re-read each frame so the other two axes stay as they
             // are.
             Vector3 euler = doorPivot.localEulerAngles;
-            doorPivot.localEulerAngles = SetAxisAngle(euler, value);
+            doorPivot.localEulerAngles = SetAxisAngle(euler, angle);
             yield return null;
         }
 
