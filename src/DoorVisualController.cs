@@ -377,15 +377,13 @@ public class DoorVisualController : MonoBehaviour
             float angle = Mathf.Lerp(from, to, t);
             // The current euler angles are re-read each frame so the other two axes stay as they
             // are.
-            Vector3 euler = doorPivot.localEulerAngles;
-            doorPivot.localEulerAngles = SetAxisAngle(euler, angle);
+            doorPivot.localEulerAngles = SetAxisAngle(doorPivot.localEulerAngles, angle);
             yield return null;
         }
 
         // Snap to the exact target, because the eased value on the last frame follows doorEase and
         // need not end at 1.
-        Vector3 finalEuler = doorPivot.localEulerAngles;
-        doorPivot.localEulerAngles = SetAxisAngle(finalEuler, to);
+        doorPivot.localEulerAngles = SetAxisAngle(doorPivot.localEulerAngles, to);
 
         _doorAnimCoroutine = null;
         onComplete?.Invoke();
