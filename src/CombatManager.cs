@@ -841,10 +841,10 @@ public class CombatManager : MonoBehaviour
         if (isEndingCombat)
             return;
 
-        bool playerWon = PlayerStats.Instance != null && PlayerStats.Instance.IsDead;
+        bool playerDead = PlayerStats.Instance != null && PlayerStats.Instance.IsDead;
         bool enemyDefeated = currentEnemy != null && currentEnemy.IsDead;
 
-        if (enemyDefeated && !playerWon)
+        if (enemyDefeated && !playerDead)
         {
             StartCoroutine(EndCombatRoutine(true));
         }
