@@ -179,11 +179,11 @@ public class DiegeticTraitRow : MonoBehaviour
         // The curve value goes into local Y and the depth value into local Z. Example: with
         // verticalCurve 0.015, the end tokens sit 0.0075 lower. With depthPerIndex 0.01 and total
         // 3, the ends shift by plus or minus 0.015, and the sign flips with rightSideForward.
-        float localZ = -Mathf.Abs(centered01) * verticalCurve;
-        float localY = rightSideForward
+        float localY = -Mathf.Abs(centered01) * verticalCurve;
+        float localZ = rightSideForward
             ? centered01 * depthPerIndex * total
             : -centered01 * depthPerIndex * total;
 
-        return transform.TransformPoint(new Vector3(localX, localZ, localY));
+        return transform.TransformPoint(new Vector3(localX, localY, localZ));
     }
 }
