@@ -367,20 +367,20 @@ public class CombatCardView : MonoBehaviour
             return;
         }
 
-        SpellCardData data2 = runtime.cardData;
+        SpellCardData cardData = runtime.cardData;
 
         if (artRenderer != null)
         {
-            artRenderer.sprite = data2.icon;
-            artRenderer.enabled = (data2.icon != null);
+            artRenderer.sprite = cardData.icon;
+            artRenderer.enabled = (cardData.icon != null);
         }
 
-        ApplyTextToNode("Title", data2.displayName ?? "");
-        ApplyTextToNode("Description", data2.description ?? "");
-        ApplyTextToNode("Mana", data2.manaCost.ToString());
+        ApplyTextToNode("Title", cardData.displayName ?? "");
+        ApplyTextToNode("Description", cardData.description ?? "");
+        ApplyTextToNode("Mana", cardData.manaCost.ToString());
         // A usesPerBattle of zero or less counts as unlimited and shows ∞. Otherwise the remaining
         // uses are shown.
-        ApplyTextToNode("Uses", data2.usesPerBattle > 0 ? runtime.usesRemaining.ToString() : "∞");
+        ApplyTextToNode("Uses", cardData.usesPerBattle > 0 ? runtime.usesRemaining.ToString() : "∞");
 
         UpdateTint(CanPlayNow());
     }
