@@ -132,9 +132,9 @@ public class EnemyUnit : MonoBehaviour
     {
         // Both fields end up holding new list objects. Code still holding the old lists keeps
         // seeing the pre-swap contents.
-        var temp = new List<DamageType>(vulnerabilities);
+        var previousVulnerabilities = new List<DamageType>(vulnerabilities);
         vulnerabilities = new List<DamageType>(resistances);
-        resistances = temp;
+        resistances = previousVulnerabilities;
         CombatManager.Instance?.NotifyStatsChanged();
     }
 
