@@ -136,11 +136,11 @@ public class PlayerStats : MonoBehaviour
     {
         for (int i = 0; i < effects.Count; i++)
         {
-            var effect = effects[i];
-            if (effect == null || effect.effect == null)
+            var instance = effects[i];
+            if (instance == null || instance.effect == null)
                 continue;
 
-            if (effect.effect.type == type && !effect.IsExpired)
+            if (instance.effect.type == type && !instance.IsExpired)
                 return true;
         }
 
