@@ -192,8 +192,7 @@ public class CombatHandView : MonoBehaviour
             return;
         }
 
-        var hand = CombatManager.Instance.GetPlayerHand();
-        Rebuild(hand);
+        Rebuild(CombatManager.Instance.GetPlayerHand());
     }
 
     /// <summary>
