@@ -214,9 +214,8 @@ public class CombatVfxDirector : MonoBehaviour
         float intensity01 = Mathf.Clamp01(amount / 6f);
         Color healColor = Color.Lerp(new Color(1f, 0.85f, 0.45f), new Color(1f, 0.96f, 0.70f), intensity01);
         float glowIntensity = Mathf.Lerp(2f, 3.2f, intensity01);
-        float holdTime = healHold;
 
-        PulseAllGlows(healColor, glowIntensity, holdTime, healFadeIn, healFadeOut);
+        PulseAllGlows(healColor, glowIntensity, healHold, healFadeIn, healFadeOut);
         roomLightGroup?.FlashTint(new Color(1f, 0.85f, 0.65f), 1.05f, 0.16f, 7f);
         arenaLightGroup?.FlashTint(new Color(1f, 0.92f, 0.72f), 1.18f, 0.16f, 7f);
         accentLightGroup?.FlashTint(new Color(1f, 0.95f, 0.82f), 1.12f, 0.16f, 7f);
