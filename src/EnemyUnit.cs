@@ -283,8 +283,7 @@ public class EnemyUnit : MonoBehaviour
                 // Armor is gained first, then the full armor total is dealt as physical damage.
                 // Example: armor 2, gain 1 gives 3 damage, ignoring the player's armor and traits.
                 GainArmor(Mathf.Max(0, a.armorGain));
-                int bonusDamage = armor;
-                DealDamageToPlayer(bonusDamage, DamageType.Physical, false, false);
+                DealDamageToPlayer(armor, DamageType.Physical, false, false);
                 break;
             }
 
