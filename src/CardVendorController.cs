@@ -800,12 +800,10 @@ public class CardVendorController : MonoBehaviour
         // Per-axis division gives the local scale that produces the wanted world scale. Example:
         // wanted (1,1,1) under a parent of lossy scale (2,2,2) gives (0.5,0.5,0.5). A zero parent
         // axis takes the wanted value unchanged.
-        Vector3 localScale = new Vector3(
+        target.localScale = new Vector3(
             parentScale.x != 0f ? desiredWorldScale.x / parentScale.x : desiredWorldScale.x,
             parentScale.y != 0f ? desiredWorldScale.y / parentScale.y : desiredWorldScale.y,
             parentScale.z != 0f ? desiredWorldScale.z / parentScale.z : desiredWorldScale.z
         );
-
-        target.localScale = localScale;
     }
 }
