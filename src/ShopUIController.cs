@@ -204,8 +204,7 @@ public class ShopUIController : MonoBehaviour
             {
                 // Integer Random.Range excludes its upper bound, so the index is always within
                 // 0..Length-1.
-                var pick = slotData.randomPool[UnityEngine.Random.Range(0, slotData.randomPool.Length)];
-                slotData.item = pick;
+                slotData.item = slotData.randomPool[UnityEngine.Random.Range(0, slotData.randomPool.Length)];
             }
         }
 
