@@ -160,8 +160,7 @@ public class FixerProgressManager : MonoBehaviour
             return false;
         }
 
-        int newValue = targetPedestal.maxSlots + 1;
-        targetPedestal.SetActiveSlotsCount(newValue);
+        targetPedestal.SetActiveSlotsCount(targetPedestal.maxSlots + 1);
 
         Debug.Log($"[FixerProgressManager] Prepared card slots upgraded to {targetPedestal.maxSlots}");
         return true;
