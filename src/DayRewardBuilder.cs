@@ -76,22 +76,22 @@ public class DayRewardBuilder : MonoBehaviour
         // HallComfortManager.
         float hallBonus = HallComfortManager.Instance != null ? HallComfortManager.Instance.GetHallComfortBonus() : 0f;
 
-        foreach (SeatAssignment ass in seatingManager.assignments)
+        foreach (SeatAssignment assignment in seatingManager.assignments)
         {
-            if (!ass.occupied || string.IsNullOrWhiteSpace(ass.occupantId))
+            if (!assignment.occupied || string.IsNullOrWhiteSpace(assignment.occupantId))
                 continue;
 
             VisitorActor actor = allVisitors.FirstOrDefault(a =>
                 a != null &&
                 a.data != null &&
-                a.data.visitorId == ass.occupantId &&
+                a.data.visitorId == assignment.occupantId &&
                 a.state == VisitorActor.ActorState.Seated);
 
             // A seat whose occupant has no seated actor gets no reward entry.
             if (actor == null)
                 continue;
 
-            SeatSlot slot = seatingManager.GetSlotByIndex(ass.slotIndex);
+            SeatSlot slot = seatingManager.GetSlotByIndex(assignment.slotIndex);
             // A missing slot or placed seat gives null seat data, and seat comfort then counts as
             // 0.
             SeatData seatData = TryGetSeatDataFromSlot(slot);
@@ -100,7 +100,7 @@ public class DayRewardBuilder : MonoBehaviour
                 actor.data,
                 seatData,
                 slot,
-                ass.slotIndex,
+                assignment.slotIndex,
                 hallBonus,
                 playerWon);
 
