@@ -98,7 +98,7 @@ namespace Game.Tests
     public class CombatJobsTests : CombatHallTest
     {
         [Fact]
-        public void Job1_CarriedCards_AreLaidOnThePedestal_UpToItsActiveSlots()
+        public void CarriedCards_AreLaidOnThePedestal_UpToItsActiveSlots()
         {
             var shelf = new[] { "Ember Burst", "Cinder Rite", "Ash Whisper", "Great Pyre" };
             var pedestal = The<SpellPedestal>();
@@ -114,7 +114,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job2_HoldingInteractAtTheStand_FillsTheRitualThenFadesOutAndStartsTheFightWithThePedestalCards()
+        public void HoldingInteractAtTheStand_FillsTheRitualThenFadesOutAndStartsTheFightWithThePedestalCards()
         {
             FaceBack();
             LayShelfCard(0);
@@ -139,7 +139,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job3_TheIntroShowsTheArenaTheBarrierAndTheEnemysName_ThenTheFightHasTheCursorFree()
+        public void TheIntroShowsTheArenaTheBarrierAndTheEnemysName_ThenTheFightHasTheCursorFree()
         {
             FaceBack();
             LayShelfCard(0);
@@ -182,7 +182,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job4_ClickingACard_SpendsManaAndAUseAndBurnsTheEnemy_AnUnplayableOneShakesAndSpendsNothing()
+        public void ClickingACard_SpendsManaAndAUseAndBurnsTheEnemy_AnUnplayableOneShakesAndSpendsNothing()
         {
             StartFight();
 
@@ -218,7 +218,7 @@ namespace Game.Tests
         [InlineData("aim Ritual Dagger", "click")]
         [InlineData("aim World Dagger", "click")]
         [InlineData("ui Stab", "wait 0.02")]
-        public void Job5_Stabbing_HurtsTheEnemy_OnlyAsOftenAsTheTurnsDaggerUses(string point, string press)
+        public void Stabbing_HurtsTheEnemy_OnlyAsOftenAsTheTurnsDaggerUses(string point, string press)
         {
             StartFight();
 
@@ -237,7 +237,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job6_EndingTheTurn_TheEnemyActsItsBurnTicksAndTheNextTurnGetsItsMana()
+        public void EndingTheTurn_TheEnemyActsItsBurnTicksAndTheNextTurnGetsItsMana()
         {
             StartFight();
             Play("aim Combat Card(Clone)", "click");
@@ -257,7 +257,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job7_TheWorldDisplayAndTheHudFollowTheFight_TokensAndButtonsShowTooltips()
+        public void TheWorldDisplayAndTheHudFollowTheFight_TokensAndButtonsShowTooltips()
         {
             StartFight();
             var ui = The<DiegeticCombatUIRoot>();
@@ -295,7 +295,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job8_LightsGlowsAndSoundsFollowTheFight()
+        public void LightsGlowsAndSoundsFollowTheFight()
         {
             Light roomLamp = Find("Room Lights").GetComponentInChildren<Light>();
             StartFight();
@@ -328,7 +328,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job9_SeatedCultists_GiveTheirBattleBuffs()
+        public void SeatedCultists_GiveTheirBattleBuffs()
         {
             var progress = VisitorProgressManager.Instance != null ? VisitorProgressManager.Instance : Spawn<VisitorProgressManager>("Visitor progress");
             VisitorData cultist = ScriptableObject.CreateInstance<VisitorData>();
@@ -358,7 +358,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job10_KillingTheEnemy_PlaysItsDeathDropsItsFangsAndHandsOverToTheRewards()
+        public void KillingTheEnemy_PlaysItsDeathDropsItsFangsAndHandsOverToTheRewards()
         {
             StartFight();
             EnemyOnlyDoes(EnemyActionType.Attack);

@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue H's jobs: the reward scene after the fight, the day's money, the day summary, the next day
+    /// The end of the day: the reward scene after the fight, the day's money, the day summary, the next day
     /// and the cult points. The first day: Old Vera in the Oak Chair and the Pale Guest beside her in the
     /// Velvet Armchair, then a fight won against a clawing (noisy) Hollow Wretch with Ember Burst and the
     /// dagger, the trap left empty.
@@ -69,7 +69,7 @@ namespace Game.Tests
             Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Where(t => t.name == "Coin(Clone)").ToList();
 
         [Fact]
-        public void Job1_AfterTheFight_EachSeatedVisitorWalksByWithTheirLineAndReward_AndTheirCoinsFallIntoTheBox()
+        public void AfterTheFight_EachSeatedVisitorWalksByWithTheirLineAndReward_AndTheirCoinsFallIntoTheBox()
         {
             SeatVeraAndThePaleGuest();
             WinTheFight();
@@ -117,7 +117,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job2_TheDaysMoney_IsTheVisitorsCoinsAndTheTrapPayoutLessTheRent_AndTheGoldTakesTheLoss()
+        public void TheDaysMoney_IsTheVisitorsCoinsAndTheTrapPayoutLessTheRent_AndTheGoldTakesTheLoss()
         {
             SeatVeraAndThePaleGuest();
             WinTheFight();
@@ -141,7 +141,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job3_TheDaySummaryShowsTheDaysFigures_AndTheDayGoesOnOnlyAfterContinue()
+        public void TheDaySummaryShowsTheDaysFigures_AndTheDayGoesOnOnlyAfterContinue()
         {
             PlayTheFirstDay();
             string summary = Play("screen");
@@ -167,7 +167,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job4_TheNextDay_StartsClearedWithThePlayerAtTheDayStart_NewVisitorsANewShopAndTheDayMusic()
+        public void TheNextDay_StartsClearedWithThePlayerAtTheDayStart_NewVisitorsANewShopAndTheDayMusic()
         {
             VisitorData merchant = ScriptableObject.CreateInstance<VisitorData>();
             merchant.visitorId = "peddler";
@@ -205,7 +205,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job5_AVisitorReachingTheirCultPoints_BecomesACultist_AndComesBackInTheirCultistForm()
+        public void AVisitorReachingTheirCultPoints_BecomesACultist_AndComesBackInTheirCultistForm()
         {
             List<VisitorData> firstDay = VisitorManager.Instance.daySchedule[0].fixedVisitors;
             VisitorData vera = firstDay[0];

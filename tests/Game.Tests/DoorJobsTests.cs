@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue D's jobs: the day's start, the spider, visitors at the door, the door's buttons,
+    /// The day's start, the spider, visitors at the door, the door's buttons,
     /// dialogue.
     /// </summary>
     public class DoorJobsTests : HallTest

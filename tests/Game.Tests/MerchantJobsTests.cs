@@ -88,12 +88,12 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// Issue G's jobs: the merchant's shop, the card vendor, the fixer.
+    /// The traders: the merchant's shop, the card vendor, the fixer.
     /// </summary>
     public class MerchantJobsTests : MerchantHallTest
     {
         [Fact]
-        public void Job1_TheMerchantsShop_SellsForGold_RefusesWithoutIt_UnlocksSlots_AndFinishCloses()
+        public void TheMerchantsShop_SellsForGold_RefusesWithoutIt_UnlocksSlots_AndFinishCloses()
         {
             BringTrader(Merchant);
             string open = OpenByTheHand();
@@ -138,7 +138,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job1_TheStockStaysForTheDay_IsMadeAnewTheNextDay_AndAOneTimeItemIsGoneForGood()
+        public void TheStockStaysForTheDay_IsMadeAnewTheNextDay_AndAOneTimeItemIsGoneForGood()
         {
             BringTrader(Merchant);
             OpenByTheHand();
@@ -162,7 +162,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job1_FinishingDuringThePurchaseFade_ReopensTheShopWithItsWaresShowing()
+        public void FinishingDuringThePurchaseFade_ReopensTheShopWithItsWaresShowing()
         {
             BringTrader(Merchant);
             OpenByTheHand();
@@ -174,7 +174,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job2_TheCardVendorsBuyRandom_TakesThePrice_AndTheHandBringsOutACardOfItsPool()
+        public void TheCardVendorsBuyRandom_TakesThePrice_AndTheHandBringsOutACardOfItsPool()
         {
             BringTrader(CardVendor);
             string open = OpenByTheHand();
@@ -198,7 +198,7 @@ namespace Game.Tests
         [Theory]
         [InlineData("Upgrade", 0, "Ember Burst", "Ember Burst+", 70)]
         [InlineData("Trade", 2, "Ash Whisper", "Cinder Spark", 80)]
-        public void Job2_UpgradeAndTrade_WaitForACardDroppedIntoTheHand_AndGiveItBackChanged(string action, int shelfCard, string card, string becomes, int goldAfter)
+        public void UpgradeAndTrade_WaitForACardDroppedIntoTheHand_AndGiveItBackChanged(string action, int shelfCard, string card, string becomes, int goldAfter)
         {
             BringTrader(CardVendor);
             OpenByTheHand();
@@ -218,7 +218,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job2_CancelAndFinish_CloseTheWait_AndTheHandTakesNoCardThen()
+        public void CancelAndFinish_CloseTheWait_AndTheHandTakesNoCardThen()
         {
             BringTrader(CardVendor);
             OpenByTheHand();
@@ -240,7 +240,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job2_NotEnoughGold_IsRefused()
+        public void NotEnoughGold_IsRefused()
         {
             BringTrader(CardVendor);
             OpenByTheHand();
@@ -260,7 +260,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Job3_TheFixersOffers_EachDoWhatTheyUpgrade_ForTheirPrice_AndFinishCloses()
+        public void TheFixersOffers_EachDoWhatTheyUpgrade_ForTheirPrice_AndFinishCloses()
         {
             BringTrader(Fixer);
             string open = OpenTheFixer();

@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue E's seat jobs: the door's seat buttons, talking to seated visitors, their chatter.
+    /// Seats: the door's seat buttons, talking to seated visitors, their chatter.
     /// </summary>
     public class SeatJobsTests : HallTest
     {

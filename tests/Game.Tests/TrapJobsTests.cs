@@ -4,7 +4,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue E's trap job: the lever, the door's trap button, the contract and its notice board.
+    /// The trap: the lever, the door's trap button, the contract and its notice board.
     /// </summary>
     public class TrapJobsTests : HallTest
     {
