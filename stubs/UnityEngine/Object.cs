@@ -153,8 +153,7 @@ namespace UnityEngine
             foreach (var c in source.m_Components)
             {
                 if (c is Transform) continue;
-                var cc = clone.AddComponentInternal(c.GetType(), false);
-                map[c] = cc;
+                map[c] = clone.AddComponentInternal(c.GetType(), false);
             }
             for (int i = 0; i < st.childCount; i++)
             {

@@ -187,8 +187,7 @@ namespace UnityEngine.UI
 
         float ClampValue(float input)
         {
-            float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            return v;
+            return Mathf.Clamp(input, m_MinValue, m_MaxValue);
         }
 
         protected virtual void Set(float input, bool sendCallback)
