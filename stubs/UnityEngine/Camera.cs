@@ -50,8 +50,8 @@ namespace UnityEngine
             var local = Quaternion.Inverse(t.rotation) * (position - t.position);
             var h = HalfView;
             float z = local.z;
-            float zz = Mathf.Abs(z) < 1e-7f ? 1e-7f : z;
-            return new Vector3(local.x / (zz * h.x) * 0.5f + 0.5f, local.y / (zz * h.y) * 0.5f + 0.5f, z);
+            float safeZ = Mathf.Abs(z) < 1e-7f ? 1e-7f : z;
+            return new Vector3(local.x / (safeZ * h.x) * 0.5f + 0.5f, local.y / (safeZ * h.y) * 0.5f + 0.5f, z);
         }
 
         /// <summary>

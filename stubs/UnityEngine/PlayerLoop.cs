@@ -154,7 +154,7 @@ namespace UnityEngine
         static float s_FixedAccumulator;
 
         /// <summary>
-        /// Frames per second the Player runs at.
+        /// Seconds per frame the Player runs at (1/60 s).
         /// </summary>
         public const float FrameTime = 1f / 60f;
 
